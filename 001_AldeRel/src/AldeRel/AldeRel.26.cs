@@ -1,0 +1,599 @@
+namespace AldeRel
+{
+    using System.Web.Services;
+    using System.Data;
+    using System;
+    using System.Web.Services.Protocols;
+    using System.Xml.Serialization;
+using System.Data.SQLite;
+using System.Data.SqlClient;
+using System.Text;
+using System.IO;
+
+    public partial class AldeRel : EN_IAndroidImport
+    {
+        public string AUtil_Obras_SendObras(string s, string db, string u, string p, string db_filename, byte[] db_data, string sl, string ul, string pl, string utilizador, string ultnumobra,  int umasoapenas)
+        {
+            string mErro = "";
+            string filename = string.Format("{0}\\{1}", MainMod.GetServerBasePath(), db_filename);
+            try
+            {
+            byte[] buffer = db_data;
+            if (!IsInsideFolder(MainMod.GetServerBasePath(), filename))
+            {
+                throw new ArgumentException("Invalid file name: " + db_filename);
+            }
+            // Write file to disk
+
+
+            try
+            {
+                FileStream reader = new FileStream(filename, FileMode.Create); reader.Write(buffer, 0, buffer.Length);
+                reader.Close();
+            }
+            catch (Exception e)
+            {
+                mErro = e.Message;
+            }
+
+
+
+            CWAlreRo objws = new CWAlreRo();
+
+            objws.Init(s, db, u, p, utilizador, "");
+            SQLiteConnection conn = new SQLiteConnection(MainMod.ConnStrDB(filename));
+            conn.Open();
+            SQLiteCommand da_comm = new SQLiteCommand(conn);
+            da_comm.CommandText = "Select * from Obras ";
+            SQLiteDataAdapter da_adapter = new SQLiteDataAdapter(da_comm);
+            DataTable dt_datapa = new DataTable();
+            da_adapter.Fill(dt_datapa);
+            DateTime dt = DateTime.Now;
+
+            SqlConnection cn = new SqlConnection();
+            cn.ConnectionString = MainMod.ConnStrManual(s, db, u, p);
+            cn.Open();
+
+            this.CriaAndroidImportIDCtrl_Table(cn);
+
+
+            SqlConnection ecn = new SqlConnection();
+            ecn.ConnectionString = MainMod.ConnStrManual(s, db, u, p);
+            ecn.Open();
+            SqlCommand ecmd = new SqlCommand();
+            ecmd.Connection = ecn;
+            string retObra = "";
+            if (dt_datapa.Rows.Count > 0)
+            {
+                foreach (DataRow dr in dt_datapa.Rows)
+                {
+                    int numregisto = MainMod.drint(dr["numregisto"]);
+                    string id = dr["id"].ToString().ToUpper();
+                    string descricao = dr["descricao"].ToString();
+                    string cliente = dr["Cliente"].ToString();
+                    string descliente = dr["DesCliente"].ToString();
+                    string datainicio = dr["DataInicio"].ToString();
+                    string dataprevista = dr["DataPrevista"].ToString();
+                    string vendedor = dr["Vendedor"].ToString();
+                    string tipoobra = dr["TipoObra"].ToString();
+                    string maquina = dr["Maquina"].ToString();
+                    string maquinaano = dr["MaquinaAno"].ToString();
+                    string observacoes = dr["Observacoes"].ToString();
+                    string crecid = dr["Codigo"].ToString();
+
+                    string ret=CheckAndroidImportIDCtrl(cn, id);
+
+                    if (ret.Trim().Length == 0) {
+                        if (crecid.Trim().Length > 0)
+                        {
+                            ret = crecid;
+                        }
+                    }
+
+                    SqlTransaction myreootrans = ecn.BeginTransaction();
+                    ecmd.Transaction = myreootrans;
+                    try
+                    {
+                        if (ret.Trim().Length == 0)
+                        {
+
+
+                            string numobra = objws.CriaObra(cn, ecmd, ultnumobra, descricao, cliente, descliente, datainicio, dataprevista, vendedor, tipoobra, maquina, maquinaano, observacoes);
+
+
+                            if (numobra.StartsWith("exp_"))
+                            {
+                                da_comm.CommandText = "Update Obras Set SyncStatus=@syncstatus where numregisto=@numregisto";
+                                da_comm.Parameters.Clear();
+                                da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                                da_comm.Parameters.Add("@syncstatus", DbType.String).Value = numobra.Substring(4);
+                                da_comm.ExecuteNonQuery();
+                            }
+                            else
+                            {
+                                da_comm.CommandText = "Update Obras Set Codigo=@codigo where numregisto=@numregisto";
+                                da_comm.Parameters.Clear();
+                                da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                                da_comm.Parameters.Add("@codigo", DbType.String).Value = numobra;
+                                da_comm.ExecuteNonQuery();
+
+                                ecmd.CommandText = "Insert into AndroidImportIDCtrl (id,ret,origem) VALUES (@id,@ret,'OBRAS')";
+                                ecmd.Parameters.Clear();
+                                ecmd.Parameters.Add("@id", SqlDbType.VarChar, 50).Value =   id;
+                                ecmd.Parameters.Add("@ret", SqlDbType.VarChar, 50).Value = numobra;
+                                ecmd.ExecuteNonQuery();
+
+                                retObra = numobra;
+
+                            }
+                        }
+                        else {
+                    
+                                da_comm.CommandText = "Update Obras Set Codigo=@codigo where numregisto=@numregisto";
+                                da_comm.Parameters.Clear();
+                                da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                                da_comm.Parameters.Add("@codigo", DbType.String).Value = ret;
+                                da_comm.ExecuteNonQuery();
+                            retObra = ret;
+                        }
+
+                        myreootrans.Commit();
+
+
+                    }
+                    catch (Exception e)
+                    {
+                        myreootrans.Rollback();
+                        throw;
+                    }
+
+                }
+            }
+
+            da_comm = new SQLiteCommand(conn);
+            da_comm.CommandText = "Select * from MovObras Order By NumRegisto";
+            da_adapter = new SQLiteDataAdapter(da_comm);
+            DataTable dt_movobras = new DataTable();
+            da_adapter.Fill(dt_movobras);
+
+            if (dt_movobras.Rows.Count > 0)
+            {
+                foreach (DataRow dr in dt_movobras.Rows)
+                {
+                    int numregisto = MainMod.drint(dr["NumRegisto"]);
+                    string id = dr["id"].ToString().ToUpper();
+                    string recid = dr["recid"].ToString().ToUpper();
+                    string numobra = dr["obra"].ToString();
+                    string armazem = dr["armazem"].ToString();
+                    string loc = dr["Localizacao"].ToString();
+                    string tipolancamento = dr["TipoLancamento"].ToString();
+                    string data = dr["Data"].ToString();
+                    string produto = dr["Produto"].ToString();
+                    string lote = dr["Lote"].ToString();
+                    string estacao = dr["Estacao"].ToString();
+                    string sexo = dr["Sexo"].ToString();
+                    string referencia = dr["Referencia"].ToString();
+                    string modelo = dr["Modelo"].ToString();
+                    string cor = dr["Cor"].ToString();
+                    string tamanho = dr["Tamanho"].ToString();
+                    string comprimento = dr["Comprimento"].ToString();
+                    string fornecedor = dr["Fornecedor"].ToString();
+                    decimal quantidade = MainMod.drdecimal(dr["Quantidade"]);
+                    string fase = dr["Fase"].ToString();
+                    string auto = dr["Auto"].ToString();
+                    string seccao = dr["Seccao"].ToString();
+                    string observacoes = dr["Observacoes"].ToString();
+                    int autofechado = MainMod.drint(dr["AutoFechado"]);
+                    string utilizadorlinha = dr["Utilizador"].ToString();
+                    string vendedor = dr["Vendedor"].ToString();
+                    int rcomposicao = MainMod.drint(dr["Rcomposicao"]);
+                    string tipoprecoaplicar = dr["TipoPrecoAplicar"].ToString();
+                    decimal preco = MainMod.drdecimal(dr["preco"]);
+                    string outunicod = dr["OutUniCod"].ToString();
+                    decimal outuniquant = MainMod.drdecimal(dr["OutUniQuant"]);
+                    decimal upcompra = MainMod.drdecimal(dr["UPCompra"]);
+                    decimal upcusto = MainMod.drdecimal(dr["UPCusto"]);
+                    decimal pvendadiv = MainMod.drdecimal(dr["PVendaDiv"]);
+                    int actualizacustosdiversos = MainMod.drint(dr["ActualizaCustosDiversos"]);
+                    int pdiversos = MainMod.drint(dr["PDiversos"]);
+                    int prequisitado = MainMod.drint(dr["PRequisitado"]);
+                    int poutuni = MainMod.drint(dr["POutUni"]);
+
+                    if (numobra.Trim().Length == 0) {
+                        numobra = CheckAndroidImportIDCtrl(cn, id);
+                    }
+
+                    retObra = numobra;
+
+                    string pbase_recid = string.Format("{0}", recid.ToUpper());
+
+
+                    if (rcomposicao == 0)
+                    {
+                        try
+                        {
+
+
+                            mErro = objws.GravaLinhaObras(cn, ecn, numobra, data, armazem, loc, tipolancamento, produto, lote, estacao, sexo, referencia, modelo, cor, tamanho, comprimento, fornecedor, quantidade, fase, auto, seccao, observacoes, utilizadorlinha, vendedor, outunicod, outuniquant, upcompra, upcusto, pvendadiv, actualizacustosdiversos, pdiversos, prequisitado, pbase_recid, "");
+
+                            if (mErro.Trim().Length == 0)
+                            {
+
+                                da_comm.CommandText = "Update MovObras Set SyncStatus=@syncstatus, Enviado=1  where numregisto=@numregisto";
+                                da_comm.Parameters.Clear();
+                                da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                                da_comm.Parameters.Add("@syncstatus", DbType.String).Value = "";
+                                da_comm.ExecuteNonQuery();
+
+
+
+                            }
+                            else
+                            {
+                                if (mErro.StartsWith("exp_")) mErro = mErro.Substring(4);
+
+                                da_comm.CommandText = "Update MovObras Set SyncStatus=@syncstatus where numregisto=@numregisto";
+                                da_comm.Parameters.Clear();
+                                da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                                da_comm.Parameters.Add("@syncstatus", DbType.String).Value = mErro;
+                                da_comm.ExecuteNonQuery();
+
+
+
+
+
+                            }
+                        }
+
+                        catch (Exception e)
+                        {
+                            string erro = e.Message;
+
+
+                            if (erro.StartsWith("exp_")) erro = erro.Substring(4);
+
+                            da_comm.CommandText = "Update MovObras Set SyncStatus=@syncstatus where numregisto=@numregisto";
+                            da_comm.Parameters.Clear();
+                            da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                            da_comm.Parameters.Add("@syncstatus", DbType.String).Value = erro;
+                            da_comm.ExecuteNonQuery();
+
+
+                        }
+
+                    }
+                    else
+                    {
+                        string recidpai = dr["pbase_recid"].ToString().ToUpper(); ;
+                        string poiTipo = "";
+                        string poiNumero = "";
+
+                        ecmd.Parameters.Clear(); ;
+                        ecmd.CommandType = CommandType.Text;
+                        ecmd.CommandText = "Select Tipo,Numero from MovProduto Where identifica=@identifica";
+                        ecmd.Parameters.Add("@identifica", DbType.String).Value = recidpai;
+                        SqlDataReader rpais = ecmd.ExecuteReader();
+                        if (rpais.Read())
+                        {
+                            poiTipo = rpais["Tipo"].ToString();
+                            poiNumero = rpais["Numero"].ToString();
+                        }
+                        rpais.Close();
+
+                        try
+                        {
+
+
+
+                            mErro = objws.GravaLinhaObras_Composicao(cn, ecn, numobra, data, armazem, loc, tipolancamento, produto, lote, estacao, sexo, referencia, modelo, cor, tamanho, comprimento, fornecedor, quantidade, fase, auto, seccao, observacoes, utilizadorlinha, vendedor, tipoprecoaplicar, preco, poiTipo, poiNumero, pbase_recid);
+
+                            if (mErro.Trim().Length == 0)
+                            {
+
+                                da_comm.CommandText = "Update MovObras Set SyncStatus=@syncstatus, Enviado=1  where numregisto=@numregisto";
+                                da_comm.Parameters.Clear();
+                                da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                                da_comm.Parameters.Add("@syncstatus", DbType.String).Value = "";
+                                da_comm.ExecuteNonQuery();
+
+
+
+                            }
+                        }
+
+                        catch (Exception e)
+                        {
+                            string erro = e.Message;
+
+
+                            if (erro.StartsWith("exp_")) erro = erro.Substring(4);
+
+                            da_comm.CommandText = "Update MovObras Set SyncStatus=@syncstatus where numregisto=@numregisto";
+                            da_comm.Parameters.Clear();
+                            da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                            da_comm.Parameters.Add("@syncstatus", DbType.String).Value = erro;
+                            da_comm.ExecuteNonQuery();
+
+
+
+
+
+                        }
+
+
+
+
+
+
+
+                    }
+
+                }
+            
+            }
+
+
+
+
+
+
+
+    
+                ecmd.Parameters.Clear(); ;
+             if (umasoapenas == 1)
+             {
+                 ecmd.CommandText = "Select * from Obras Where DataFim='' and numobra=@numob";
+                 ecmd.Parameters.Add("@numob", SqlDbType.VarChar, 10).Value = retObra;
+             }
+             else
+             {
+                 ecmd.CommandText = "Select * from Obras Where DataFim='' Order by Obras.NumRegisto ";
+             }
+
+
+            DataTable dt_obras = new DataTable();
+            SqlDataAdapter dats_adapter = new SqlDataAdapter(ecmd);
+            dats_adapter.Fill(dt_obras);
+
+
+            foreach (DataRow dr in dt_obras.Rows)
+            {
+
+                string id = System.Guid.NewGuid().ToString();
+                string codigo = dr["numobra"].ToString();
+                string nrdoc = dr["NumeroDocOrcamento"].ToString();
+                string anodoc = dr["AnoDocOrcamento"].ToString();
+                string descricao = dr["descricao"].ToString();
+                string cliente = dr["Cliente"].ToString();
+                string descliente = dr["DesCliente"].ToString();
+                string datainicio = dr["DataInicio"].ToString();
+                string dataprevista = dr["DataPrevista"].ToString();
+                string vendedor = dr["Vendedor"].ToString();
+                string tipoobra = dr["TipoObra"].ToString();
+                string maquina = dr["Maquina"].ToString();
+                string maquinaano = dr["MaquinaAno"].ToString();
+                string observacoes = dr["Observa"].ToString();
+
+                StringBuilder strb = new StringBuilder();
+
+                SQLiteTransaction myoobrtrans = conn.BeginTransaction();
+
+                strb.Append("Insert into Obras ");
+                strb.Append(" (id,Codigo,NumeroDoc,AnoDoc,Descricao,Cliente,DesCliente,DataInicio,DataPrevista, Vendedor,TipoObra,Maquina,MaquinaAno,Observacoes,SyncStatus)");
+                strb.Append(" VALUES ");
+                strb.Append(" (@id,@Codigo,@NumeroDoc,@AnoDoc,@Descricao,@Cliente,@DesCliente,@DataInicio,@DataPrevista, @Vendedor,@TipoObra,@Maquina,@MaquinaAno,@Observacoes,@SyncStatus)");
+                da_comm.Parameters.Clear();
+                da_comm.Transaction = myoobrtrans;
+                da_comm.CommandText = strb.ToString();
+                da_comm.Parameters.Add("@id", DbType.String).Value = id;
+                da_comm.Parameters.Add("@Codigo", DbType.String).Value = codigo;
+                da_comm.Parameters.Add("@NumeroDoc", DbType.String).Value = nrdoc;
+                da_comm.Parameters.Add("@AnoDoc", DbType.String).Value = anodoc;
+                da_comm.Parameters.Add("@Descricao", DbType.String).Value = descricao;
+                da_comm.Parameters.Add("@Cliente", DbType.String).Value = cliente;
+                da_comm.Parameters.Add("@DesCliente", DbType.String).Value = descliente;
+                da_comm.Parameters.Add("@DataInicio", DbType.String).Value = datainicio;
+                da_comm.Parameters.Add("@DataPrevista", DbType.String).Value = dataprevista;
+                da_comm.Parameters.Add("@Vendedor", DbType.String).Value = vendedor;
+                da_comm.Parameters.Add("@TipoObra", DbType.String).Value = tipoobra;
+                da_comm.Parameters.Add("@Maquina", DbType.String).Value = maquina;
+                da_comm.Parameters.Add("@MaquinaAno", DbType.String).Value = maquinaano;
+                da_comm.Parameters.Add("@Observacoes", DbType.String).Value = observacoes;
+                da_comm.Parameters.Add("@SyncStatus", DbType.String).Value = "";
+                da_comm.ExecuteNonQuery();
+
+
+
+                DataTable dt_orcprod = new DataTable();
+                SqlCommand cmo = new SqlCommand();
+                cmo.Connection = cn;
+                cmo.CommandText = "Select NumeroDoc,AnoDoc,Produto,Quantidade,CtrlQty from MovOrcamentoProdutos Where NumeroDoc=@numerodoc and AnoDoc=@anodoc";
+                cmo.Parameters.Add("@numerodoc", SqlDbType.VarChar, 8).Value = nrdoc;
+                cmo.Parameters.Add("@anodoc", SqlDbType.VarChar, 4).Value = anodoc;
+                SqlDataAdapter damo = new SqlDataAdapter(cmo);
+                damo.Fill(dt_orcprod);
+
+
+
+                foreach (DataRow mdr in dt_orcprod.Rows)
+                {
+                    strb = new StringBuilder();
+                    strb.Append("Insert into MovOrcamentoProdutos ");
+                    strb.Append(" (NumeroDoc,AnoDoc,Produto,Quantidade,CtrlQty)");
+                    strb.Append(" VALUES ");
+                    strb.Append(" (@NumeroDoc,@AnoDoc,@Produto,@Quantidade,@CtrlQty)");
+                    da_comm.Parameters.Clear();
+                    da_comm.CommandText = strb.ToString();
+                    da_comm.Parameters.Add("@NumeroDoc", DbType.String).Value = mdr["NumeroDoc"];
+                    da_comm.Parameters.Add("@AnoDoc", DbType.String).Value = mdr["AnoDoc"];
+                    da_comm.Parameters.Add("@Produto", DbType.String).Value = mdr["Produto"];
+                    da_comm.Parameters.Add("@Quantidade", DbType.Decimal).Value = mdr["Quantidade"];
+                    da_comm.Parameters.Add("@CtrlQty", DbType.Int32).Value = mdr["CtrlQty"];
+                    da_comm.ExecuteNonQuery();
+                }
+
+
+
+                DataTable dt_verPa = new DataTable();
+                SqlCommand cma = new SqlCommand();
+                cma.Connection = cn;
+                cma.CommandText = "Select MovObra.*,MovProduto.Localizacao from MovObra Inner Join MovProduto on MovProduto.Identifica=MovObra.Identifica Where NumObra=@numobra and len(isnull(movobra.identifica,''))>0 ";
+                cma.Parameters.Add("@numobra", SqlDbType.VarChar, 10).Value = codigo;
+                SqlDataAdapter daa = new SqlDataAdapter(cma);
+                daa.Fill(dt_verPa);
+
+
+
+                foreach (DataRow mdr in dt_verPa.Rows)
+                {
+                    strb = new StringBuilder();
+                    strb.Append("Insert into MovObras ");
+                    strb.Append(" (id,	Obra, Armazem, Localizacao,TipoLancamento,Data,Produto,Lote,Estacao,Sexo,Referencia,Modelo,Cor,Tamanho,Comprimento,Fornecedor,Quantidade,Fase,Auto,Seccao,Observacoes,AutoFechado,Utilizador,SyncStatus,recid,RComposicao,TipoPrecoAplicar,Preco,OutUniCod,OutUniQuant,UPCompra,UPCusto,PVendaDiv,ActualizaCustosDiversos,PDiversos,PRequisitado,POutUni,Enviado)");
+                    strb.Append(" VALUES ");
+                    strb.Append(" (@id,@Obra, @Armazem, @Localizacao,@TipoLancamento,@Data,@Produto,@Lote,@Estacao,@Sexo,@Referencia,@Modelo,@Cor,@Tamanho,@Comprimento,@Fornecedor,@Quantidade,@Fase,@Auto,@Seccao,@Observacoes,@AutoFechado,@Utilizador,@SyncStatus,@recid,@RComposicao,@TipoPrecoAplicar,@Preco,@OutUniCod,@OutUniQuant,@UPCompra,@UPCusto,@PVendaDiv,@ActualizaCustosDiversos,@PDiversos,@PRequisitado,@POutUni,@Enviado)");
+                    da_comm.Parameters.Clear();
+                    da_comm.CommandText = strb.ToString();
+                    string tipolancamento = "";
+                    if (MainMod.drint(mdr["Sinal"]) == 1)
+                    {
+                        tipolancamento = "S";
+                    }
+                    else
+                    {
+                        tipolancamento = "D";
+                    }
+
+                    da_comm.Parameters.Add("@id", DbType.String).Value = id;
+                    da_comm.Parameters.Add("@Obra", DbType.String).Value = codigo;
+                    da_comm.Parameters.Add("@Armazem", DbType.String).Value = mdr["Armazem"];
+                    da_comm.Parameters.Add("@Localizacao", DbType.String).Value = mdr["Localizacao"];
+                    da_comm.Parameters.Add("@TipoLancamento", DbType.String).Value = tipolancamento;
+                    da_comm.Parameters.Add("@Data", DbType.String).Value = mdr["Data"];
+                    da_comm.Parameters.Add("@Produto", DbType.String).Value = mdr["Produto"];
+                    da_comm.Parameters.Add("@Lote", DbType.String).Value = mdr["Lote"];
+                    da_comm.Parameters.Add("@Estacao", DbType.String).Value = mdr["Estacao"];
+                    da_comm.Parameters.Add("@Sexo", DbType.String).Value = mdr["Sexo"];
+                    da_comm.Parameters.Add("@Referencia", DbType.String).Value = mdr["Referencia"];
+                    da_comm.Parameters.Add("@Modelo", DbType.String).Value = mdr["Modelo"];
+                    da_comm.Parameters.Add("@Cor", DbType.String).Value = mdr["Cor"];
+                    da_comm.Parameters.Add("@Tamanho", DbType.String).Value = mdr["Tamanho"];
+                    da_comm.Parameters.Add("@Comprimento", DbType.String).Value = mdr["Comprimento"];
+                    da_comm.Parameters.Add("@Fornecedor", DbType.String).Value = mdr["Fornecedor"];
+                    da_comm.Parameters.Add("@Quantidade", DbType.Double).Value = mdr["Quantidade"];
+                    da_comm.Parameters.Add("@Fase", DbType.String).Value = mdr["Fase"];
+                    da_comm.Parameters.Add("@Auto", DbType.String).Value = mdr["Auto"];
+                    da_comm.Parameters.Add("@Seccao", DbType.String).Value = mdr["Seccao"];
+                    da_comm.Parameters.Add("@Observacoes", DbType.String).Value = mdr["Observa"];
+                    da_comm.Parameters.Add("@AutoFechado", DbType.Int32).Value = mdr["AutoFechado"];
+                    da_comm.Parameters.Add("@Utilizador", DbType.String).Value = mdr["Utilizador"];
+                    da_comm.Parameters.Add("@SyncStatus", DbType.String).Value = "";
+                    da_comm.Parameters.Add("@recid", DbType.String).Value = mdr["Identifica"];
+                    da_comm.Parameters.Add("@RComposicao", DbType.Int32).Value = 0;
+                    da_comm.Parameters.Add("@TipoPrecoAplicar", DbType.String).Value = "";
+                    da_comm.Parameters.Add("@Preco", DbType.Double).Value = 0;
+                    da_comm.Parameters.Add("@OutUniCod", DbType.String).Value = "";
+                    da_comm.Parameters.Add("@OutUniQuant", DbType.Double).Value = 0;
+                    da_comm.Parameters.Add("@UPCompra", DbType.Double).Value = 0;
+                    da_comm.Parameters.Add("@UPCusto", DbType.Double).Value = 0;
+                    da_comm.Parameters.Add("@PVendaDiv", DbType.Double).Value = 0;
+                    da_comm.Parameters.Add("@ActualizaCustosDiversos", DbType.Int32).Value = 0;
+                    da_comm.Parameters.Add("@PDiversos", DbType.Int32).Value = 0;
+                    da_comm.Parameters.Add("@PRequisitado", DbType.Int32).Value = 0;
+                    da_comm.Parameters.Add("@POutUni", DbType.Int32).Value = 0;
+                    da_comm.Parameters.Add("@Enviado", DbType.Int32).Value = 1;
+                    da_comm.ExecuteNonQuery();
+
+                }
+
+
+                myoobrtrans.Commit();
+
+
+            }
+
+            ecn.Close();
+            ecn.Dispose();
+
+            cn.Close();
+            cn.Dispose();
+            conn.Close();
+            conn.Dispose();
+
+            }
+            catch (Exception e)
+            {
+               string  erro = "exp_" + e.Message;
+               return erro;
+            }
+string file = filename;
+
+   return string.Format("{0}|{1}",Path.GetFileName(file), GetFileLength(file));
+   
+
+        }
+
+        private static bool IsInsideFolder(string baseFolder, string path)
+        {
+            string baseDir = Path.GetFullPath(string.Format("{0}\\", baseFolder));
+            if (!baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            {
+                baseDir += Path.DirectorySeparatorChar;
+            }
+            string fullPath = Path.GetFullPath(path);
+            return fullPath.Length > baseDir.Length && fullPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
+        }
+
+        private string CheckAndroidImportIDCtrl(SqlConnection conn, string id)
+        {
+            string ret = "";
+            SqlCommand cm = new SqlCommand();
+
+            cm.Connection = conn;
+            cm.CommandText = "Select ret from AndroidImportIDCtrl Where id=@id";
+            cm.Parameters.Add("@id", SqlDbType.VarChar, 50).Value = id;
+            SqlDataReader rp = cm.ExecuteReader();
+            if (rp.Read())
+            {
+                ret = rp["ret"].ToString();
+            }
+            rp.Close();
+            return ret;
+
+
+        }
+
+
+
+
+        private void CriaAndroidImportIDCtrl_Table(SqlConnection conn)
+        {
+            try
+            {
+                SqlCommand cm = new SqlCommand();
+                cm.Connection = conn;
+                cm.CommandText = " create table AndroidImportIDCtrl ( NumRegisto numeric (18,0) identity (1,1) not null )";
+                cm.ExecuteNonQuery();
+
+                cm.CommandText = " alter table AndroidImportIDCtrl add id varchar(50) null";
+                cm.ExecuteNonQuery();
+
+
+                cm.CommandText = " alter table AndroidImportIDCtrl add ret varchar(50) null";
+                cm.ExecuteNonQuery();
+
+
+                cm.CommandText = " alter table AndroidImportIDCtrl add origem varchar(10) null";
+                cm.ExecuteNonQuery();
+
+
+                cm.CommandText = "CREATE UNIQUE INDEX [AndroidImportIDCtrl0] on [dbo].[AndroidImportIDCtrl] ( id ) ON [PRIMARY]";
+                cm.ExecuteNonQuery();
+            }
+            catch (Exception e)
+            {
+            }
+        }
+       
+
+    }
+}

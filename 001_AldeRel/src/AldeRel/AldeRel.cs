@@ -1,0 +1,1218 @@
+/*
+ * Builds a SQLite database file holding one seller's data taken from SQL Server, and returns it as
+ * Base64 text or as an error string that starts with exp_. SQLToDevice first takes the seller lock
+ * through LockVendedor. It then has the server refill pda_config, either through a SQL Server
+ * Agent job or through ExecuteJobSteps, and polls until that table has rows for the seller. After
+ * that it copies each PDA_ source table into the matching local table, one stage after another,
+ * over one SQL Server connection and one SQLite connection. The config stage must run first
+ * because it stores decimal settings in MainMod that the products stage uses to round prices, and
+ * each return statement after the lock is taken calls LockVendedor again with true.
+ */
+using System;
+using System.Data.SqlClient;
+using System.Data.SQLite;
+using System.Data;
+using System.Text;
+using System.IO;
+using System.Security.Cryptography;
+
+namespace AldeRel
+{
+    public partial class AldeRel : EN_IAndroidImport
+    {
+        /// <summary>
+        /// The result is either the whole SQLite file as Base64 text or a message starting with
+        /// exp_; the underscore is not in the Base64 alphabet, so a caller can tell the two apart
+        /// by that prefix. s, db, u and p go to MainMod.ConnStrManual for every SQL Server
+        /// connection, and Vendedor filters every source query. Three connections are used with
+        /// separate lifetimes: one for LockVendedor only, one for reading source rows and one for
+        /// writing the SQLite file.
+        /// </summary>
+        public string SQLToDevice(string pp, string Vendedor,string cecnVend, string s, string db, string u, string p)
+        {
+            bool b_Result = false;
+            // Holds the text for the error returns; each copy stage also writes its failure
+            // message here.
+            string s_Resultado = "";
+            // liteConnection is a SqlConnection used only for the LockVendedor calls; it stays
+            // open until the very end so the closing LockVendedor call can run on it after the
+            // data connections are gone.
+            SqlConnection liteConnection = new SqlConnection(MainMod.ConnStrManual(s, db, u, p));
+            try
+            {
+                liteConnection.Open();
+            }
+            catch (Exception ex)
+            {
+                // A failed open returns before LockVendedor has been called, so there is nothing
+                // to release on this path.
+                return "exp_" + ex.Message;
+            }
+            // LockVendedor with false is the acquiring call; a false result means another run
+            // holds this seller, and the method returns an exp_ message before deleting pda_config
+            // rows or creating any file.
+            if (LockVendedor(liteConnection, db, Vendedor, false) == false)
+            {
+                liteConnection.Close();
+                liteConnection.Dispose();
+                return "exp_This seller is currently using the transfer service.\r\nCan't import";
+            }
+
+            DateTime dt_InicioExportacao = DateTime.Now;
+
+            string s_ppPath = "";
+            // CriaDatabase returns the SQLite connection string and, through the ref argument, the
+            // file path; that same path is read back as bytes and deleted at the end, so the two
+            // must refer to the same file.
+            string sqlCon = CriaDatabase(Vendedor, s, db, ref s_ppPath);
+
+            // A second SQL Server connection carries all source commands and readers, apart from
+            // the lock connection; each stage closes its reader before the next stage opens one,
+            // which a SqlConnection needs unless multiple active result sets are enabled in its
+            // connection string.
+            SqlConnection mysqlConnection = new SqlConnection(MainMod.ConnStrManual(s, db, u, p));
+            SQLiteConnection liteConnectionSql = new SQLiteConnection(sqlCon);
+            DateTime dt;
+            dt = System.DateTime.Now;
+            mysqlConnection.Open();
+            liteConnectionSql.Open();
+            SQLiteCommand sq_liteCommand = new SQLiteCommand(liteConnectionSql);
+            // journal_mode OFF drops SQLite's rollback journal and synchronous 0 stops waiting for
+            // writes to reach disk, which speeds up the thousands of single-row inserts below;
+            // without a journal a failed run cannot roll the file back and simply leaves whatever
+            // rows were already written.
+            sq_liteCommand.CommandText = "PRAGMA journal_mode = OFF";
+            sq_liteCommand.ExecuteNonQuery();
+            sq_liteCommand.CommandText = "PRAGMA synchronous = 0";
+            sq_liteCommand.ExecuteNonQuery();
+
+            try
+            {
+                SqlCommand q;
+                try
+                {
+                    q =new SqlCommand();
+                    q.Connection = mysqlConnection;
+                    // Emptying this seller's pda_config rows is what the wait loop further down
+                    // depends on: that loop ends only once fresh rows appear, so rows left by an
+                    // earlier run cannot end it early.
+                    q.CommandText = "Delete from pda_config where vendedor=@v";
+                    // With a parameter size of 2, SqlClient sends at most the first two characters
+                    // of Vendedor; every seller filter below uses the same size, so seller codes
+                    // are expected to be one or two characters.
+                    q.Parameters.Add("@v", SqlDbType.NChar, 2).Value = Vendedor;
+                    q.ExecuteNonQuery();
+
+                    // Checks that a user table named tabjobs exists before counting from it, so
+                    // databases without that table keep iAux at 0 and take the agent-job path.
+                    q.CommandText = "Select COUNT(Name) from SysObjects Where xtype='u' and name='tabjobs'";
+                    int iAux = 0;
+                    try
+                    {
+                        // When the table exists, iAux is replaced by the count of TabJobs rows for
+                        // this seller. The empty catch keeps whatever iAux held, so if the
+                        // existence check returns 1 and the count then fails, iAux stays 1 and the
+                        // ExecuteJobSteps path is chosen.
+                        iAux = MainMod.drint(q.ExecuteScalar());
+                        if (iAux!=0)
+                        {
+                            // q still carries @v from the delete; SqlClient sends both parameters
+                            // and this text only refers to @Vendedor.
+                            q.CommandText = string.Format("Select Count(NumRegisto) from TabJobs Where Vendedor=@Vendedor");
+                            q.Parameters.Add("@Vendedor",SqlDbType.VarChar,2).Value=Vendedor;
+                            iAux = MainMod.drint(q.ExecuteScalar());
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                    }
+                    q.Dispose();
+
+                    // Zero means the refill is handed to a SQL Server Agent job; any other count
+                    // runs ExecuteJobSteps in this process instead.
+                    if (iAux == 0)
+                    {
+                        // The job name is fixed by pattern: database Sales and seller 01 give
+                        // "Sales - Export to PDA - (Vendedor 01)", so an agent job must exist
+                        // under exactly that name for this path to work.
+                        string s_nomeJob = string.Format("{0} - Export to PDA - (Vendedor {1})", db, Vendedor);
+                        // sp_start_job lives in msdb, so a separate connection to that database is
+                        // opened with the same server and credentials and closed right after the
+                        // call.
+                        SqlConnection con = new SqlConnection(MainMod.ConnStrManual(s, "msdb", u, p));
+                        con.Open();
+                        SqlCommand comm = new SqlCommand();
+                        comm.Connection = con;
+
+                        // sp_start_job only starts the job and returns without waiting for its
+                        // steps to finish, which is why the polling loop below watches pda_config
+                        // instead of treating the end of this call as the end of the refill.
+                        comm.CommandText = "exec sp_start_job @job_name = @JobName";
+                        comm.Parameters.Add("@JobName", SqlDbType.NVarChar, 128).Value = s_nomeJob;
+                        comm.ExecuteNonQuery();
+                        comm.Dispose();
+
+                        con.Close();
+                        con.Dispose();
+                    }
+                    else
+                    {
+                        // A non-blank string from ExecuteJobSteps is taken as an error message:
+                        // the seller is released, the data connections are closed and that text is
+                        // returned as it is, with no file. A blank or whitespace-only result means
+                        // the steps ran and the method goes on to the wait loop.
+                        string s_Result = ExecuteJobSteps(s, db, u, p, Vendedor);
+                        if (s_Result.Trim().Length > 0)
+                        {
+                            LockVendedor(liteConnection, db, Vendedor, true);
+                            mysqlConnection.Close();
+                            liteConnectionSql.Close();
+                            mysqlConnection.Dispose();
+                            liteConnectionSql.Dispose();
+                            return s_Result;
+                        }
+                    }
+                }
+                catch (SqlException ex)
+                {
+                    // Only SqlException is caught here, and the seller is released before the
+                    // message is returned; any other exception type from this block goes to the
+                    // outer catch further down, which lets the method carry on to the file and
+                    // lock steps.
+                    LockVendedor(liteConnection, db, Vendedor, true);
+                    s_Resultado = "exp_Ocorreu um erro!\n" + ex.Message;
+                    mysqlConnection.Close();
+                    liteConnectionSql.Close();
+                    mysqlConnection.Dispose();
+                    liteConnectionSql.Dispose();
+                    return s_Resultado;
+                }
+
+                // Polls until this seller has at least one pda_config row, calling
+                // MainMod.Espera(2000) between attempts; a non-zero count is the loop's only exit.
+                // With nolock the count can see rows the job has not yet committed, so the copy
+                // may start while the job is still writing.
+                for (; ; )
+                {
+                    q = new SqlCommand();
+
+                    q.Connection = mysqlConnection;
+
+                    q.CommandText = "Select count(*) from pda_config with (nolock) where vendedor=@Vendedor";
+                    q.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                    // COUNT(*) comes back from SQL Server as int, so the direct cast matches the
+                    // scalar's type.
+                    int i = (int)q.ExecuteScalar();
+                    q.Dispose();
+                    if (i != 0)
+                        break;
+                    MainMod.Espera(2000);
+                }
+
+                // Creates a global temporary table (the ## prefix) whose name joins the
+                // upper-cased seller and database: seller ab in database Sales gives
+                // [##PDAABSALES] with default constraint DF_AB_datasys. Both parts pass through
+                // EscapeBracketIdentifierPart so a ] in them stays inside the bracketed name. If a
+                // table of that name already exists the CREATE fails and the outer catch takes
+                // over.
+                q.CommandText = string.Format(
+                   " create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null,Datasys DateTime null CONSTRAINT [DF_{0}_datasys]  DEFAULT (getdate()) )", EscapeBracketIdentifierPart(Vendedor.ToUpper()), EscapeBracketIdentifierPart(db.ToUpper()));
+
+                q.ExecuteNonQuery();
+                SqlCommand qs = new SqlCommand();
+                SQLiteCommand qq = new  SQLiteCommand();
+
+                int iStage = -1;
+                Int64  rows=0;
+                string s1 = "";
+                SqlCommand sql = new SqlCommand();
+                sql.Connection = mysqlConnection;
+                // Only the first PDA_Servico row is read; its Comando text is copied into every
+                // Config row and stays empty when the table has no rows. The query has no ORDER
+                // BY, so with several rows the one used is whichever SQL Server returns first.
+                sql.CommandText = "Select Comando from PDA_Servico";
+                SqlDataReader rd_servico = sql.ExecuteReader();
+                if (rd_servico.Read())
+                {
+                    s1 = rd_servico["Comando"].ToString();
+                }
+                rd_servico.Close();
+                rd_servico.Dispose();
+                sql.Dispose();
+
+                rows = 0;
+                iStage++;
+                qs = new SqlCommand();
+                // This qs command and its @Vendedor parameter are reused for the customers query,
+                // so the parameter added here also filters PDA_Clientes.
+                qs.CommandText = "Select * from PDA_Config where vendedor=@Vendedor ";
+                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                qs.Connection = mysqlConnection;
+                qq = new SQLiteCommand();
+                qq.Connection = liteConnectionSql;
+                // Each local table is emptied before its stage inserts, so the file holds only
+                // rows copied during this run.
+                qq.CommandText = "Delete from Config";
+                qq.ExecuteNonQuery();
+                SqlDataReader rd_pda = qs.ExecuteReader();
+                // Inside every stage a failing row stores a message naming the table and ends that
+                // table's copy, but the method still moves on to the next stage; a later failure
+                // replaces an earlier message in s_Resultado.
+                while (rd_pda.Read())
+                {
+                    try
+                    {
+                        // The parameters are cleared and added again for each row because the
+                        // whole insert is rebuilt per row; the SQL text is the same every time.
+                        qq.Parameters.Clear();
+                        StringBuilder sb = new StringBuilder();
+                        sb.Append("Insert into Config (NomeEmpresa,Armazem,VendedorNome,TabDescontosMandaDataVazia,");
+                        sb.Append("TipoPreco,Preco,TipoDesconto,Desconto1,Desconto2,Desconto3,DecimaisPreco,DecimaisQuantidade,DecimaisGeral,Fornecedor_Contribuinte,Fornecedor_CodigoECN,");
+                        sb.Append("AlteraPrecos,AlteraDescontos,TipoRec,UltNumeroRec,TipoRec1,UltNumeroRec1,MovimentaClientesBloqueados,");
+                        sb.Append("EmpresaCab1,EmpresaCab2,EmpresaCab3,EmpresaCab4,EmpresaCab5,EmpresaCab6,EmpresaCab7,EliminaRecibos,AlteraNumerosRecibos,UltimaImportacao,UltimaExportacao, Comando)");
+                        sb.Append(" Values (@NomeEmpresa,@Armazem,");
+                        sb.Append("@VendedorNome,@TabDescontosMandaDataVazia,@TipoPreco,@Preco,@TipoDesconto,@Desconto1,@Desconto2,@Desconto3,@DecimaisPreco,@DecimaisQuantidade,@DecimaisGeral,");
+                        sb.Append("@Fornecedor_Contribuinte,@Fornecedor_CodigoECN,@AlteraPrecos,@AlteraDescontos,@TipoRec,@UltNumeroRec,@TipoRec1,@UltNumeroRec1,@MovimentaClientesBloqueados,");
+                        sb.Append("@EmpresaCab1,@EmpresaCab2,@EmpresaCab3,@EmpresaCab4,@EmpresaCab5,@EmpresaCab6,@EmpresaCab7,@EliminaRecibos,@AlteraNumerosRecibos,@UltimaImportacao,@UltimaExportacao, @Comando)");
+                        qq.CommandText = sb.ToString();
+                        // Values go in as the reader returns them, so a NULL source column arrives
+                        // as DBNull and is stored as NULL in SQLite.
+                        qq.Parameters.Add("@NomeEmpresa", DbType.String).Value = rd_pda["NomeEmpresa"];
+                        qq.Parameters.Add("@Armazem", DbType.String).Value = rd_pda["armazem"];
+                        qq.Parameters.Add("@VendedorNome", DbType.String).Value = rd_pda["VendedorDescricao"];
+                        qq.Parameters.Add("@TabDescontosMandaDataVazia", DbType.String,1).Value = rd_pda["TabDescontosMandaDataVazia"];
+                        qq.Parameters.Add("@TipoPreco", DbType.String).Value = rd_pda["tipopreco"];
+                        qq.Parameters.Add("@Preco", DbType.String).Value = rd_pda["preco"];
+                        qq.Parameters.Add("@TipoDesconto", DbType.String).Value = rd_pda["tipodesconto"];
+                        qq.Parameters.Add("@Desconto1", DbType.String).Value = rd_pda["desconto1"];
+                        qq.Parameters.Add("@Desconto2", DbType.String).Value = rd_pda["desconto2"];
+                        qq.Parameters.Add("@Desconto3", DbType.String).Value = rd_pda["Desconto3"];
+                        qq.Parameters.Add("@DecimaisPreco", DbType.Int16).Value = rd_pda["DecimaisPreco"];
+                        qq.Parameters.Add("@DecimaisQuantidade", DbType.Int16).Value = rd_pda["DecimaisQuantidade"];
+                        qq.Parameters.Add("@DecimaisGeral", DbType.Int16).Value = rd_pda["DecimaisGeral"];
+                        qq.Parameters.Add("@Fornecedor_Contribuinte", DbType.String).Value = rd_pda["fornecedor_contribuinte"];
+                        qq.Parameters.Add("@Fornecedor_CodigoECN", DbType.String).Value = rd_pda["fornecedor_codigoecn"];
+                        qq.Parameters.Add("@AlteraPrecos", DbType.String).Value = rd_pda["AlteraPrecos"];
+                        qq.Parameters.Add("@AlteraDescontos", DbType.String).Value = rd_pda["AlteraDescontos"];
+                        qq.Parameters.Add("@TipoRec", DbType.String).Value = rd_pda["TipoRec"];
+                        qq.Parameters.Add("@UltNumeroRec", DbType.String).Value = rd_pda["UltNumeroRec"];
+                        qq.Parameters.Add("@TipoRec1", DbType.String).Value = rd_pda["TipoRec1"];
+                        qq.Parameters.Add("@UltNumeroRec1", DbType.String).Value = rd_pda["UltNumeroRec1"];
+                        qq.Parameters.Add("@MovimentaClientesBloqueados", DbType.String).Value = rd_pda["MovimentaClientesBloqueados"];
+                        qq.Parameters.Add("@EmpresaCab1", DbType.String).Value = rd_pda["Cabecalho1"];
+                        qq.Parameters.Add("@EmpresaCab2", DbType.String).Value = rd_pda["Cabecalho2"];
+                        qq.Parameters.Add("@EmpresaCab3", DbType.String).Value = rd_pda["Cabecalho3"];
+                        qq.Parameters.Add("@EmpresaCab4", DbType.String).Value = rd_pda["Cabecalho4"];
+                        qq.Parameters.Add("@EmpresaCab5", DbType.String).Value = rd_pda["Cabecalho5"];
+                        qq.Parameters.Add("@EmpresaCab6", DbType.String).Value = rd_pda["Cabecalho6"];
+                        qq.Parameters.Add("@EmpresaCab7", DbType.String).Value = rd_pda["Cabecalho7"];
+                        qq.Parameters.Add("@EliminaRecibos", DbType.String).Value = rd_pda["PermiteEliminarRecibos"];
+                        qq.Parameters.Add("@AlteraNumerosRecibos", DbType.String).Value = rd_pda["AlterarNumeroRecibo"];
+                        // UltimaImportacao is stamped with the server's local time in 24-hour
+                        // yyyy-MM-dd HH:mm:ss form, and UltimaExportacao starts as an empty
+                        // string.
+                        qq.Parameters.Add("@UltimaImportacao", DbType.String).Value = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                        qq.Parameters.Add("@UltimaExportacao", DbType.String).Value = "";
+                        qq.Parameters.Add("@Comando", DbType.String).Value = s1;
+
+                        // The three decimal settings are kept in MainMod for later stages: the
+                        // products stage rounds its seven sale prices with Config_DecimaisPreco.
+                        // With several config rows the last one read wins; with none, whatever
+                        // values MainMod already held are used.
+                        MainMod.Config_DecimaisPreco = MainMod.drint(rd_pda["DecimaisPreco"]);
+                        MainMod.Config_DecimaisQuantidade = MainMod.drint(rd_pda["DecimaisQuantidade"]);
+                        MainMod.Config_DecimaisGeral = MainMod.drint(rd_pda["DecimaisGeral"]);
+
+                        qq.ExecuteNonQuery();
+                        
+                        rows++;
+                    }
+                    catch (Exception ex)
+                    {
+                        s_Resultado = "exp_Exception found while exporting the Configurations Table.\n" + ex.Message;
+                        break;
+                    }
+                }
+                rd_pda.Close();
+
+                rows = 0;
+                // Only CommandText changes; qs keeps the @Vendedor parameter it got for the config
+                // query.
+                qs.CommandText = "Select * from PDA_Clientes where vendedor=@Vendedor order by Codigo";
+                qs.Connection = mysqlConnection;
+                qq.Connection = liteConnectionSql;
+                qq.CommandText = "Delete from Clientes";
+                qq.ExecuteNonQuery();
+                qq.Parameters.Clear();
+
+                // Here the parameters are declared once with their types and only their values
+                // change per row, so each name looked up inside the loop must match a name added
+                // here or the lookup throws.
+                qq.Parameters.Add("@Codigo", DbType.String);
+                qq.Parameters.Add("@Descricao", DbType.String);
+                qq.Parameters.Add("@Deferencia", DbType.String);
+                qq.Parameters.Add("@Morada", DbType.String);
+                qq.Parameters.Add("@Localidade", DbType.String);
+                qq.Parameters.Add("@CodigoPostal", DbType.String);
+                qq.Parameters.Add("@Grupo", DbType.String);
+                qq.Parameters.Add("@Familia", DbType.String);
+                qq.Parameters.Add("@SubFamilia", DbType.String);
+                qq.Parameters.Add("@Contribuinte", DbType.String);
+                qq.Parameters.Add("@Situacao", DbType.String);
+                qq.Parameters.Add("@Telefone", DbType.String);
+                qq.Parameters.Add("@Telemovel", DbType.String);
+                qq.Parameters.Add("@Fax", DbType.String);
+                qq.Parameters.Add("@Email", DbType.String);
+                // Money and discount columns are typed as Currency, while the Dec and Arre columns
+                // are typed Int16.
+                qq.Parameters.Add("@LimiteCredito", DbType.Currency);
+                qq.Parameters.Add("@Desconto1", DbType.Currency);
+                qq.Parameters.Add("@Desconto2", DbType.Currency);
+                qq.Parameters.Add("@Desconto3", DbType.Currency);
+                qq.Parameters.Add("@Precario", DbType.String);
+                qq.Parameters.Add("@Saldo", DbType.Currency);
+                qq.Parameters.Add("@DecValor", DbType.Int16);
+                qq.Parameters.Add("@DecDesc", DbType.Int16);
+                qq.Parameters.Add("@DecIva", DbType.Int16);
+                qq.Parameters.Add("@DecMerLin", DbType.Int16);
+                qq.Parameters.Add("@DecDescLin", DbType.Int16);
+                qq.Parameters.Add("@DecIvaLin", DbType.Int16);
+                qq.Parameters.Add("@DecMerGeral", DbType.Int16);
+                qq.Parameters.Add("@DecDescGeral", DbType.Int16);
+                qq.Parameters.Add("@DecIvaGeral", DbType.Int16);
+                qq.Parameters.Add("@DecTotalGeral", DbType.Int16);
+                qq.Parameters.Add("@ArreValor", DbType.Int16);
+                qq.Parameters.Add("@ArreDesc", DbType.Int16);
+                qq.Parameters.Add("@ArreIva", DbType.Int16);
+                qq.Parameters.Add("@ArreMerLin", DbType.Int16);
+                qq.Parameters.Add("@ArreDescLin", DbType.Int16);
+                qq.Parameters.Add("@ArreIvaLin", DbType.Int16);
+                qq.Parameters.Add("@ArreMerGeral", DbType.Int16);
+                qq.Parameters.Add("@ArreDescGeral", DbType.Int16);
+                qq.Parameters.Add("@ArreIvaGeral", DbType.Int16);
+                qq.Parameters.Add("@ArreTotalGeral", DbType.Int16);
+                qq.Parameters.Add("@FormulaIVA", DbType.Int16);
+                rd_pda = qs.ExecuteReader();
+                while (rd_pda.Read())
+                {
+                    // Code and description are read before the try so the catch can name the
+                    // failing customer; ToString turns a database NULL into an empty string.
+                    string s_Codigo = rd_pda["codigo"].ToString();
+                    string s_Descricao = rd_pda["descricao"].ToString();
+                    try
+                    {
+                        StringBuilder sb = new StringBuilder();
+                        sb.Append("Insert into Clientes (Codigo,Descricao,Deferencia,Morada,Localidade,CodigoPostal,Grupo,Familia,SubFamilia,");
+                        sb.Append("Contribuinte,Situacao,Telefone,Telemovel,Fax,Email,");
+                        sb.Append("LimiteCredito,Desconto1,Desconto2,Desconto3,Precario,Saldo, ");
+                        sb.Append("DecValor, DecDesc, DecIva, DecMerLin, DecDescLin, DecIvaLin, DecMerGeral, ");
+                        sb.Append("DecDescGeral, DecIvaGeral, DecTotalGeral, ArreValor, ArreDesc, ArreIva, ");
+                        sb.Append("ArreMerLin, ArreDescLin, ArreIvaLin, ArreMerGeral, ArreDescGeral, ArreIvaGeral, ");
+                        sb.Append("ArreTotalGeral, FormulaIVA)");
+                        sb.Append("Values (@Codigo,@Descricao,@Deferencia,@Morada,@Localidade,@CodigoPostal,@Grupo,@Familia,@SubFamilia,");
+                        sb.Append("@Contribuinte,@Situacao,@Telefone,@Telemovel,@Fax,@Email,");
+                        sb.Append("@LimiteCredito,@Desconto1,@Desconto2,@Desconto3,@Precario,@Saldo, ");
+                        sb.Append("@DecValor, @DecDesc, @DecIva, @DecMerLin, @DecDescLin, @DecIvaLin, @DecMerGeral, ");
+                        sb.Append("@DecDescGeral, @DecIvaGeral, @DecTotalGeral, @ArreValor, @ArreDesc, @ArreIva, ");
+                        sb.Append("@ArreMerLin, @ArreDescLin, @ArreIvaLin, @ArreMerGeral, @ArreDescGeral, @ArreIvaGeral, ");
+                        sb.Append("@ArreTotalGeral, @FormulaIVA)");
+                        qq.CommandText = sb.ToString();
+                        qq.Parameters["@Codigo"].Value = s_Codigo;
+                        qq.Parameters["@Descricao"].Value = s_Descricao;
+                        qq.Parameters["@Deferencia"].Value = rd_pda["Deferencia"];
+                        qq.Parameters["@Morada"].Value = rd_pda["Morada"];
+                        qq.Parameters["@Localidade"].Value = rd_pda["Localidade"];
+                        qq.Parameters["@CodigoPostal"].Value = rd_pda["CodigoPostal"];
+                        qq.Parameters["@Grupo"].Value = rd_pda["Grupo"];
+                        qq.Parameters["@Familia"].Value = rd_pda["Familia"];
+                        qq.Parameters["@SubFamilia"].Value = rd_pda["SubFamilia"];
+                        qq.Parameters["@Contribuinte"].Value = rd_pda["Contribuinte"];
+                        qq.Parameters["@Situacao"].Value = rd_pda["Situacao"];
+                        qq.Parameters["@Telefone"].Value = rd_pda["Telefone"];
+                        qq.Parameters["@Telemovel"].Value = rd_pda["Telemovel"];
+                        qq.Parameters["@Fax"].Value = rd_pda["Fax"];
+                        qq.Parameters["@Email"].Value = rd_pda["Email"];
+                        qq.Parameters["@LimiteCredito"].Value = rd_pda["LimiteCredito"];
+                        qq.Parameters["@Desconto1"].Value = rd_pda["Desconto1"];
+                        qq.Parameters["@Desconto2"].Value = rd_pda["Desconto2"];
+                        qq.Parameters["@Desconto3"].Value = rd_pda["Desconto3"];
+                        qq.Parameters["@Precario"].Value = rd_pda["Precario"];
+                        qq.Parameters["@Saldo"].Value = rd_pda["Saldo"];
+                        qq.Parameters["@DecValor"].Value = rd_pda["DecValor"];
+                        qq.Parameters["@DecDesc"].Value = rd_pda["DecDesc"];
+                        qq.Parameters["@DecIva"].Value = rd_pda["DecIva"];
+                        qq.Parameters["@DecMerLin"].Value = rd_pda["DecMerLin"];
+                        qq.Parameters["@DecDescLin"].Value = rd_pda["DecDescLin"];
+                        qq.Parameters["@DecIvaLin"].Value = rd_pda["DecIvaLin"];
+                        qq.Parameters["@DecMerGeral"].Value = rd_pda["DecMerGeral"];
+                        qq.Parameters["@DecDescGeral"].Value = rd_pda["DecDescGeral"];
+                        qq.Parameters["@DecIvaGeral"].Value = rd_pda["DecIvaGeral"];
+                        qq.Parameters["@DecTotalGeral"].Value = rd_pda["DecTotalGeral"];
+                        qq.Parameters["@ArreValor"].Value = rd_pda["ArreValor"];
+                        qq.Parameters["@ArreDesc"].Value = rd_pda["ArreDesc"];
+                        qq.Parameters["@ArreIva"].Value = rd_pda["ArreIva"];
+                        qq.Parameters["@ArreMerLin"].Value = rd_pda["ArreMerLin"];
+                        qq.Parameters["@ArreDescLin"].Value = rd_pda["ArreDescLin"];
+                        qq.Parameters["@ArreIvaLin"].Value = rd_pda["ArreIvaLin"];
+                        qq.Parameters["@ArreMerGeral"].Value = rd_pda["ArreMerGeral"];
+                        qq.Parameters["@ArreDescGeral"].Value = rd_pda["ArreDescGeral"];
+                        qq.Parameters["@ArreIvaGeral"].Value = rd_pda["ArreIvaGeral"];
+                        qq.Parameters["@ArreTotalGeral"].Value = rd_pda["ArreTotalGeral"];
+                        qq.Parameters["@FormulaIVA"].Value = rd_pda["FormulaIVA"];
+                        qq.ExecuteNonQuery();
+                        rows++;
+                    }
+                    catch (Exception ex)
+                    {
+                        s_Resultado = "exp_Exception found while exporting the Customers Table.\n" + s_Codigo + "\n" + ex.Message;
+                        break;
+                    }
+                }
+                rd_pda.Close();
+
+                rows = 0;
+                // From here on each stage builds fresh qs and qq commands, so @Vendedor is added
+                // again every time.
+                qs = new SqlCommand();
+                qs.CommandText = "Select * from PDA_Produtos where vendedor=@Vendedor order by Codigo";
+                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                qs.Connection = mysqlConnection;
+                qq = new SQLiteCommand();
+                qq.Connection = liteConnectionSql;
+                qq.CommandText = "Delete from Produtos";
+                qq.ExecuteNonQuery();
+                qq.Parameters.Clear();
+
+                qq.Parameters.Add("@Codigo", DbType.String);
+                qq.Parameters.Add("@Descricao", DbType.String);
+                qq.Parameters.Add("@Situacao", DbType.String);
+                qq.Parameters.Add("@Unidade", DbType.String);
+                qq.Parameters.Add("@IvaIncluido", DbType.String);
+                qq.Parameters.Add("@Grupo", DbType.String);
+                qq.Parameters.Add("@Familia", DbType.String);
+                qq.Parameters.Add("@SubFamilia", DbType.String);
+                // TaxaIva is declared as Currency like the prices; it is also the rate used below
+                // to strip tax from them.
+                qq.Parameters.Add("@TaxaIva", DbType.Currency);
+                qq.Parameters.Add("@PrecoVenda1", DbType.Currency);
+                qq.Parameters.Add("@PrecoVenda2", DbType.Currency);
+                qq.Parameters.Add("@PrecoVenda3", DbType.Currency);
+                qq.Parameters.Add("@PrecoVenda4", DbType.Currency);
+                qq.Parameters.Add("@PrecoVenda5", DbType.Currency);
+                qq.Parameters.Add("@PrecoVenda6", DbType.Currency);
+                qq.Parameters.Add("@PrecoVenda7", DbType.Currency);
+                qq.Parameters.Add("@UltPrecoCusto", DbType.Currency);
+                qq.Parameters.Add("@UltPrecoCompra", DbType.Currency);
+                qq.Parameters.Add("@PrecoMedioCusto", DbType.Currency);
+                qq.Parameters.Add("@Desconto1", DbType.Currency);
+                qq.Parameters.Add("@Desconto2", DbType.Currency);
+                qq.Parameters.Add("@Desconto3", DbType.Currency);
+                qq.Parameters.Add("@Lote", DbType.String);
+                qq.Parameters.Add("@Existencia", DbType.Currency);
+                qq.Parameters.Add("@QtyConverteEtiquetas", DbType.Currency);
+                qq.Parameters.Add("@ValorImposto", DbType.Currency);
+                qq.Parameters.Add("@ParaCriar", DbType.Int16);
+                rd_pda = qs.ExecuteReader();
+                while (rd_pda.Read())
+                {
+                    // The product code read here is what the error message reports if this row's
+                    // insert fails.
+                    string s_Codigo = rd_pda["codigo"].ToString();
+                    string s_Descricao = rd_pda["descricao"].ToString();
+                    try
+                    {
+                        StringBuilder sb = new StringBuilder();
+                        sb.Append("Insert into Produtos (Codigo,Descricao,Situacao,Unidade,IvaIncluido,TaxaIva,Grupo,Familia,Subfamilia,");
+                        sb.Append("PrecoVenda1,PrecoVenda2,PrecoVenda3,PrecoVenda4,PrecoVenda5,PrecoVenda6,PrecoVenda7,Desconto1,Desconto2,Desconto3,");
+                        sb.Append("Lote,Existencia,QtyConverteEtiquetas,UltPrecoCusto,UltPrecoCompra,PrecoMedioCusto,ValorImposto, ParaCriar)");
+
+                        sb.Append(" Values (");
+                        sb.Append("@Codigo,@Descricao,@Situacao,@Unidade,@IvaIncluido,@TaxaIva,@Grupo,@Familia,@Subfamilia,@PrecoVenda1,");
+                        sb.Append("@PrecoVenda2,@PrecoVenda3,@PrecoVenda4,@PrecoVenda5,@PrecoVenda6,@PrecoVenda7,@Desconto1,@Desconto2,@Desconto3,");
+                        sb.Append("@Lote,@Existencia,@QtyConverteEtiquetas,@UltPrecoCusto,@UltPrecoCompra,@PrecoMedioCusto,@ValorImposto, @ParaCriar)");
+
+                        // The prices are converted with MainMod.drdecimal up front because they
+                        // may be rescaled before they are stored.
+                        decimal d_TaxaIva = MainMod.drdecimal(rd_pda["TaxaIva"]);
+                        decimal d_PrecoVenda1 = MainMod.drdecimal(rd_pda["PrecoVenda1"]);
+                        decimal d_PrecoVenda2 = MainMod.drdecimal(rd_pda["PrecoVenda2"]);
+                        decimal d_PrecoVenda3 = MainMod.drdecimal(rd_pda["PrecoVenda3"]);
+                        decimal d_PrecoVenda4 = MainMod.drdecimal(rd_pda["PrecoVenda4"]);
+                        decimal d_PrecoVenda5 = MainMod.drdecimal(rd_pda["PrecoVenda5"]);
+                        decimal d_PrecoVenda6 = MainMod.drdecimal(rd_pda["PrecoVenda6"]);
+                        decimal d_PrecoVenda7 = MainMod.drdecimal(rd_pda["PrecoVenda7"]);
+                        string s_IvaIncluido = rd_pda["IvaIncluido"].ToString();
+                        // When IvaIncluido is exactly the string "1", the seven prices are treated
+                        // as tax-inclusive and divided by 1 + TaxaIva/100. Example: PrecoVenda1 of
+                        // 123 with TaxaIva 23 gives 123 / 1.23 = 100. Any other value, including
+                        // the empty string from a NULL, leaves the prices as read, and a TaxaIva
+                        // of 0 divides by 1.
+                        if (s_IvaIncluido == "1")
+                        {
+                            d_PrecoVenda1 = d_PrecoVenda1 / (1 + d_TaxaIva / 100);
+                            d_PrecoVenda2 = d_PrecoVenda2 / (1 + d_TaxaIva / 100);
+                            d_PrecoVenda3 = d_PrecoVenda3 / (1 + d_TaxaIva / 100);
+                            d_PrecoVenda4 = d_PrecoVenda4 / (1 + d_TaxaIva / 100);
+                            d_PrecoVenda5 = d_PrecoVenda5 / (1 + d_TaxaIva / 100);
+                            d_PrecoVenda6 = d_PrecoVenda6 / (1 + d_TaxaIva / 100);
+                            d_PrecoVenda7 = d_PrecoVenda7 / (1 + d_TaxaIva / 100);
+                        }
+
+                        qq.CommandText = sb.ToString();
+                        qq.Parameters["@Codigo"].Value = s_Codigo;
+                        qq.Parameters["@Descricao"].Value = s_Descricao;
+                        qq.Parameters["@Situacao"].Value = rd_pda["Situacao"];
+                        qq.Parameters["@Unidade"].Value = rd_pda["Unidade"];
+                        qq.Parameters["@IvaIncluido"].Value = rd_pda["IvaIncluido"];
+                        qq.Parameters["@Grupo"].Value = rd_pda["Grupo"];
+                        qq.Parameters["@Familia"].Value = rd_pda["Familia"];
+                        qq.Parameters["@SubFamilia"].Value = rd_pda["SubFamilia"];
+                        // TaxaIva and the IvaIncluido flag are copied as read, not adjusted.
+                        qq.Parameters["@TaxaIva"].Value = rd_pda["TaxaIva"];
+                        // Each price is rounded by MainMod.ArredondaVal with the decimals set
+                        // during the config stage, so that stage must run before this one for the
+                        // seller's own setting to apply.
+                        qq.Parameters["@PrecoVenda1"].Value = MainMod.ArredondaVal(d_PrecoVenda1, MainMod.Config_DecimaisPreco,1);
+                        qq.Parameters["@PrecoVenda2"].Value = MainMod.ArredondaVal(d_PrecoVenda2, MainMod.Config_DecimaisPreco, 1);
+                        qq.Parameters["@PrecoVenda3"].Value = MainMod.ArredondaVal(d_PrecoVenda3, MainMod.Config_DecimaisPreco, 1);
+                        qq.Parameters["@PrecoVenda4"].Value = MainMod.ArredondaVal(d_PrecoVenda4, MainMod.Config_DecimaisPreco,1);
+                        qq.Parameters["@PrecoVenda5"].Value = MainMod.ArredondaVal(d_PrecoVenda5, MainMod.Config_DecimaisPreco, 1);
+                        qq.Parameters["@PrecoVenda6"].Value = MainMod.ArredondaVal(d_PrecoVenda6, MainMod.Config_DecimaisPreco, 1);
+                        qq.Parameters["@PrecoVenda7"].Value = MainMod.ArredondaVal(d_PrecoVenda7, MainMod.Config_DecimaisPreco, 1);
+                        // The three cost fields go through MainMod.drdecimal but are not divided
+                        // by the tax rate.
+                        qq.Parameters["@UltPrecoCusto"].Value = MainMod.drdecimal(rd_pda["UltPrecoCusto"]);
+                        qq.Parameters["@UltPrecoCompra"].Value = MainMod.drdecimal(rd_pda["UltPrecoCompra"]);
+                        qq.Parameters["@PrecoMedioCusto"].Value = MainMod.drdecimal(rd_pda["PrecoMedioCusto"]);
+                        qq.Parameters["@Desconto1"].Value = rd_pda["Desconto1"];
+                        qq.Parameters["@Desconto2"].Value = rd_pda["Desconto2"];
+                        qq.Parameters["@Desconto3"].Value = rd_pda["Desconto3"];
+                        qq.Parameters["@Lote"].Value = rd_pda["Lote"];
+                        qq.Parameters["@Existencia"].Value = rd_pda["Existencia"];
+                        qq.Parameters["@QtyConverteEtiquetas"].Value = rd_pda["QtyConverteEtiquetas"];
+                        qq.Parameters["@ValorImposto"].Value = rd_pda["ValorImposto"];
+                        // ParaCriar is always stored as 0 for products that come from the server.
+                        qq.Parameters["@ParaCriar"].Value = 0;
+                        qq.ExecuteNonQuery();
+                        rows++;
+                    }
+                    catch (Exception ex)
+                    {
+                        s_Resultado = "exp_Exception found while exporting the Products Table.\n" + s_Codigo + "\n" + ex.Message;
+                        break;
+                    }
+                }
+                rd_pda.Close();
+
+                rows = 0;
+                qs = new SqlCommand();
+                // Stock rows come ordered by warehouse then product, one local row per source row.
+                qs.CommandText = "Select * from PDA_ArmazensExistencia where vendedor=@Vendedor order by Armazem,Produto";
+                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                qs.Connection = mysqlConnection;
+                qq = new SQLiteCommand();
+                qq.Connection = liteConnectionSql;
+                qq.CommandText = "Delete from ArmazensExistencia";
+                qq.ExecuteNonQuery();
+                rd_pda = qs.ExecuteReader();
+                while (rd_pda.Read())
+                {
+                    string s_Codigo = rd_pda["produto"].ToString();
+                    // s_Descricao here holds the warehouse code; only the product code appears in
+                    // the error message.
+                    string s_Descricao = rd_pda["Armazem"].ToString();
+                    try
+                    {
+                        // This stage and the ones after it that clear parameters per row rebuild
+                        // the whole insert for every row.
+                        qq.Parameters.Clear();
+                        StringBuilder sb = new StringBuilder();
+                        sb.Append("Insert into ArmazensExistencia (Produto,Armazem,Existencia,lote,localizacao,datafabrico,datavalidade)");
+                        sb.Append(" Values (@Produto,@Armazem,@Existencia,@lote,@localizacao,@datafabrico,@datavalidade)");
+                        qq.CommandText = sb.ToString();
+                        qq.Parameters.Add("@Produto", DbType.String).Value = s_Codigo;
+                        qq.Parameters.Add("@Armazem", DbType.String).Value = s_Descricao;
+                        qq.Parameters.Add("@Lote", DbType.String).Value = rd_pda["lote"];
+                        qq.Parameters.Add("@Localizacao", DbType.String).Value = rd_pda["localizacao"];
+                        qq.Parameters.Add("@DataFabrico", DbType.String).Value = rd_pda["datafabrico"];
+                        qq.Parameters.Add("@DataValidade", DbType.String).Value = rd_pda["datavalidade"];
+                        qq.Parameters.Add("@Existencia", DbType.Currency).Value = rd_pda["Existencia"];
+                        qq.ExecuteNonQuery();
+                        rows++;
+                    }
+                    catch (Exception ex)
+                    {
+                        s_Resultado = "exp_Exception found while exporting the Warehouse Table.\n" + s_Codigo + "\n" + ex.Message;
+                        break;
+                    }
+                }
+                rd_pda.Close();
+
+                rows = 0;
+                qs = new SqlCommand();
+                // Customer movements are read in customer and date order and copied one row at a
+                // time.
+                qs.CommandText = "Select * from PDA_MovCliente where vendedor=@Vendedor order by cliente,data";
+                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                qs.Connection = mysqlConnection;
+                qq = new SQLiteCommand();
+                qq.Connection = liteConnectionSql;
+                qq.CommandText = "Delete from MovCliente";
+                qq.ExecuteNonQuery();
+
+                qq.Parameters.Clear();
+                qq.Parameters.Add("@Cliente", DbType.String);
+                qq.Parameters.Add("@Data", DbType.String);
+                qq.Parameters.Add("@DataVenc", DbType.String);
+                qq.Parameters.Add("@Tipo", DbType.String);
+                qq.Parameters.Add("@Numero", DbType.String);
+                qq.Parameters.Add("@Afecta", DbType.String);
+                qq.Parameters.Add("@TotalDoc", DbType.Currency);
+                qq.Parameters.Add("@SaldoDoc", DbType.Currency);
+                rd_pda = qs.ExecuteReader();
+                while (rd_pda.Read())
+                {
+                    string s_Cliente = rd_pda["Cliente"].ToString();
+                    // Data is taken with ToString, so it is stored as text in the server culture's
+                    // date format, or as an empty string for NULL, while DataVenc is passed as the
+                    // raw value.
+                    string s_Data = rd_pda["data"].ToString();
+                    try
+                    {
+                        StringBuilder sb = new StringBuilder();
+                        sb.Append("Insert into MovCliente (Cliente,Data,DataVenc,Tipo,Numero,Afecta,TotalDoc,SaldoDoc)");
+                        sb.Append(" Values (@Cliente,@Data,@DataVenc,@Tipo,@Numero,@Afecta,@TotalDoc,@SaldoDoc)");
+                        qq.CommandText = sb.ToString();
+                        qq.Parameters["@Cliente"].Value = s_Cliente;
+                        qq.Parameters["@Data"].Value = s_Data;
+                        qq.Parameters["@DataVenc"].Value = rd_pda["datavenc"];
+                        qq.Parameters["@Tipo"].Value = rd_pda["tipo"];
+                        qq.Parameters["@Numero"].Value = rd_pda["numero"];
+                        qq.Parameters["@Afecta"].Value = rd_pda["afecta"];
+                        qq.Parameters["@TotalDoc"].Value = rd_pda["totaldoc"];
+                        qq.Parameters["@SaldoDoc"].Value = rd_pda["saldodoc"];
+                        qq.ExecuteNonQuery();
+                        rows++;
+                    }
+                    catch (Exception ex)
+                    {
+                        s_Resultado = "exp_Exception found while exporting the Customer Movements Table.\n" + s_Cliente + "\n" + ex.Message;
+                        break;
+                    }
+                }
+                rd_pda.Close();
+
+                rows = 0;
+                qs = new SqlCommand();
+                // Product movements come ordered by customer, product and date; both keys are kept
+                // for the error message.
+                qs.CommandText = "Select * from PDA_MovProduto where vendedor=@Vendedor order by cliente,produto,data";
+                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                qs.Connection = mysqlConnection;
+                qq = new SQLiteCommand();
+                qq.Connection = liteConnectionSql;
+                qq.CommandText = "Delete from MovProduto";
+                qq.ExecuteNonQuery();
+
+                qq.Parameters.Clear();
+                qq.Parameters.Add("@Cliente", DbType.String);
+                qq.Parameters.Add("@Produto", DbType.String);
+                qq.Parameters.Add("@Data", DbType.String);
+                qq.Parameters.Add("@Tipo", DbType.String);
+                qq.Parameters.Add("@Numero", DbType.String);
+                qq.Parameters.Add("@AfectaStk", DbType.String);
+                qq.Parameters.Add("@AfectaCli", DbType.String);
+                qq.Parameters.Add("@Quantidade", DbType.Currency);
+                qq.Parameters.Add("@Preco", DbType.Currency);
+                qq.Parameters.Add("@Desconto1", DbType.Currency);
+                qq.Parameters.Add("@Desconto2", DbType.Currency);
+                qq.Parameters.Add("@Desconto3", DbType.Currency);
+                qq.Parameters.Add("@Bonus", DbType.String);
+                rd_pda = qs.ExecuteReader();
+                while (rd_pda.Read())
+                {
+                    string s_Cliente = rd_pda["Cliente"].ToString();
+                    string s_Produto = rd_pda["produto"].ToString();
+                    try
+                    {
+                        StringBuilder sb = new StringBuilder();
+                        sb.Append("Insert into MovProduto (Cliente,Produto,Data,Tipo,Numero,AfectaStk,AfectaCli,Quantidade,Preco,Desconto1,Desconto2,Desconto3,Bonus)");
+                        sb.Append(" Values (@Cliente,@Produto,@Data,@Tipo,@Numero,@AfectaStk,@AfectaCli,@Quantidade,@Preco,@Desconto1,@Desconto2,@Desconto3,@Bonus)");
+                        qq.CommandText = sb.ToString();
+                        qq.Parameters["@Cliente"].Value = s_Cliente;
+                        qq.Parameters["@Produto"].Value = s_Produto;
+                        qq.Parameters["@Data"].Value = rd_pda["data"];
+                        qq.Parameters["@Tipo"].Value = rd_pda["tipo"];
+                        qq.Parameters["@Numero"].Value = rd_pda["numero"];
+                        qq.Parameters["@AfectaStk"].Value = rd_pda["afectastk"];
+                        qq.Parameters["@AfectaCli"].Value = rd_pda["afectacli"];
+                        qq.Parameters["@Quantidade"].Value = rd_pda["quantidade"];
+                        qq.Parameters["@Preco"].Value = rd_pda["preco"];
+                        qq.Parameters["@Desconto1"].Value = rd_pda["desconto1"];
+                        qq.Parameters["@Desconto2"].Value = rd_pda["desconto2"];
+                        qq.Parameters["@Desconto3"].Value = rd_pda["desconto3"];
+                        qq.Parameters["@Bonus"].Value = rd_pda["bonus"];
+
+                        qq.ExecuteNonQuery();
+                        rows++;
+                    }
+                    catch (Exception ex)
+                    {
+                        s_Resultado = "exp_Exception found while exporting the Product entries table.\n" + s_Cliente + "," + s_Produto + "\n" + ex.Message;
+                        break;
+                    }
+                }
+                rd_pda.Close();
+
+                //TRY PARA NÃO INTERROMPER A IMPORTAÇÃO PORQUE FALTOU A TABELA DE DESCONTOS
+                try
+                {
+                    rows = 0;
+                    // The discounts stage reads the source in pages of at most 1000 rows, keyed on
+                    // numregisto, instead of one reader over the whole table.
+                    qq = new SQLiteCommand();
+                    qq.Connection = liteConnectionSql;
+                    qq.CommandText = "Delete from TabDescontos";
+                    qq.ExecuteNonQuery();
+
+                    int last = 0;
+                    
+                    for (;;)
+                    {
+                        bool works = false;
+                        qs = new SqlCommand();
+                        // Each page asks for rows with numregisto above the last one seen, in
+                        // numregisto order. Example: if a page ends at numregisto 1000, the next
+                        // query starts above 1000 whatever gaps exist. last is an int taken from
+                        // the row, so formatting it straight into the SQL text keeps the query
+                        // valid.
+                        qs.CommandText = string.Format("Select top 1000 * from PDA_TabDescontos where vendedor=@Vendedor and numregisto>{0} order by numregisto ", last);
+                        qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                        qs.Connection = mysqlConnection;
+                        rd_pda = qs.ExecuteReader();
+                        while (rd_pda.Read())
+                        {
+                            works = true;
+                            // last moves before the insert, so when an insert fails the inner
+                            // break ends this page and the next query resumes just after the
+                            // failing row: only that row is left out, and the unread rest of the
+                            // page is fetched again.
+                            last = MainMod.drint(rd_pda["numregisto"]);
+                            string s_Cliente = rd_pda["Cliente"].ToString();
+                            string s_Produto = rd_pda["produto"].ToString();
+                            try
+                            {
+                                // A separate SQLiteCommand is made for every discount row and
+                                // disposed right after its insert.
+                                SQLiteCommand l = new SQLiteCommand();
+                                l.Connection = liteConnectionSql;
+                                StringBuilder sb = new StringBuilder();
+                                sb.Append("Insert into TabDescontos (Cliente,Produto,Armazem,DataInicial,DataFinal,PrecoDesc,PrecoDigit,Desc1Digit,Desc2Digit,Desc3Digit,DescCli,DescPro,PrecoPro)");
+                                sb.Append(" Values (@Cliente,@Produto,@Armazem,@DataInicial,@DataFinal,@PrecoDesc,@PrecoDigit,@Desc1Digit,@Desc2Digit,@Desc3Digit,@DescCli,@DescPro,@PrecoPro)");
+                                l.CommandText = sb.ToString();
+                                l.Parameters.Add("@Cliente", DbType.String).Value = s_Cliente;
+                                l.Parameters.Add("@Produto", DbType.String).Value = s_Produto;
+                                l.Parameters.Add("@Armazem", DbType.String).Value = rd_pda["armazem"];
+                                l.Parameters.Add("@DataInicial", DbType.String).Value = rd_pda["datainicial"];
+                                l.Parameters.Add("@DataFinal", DbType.String).Value = rd_pda["datafinal"];
+                                l.Parameters.Add("@PrecoDesc", DbType.String).Value = rd_pda["precodesc"];
+                                l.Parameters.Add("@PrecoDigit", DbType.Currency).Value = rd_pda["precodigit"];
+                                l.Parameters.Add("@Desc1Digit", DbType.Currency).Value = rd_pda["desc1digit"];
+                                l.Parameters.Add("@Desc2Digit", DbType.Currency).Value = rd_pda["desc2digit"];
+                                l.Parameters.Add("@Desc3Digit", DbType.Currency).Value = rd_pda["desc3digit"];
+                                l.Parameters.Add("@DescCli", DbType.String).Value = rd_pda["desccli"];
+                                l.Parameters.Add("@DescPro", DbType.String).Value = rd_pda["descPro"];
+                                l.Parameters.Add("@PrecoPro", DbType.String).Value = rd_pda["precopro"];
+                                l.ExecuteNonQuery();
+                                l.Dispose();
+                                l = null;
+                                sb = null;
+                                rows++;
+                            }
+                            catch (Exception ex)
+                            {
+                                s_Resultado = "exp_Exception found while exporting the Discounts table.\n" + s_Cliente + "," + s_Produto + "\n" + ex.Message;
+                                break;
+                            }
+
+                        }
+                        rd_pda.Close();
+                        rd_pda = null;
+                        // works stays false only when a page returns no rows, which is the normal
+                        // end of the paging loop.
+                        if (!works)
+                            break;
+                    }
+                }
+                catch
+                {
+                }
+
+                rows = 0;
+                qs = new SqlCommand();
+                // Bonus rules come ordered by customer, product and date range, with parameters
+                // declared once and values set per row.
+                qs.CommandText = "Select * from PDA_Bonus where vendedor=@Vendedor order by cliente,produto,DataInicial,DataFinal";
+                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                qs.Connection = mysqlConnection;
+                qq = new SQLiteCommand();
+                qq.Connection = liteConnectionSql;
+                qq.CommandText = "Delete from Bonus";
+                qq.ExecuteNonQuery();
+                qq.Parameters.Clear();
+                // Codigo links each bonus to its levels in BonusPatamares, copied in the next
+                // stage.
+                qq.Parameters.Add("@Codigo", DbType.String);
+                qq.Parameters.Add("@Cliente", DbType.String);
+                qq.Parameters.Add("@Produto", DbType.String);
+                qq.Parameters.Add("@Armazem", DbType.String);
+                qq.Parameters.Add("@DataInicial", DbType.String);
+                qq.Parameters.Add("@DataFinal", DbType.String);
+                qq.Parameters.Add("@FormulaAcumulativa", DbType.String);
+                qq.Parameters.Add("@FormulaPatamar", DbType.String);
+                rd_pda = qs.ExecuteReader();
+                while (rd_pda.Read())
+                {
+                    string s_Cliente = rd_pda["Cliente"].ToString();
+                    string s_Produto = rd_pda["produto"].ToString();
+                    try
+                    {
+                        StringBuilder sb = new StringBuilder();
+                        sb.Append("Insert into Bonus (Codigo,Cliente,Produto,Armazem,DataInicial,DataFinal,FormulaAcumulativa,FormulaPatamar)");
+                        sb.Append(" Values (@Codigo,@Cliente,@Produto,@Armazem,@DataInicial,@DataFinal,@FormulaAcumulativa,@FormulaPatamar)");
+                        qq.CommandText = sb.ToString();
+                        qq.Parameters["@Codigo"].Value = rd_pda["codigo"];
+                        qq.Parameters["@Cliente"].Value = s_Cliente;
+                        qq.Parameters["@Produto"].Value = s_Produto;
+                        qq.Parameters["@Armazem"].Value = rd_pda["armazem"];
+                        qq.Parameters["@DataInicial"].Value = rd_pda["datainicial"];
+                        qq.Parameters["@DataFinal"].Value = rd_pda["datafinal"];
+                        qq.Parameters["@FormulaAcumulativa"].Value = rd_pda["FormulaAcumulativa"];
+                        qq.Parameters["@FormulaPatamar"].Value = rd_pda["FormulaPatamar"];
+                        qq.ExecuteNonQuery();
+                        rows++;
+                    }
+                    catch (Exception ex)
+                    {
+                        s_Resultado = "exp_Exception found while exporting the Bonuses table.\n" + s_Cliente + "," + s_Produto + "\n" + ex.Message;
+                        break;
+                    }
+                }
+                rd_pda.Close();
+
+
+                rows = 0;
+                qs = new SqlCommand();
+                // Bonus levels are copied per Codigo with their lower and upper limits and the
+                // bonus quantity.
+                qs.CommandText = "Select * from PDA_BonusPatamares where vendedor=@Vendedor order by Codigo";
+                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                qs.Connection = mysqlConnection;
+                qq = new SQLiteCommand();
+                qq.Connection = liteConnectionSql;
+                qq.CommandText = "Delete from BonusPatamares";
+                qq.ExecuteNonQuery();
+
+                qq.Parameters.Clear();
+                qq.Parameters.Add("@Codigo", DbType.String);
+                qq.Parameters.Add("@LimiteMinimo", DbType.Currency);
+                qq.Parameters.Add("@LimiteMaximo", DbType.Currency);
+                qq.Parameters.Add("@BonusQuantidade", DbType.Currency);
+                rd_pda = qs.ExecuteReader();
+                while (rd_pda.Read())
+                {
+                    string s_Codigo = rd_pda["Codigo"].ToString();
+                    try
+                    {
+                        StringBuilder sb = new StringBuilder();
+                        sb.Append("Insert into BonusPatamares (Codigo,LimiteMinimo,LimiteMaximo,BonusQuantidade)");
+                        sb.Append(" Values (@Codigo,@LimiteMinimo,@LimiteMaximo,@BonusQuantidade)");
+
+                        qq.CommandText = sb.ToString();
+                        qq.Parameters["@Codigo"].Value = rd_pda["codigo"];
+                        qq.Parameters["@LimiteMinimo"].Value = rd_pda["limiteminimo"];
+                        qq.Parameters["@LimiteMaximo"].Value = rd_pda["limitemaximo"];
+                        qq.Parameters["@BonusQuantidade"].Value = rd_pda["bonusquantidade"];
+                        qq.ExecuteNonQuery();
+                        rows++;
+                    }
+                    catch (Exception ex)
+                    {
+                        s_Resultado = "exp_Exception found while exporting the Bonuses Levels Table.\n" + s_Codigo + "\n" + ex.Message;
+                        break;
+                    }
+                }
+                rd_pda.Close();
+
+
+                rows = 0;
+                qs = new SqlCommand();
+                // Sales targets come ordered by product; the product code is what the error
+                // message reports.
+                qs.CommandText = "Select * from PDA_TabObjectivos where vendedor=@Vendedor order by produto";
+                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                qs.Connection = mysqlConnection;
+                qq = new SQLiteCommand();
+                qq.Connection = liteConnectionSql;
+                qq.CommandText = "Delete from TabObjectivos";
+                qq.ExecuteNonQuery();
+                rd_pda = qs.ExecuteReader();
+                while (rd_pda.Read())
+                {
+                    string s_Codigo = rd_pda["produto"].ToString();
+                    try
+                    {
+                        qq.Parameters.Clear();
+                        StringBuilder sb = new StringBuilder();
+                        sb.Append("Insert into TabObjectivos (DataInicial,DataFinal,Produto,Quantidade)");
+                        sb.Append(" Values (@DataInicial,@DataFinal,@Produto,@Quantidade)");
+                        qq.CommandText = sb.ToString();
+                        qq.Parameters.Add("@DataInicial", DbType.String).Value = rd_pda["DataInicial"];
+                        qq.Parameters.Add("@DataFinal", DbType.String).Value = rd_pda["DataFinal"];
+                        qq.Parameters.Add("@Produto", DbType.String).Value = rd_pda["Produto"];
+                        qq.Parameters.Add("@Quantidade", DbType.Currency).Value = rd_pda["Quantidade"];
+                        qq.ExecuteNonQuery();
+                        rows++;
+                    }
+                    catch (Exception ex)
+                    {
+                        s_Resultado = "exp_Exception found while exporting the Objectives Table.\n" + s_Codigo + "\n" + ex.Message;
+                        break;
+                    }
+                }
+                rd_pda.Close();
+
+
+                rows = 0;
+                qs = new SqlCommand();
+                // Payment methods are copied as code and description pairs only.
+                qs.CommandText = "Select * from PDA_PagaComo where vendedor=@Vendedor order by codigo";
+                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                qs.Connection = mysqlConnection;
+                qq = new SQLiteCommand();
+                qq.Connection = liteConnectionSql;
+                qq.CommandText = "Delete from PagaComo";
+                qq.ExecuteNonQuery();
+                rd_pda = qs.ExecuteReader();
+                while (rd_pda.Read())
+                {
+                    try
+                    {
+                        qq.Parameters.Clear();
+                        StringBuilder sb = new StringBuilder();
+                        sb.Append("Insert into PagaComo (Codigo,Descricao)");
+                        sb.Append(" Values (@codigo,@descricao)");
+                        qq.CommandText = sb.ToString();
+                        qq.Parameters.Add("@codigo", DbType.String).Value = rd_pda["codigo"];
+                        qq.Parameters.Add("@descricao", DbType.String).Value = rd_pda["descricao"];
+                        qq.ExecuteNonQuery();
+                        rows++;
+                    }
+                    catch (Exception ex)
+                    {
+                        s_Resultado = "exp_Exception found while exporting the Payment Mechanisms Table.\n" + ex.Message;
+                        break;
+                    }
+                }
+                rd_pda.Close();
+                rows = 0;
+                qs = new SqlCommand();
+                // Links between customers and products are copied pair by pair.
+                qs.CommandText = "Select * from PDA_ClienteProdutos where vendedor=@Vendedor order by Cliente";
+                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                qs.Connection = mysqlConnection;
+                qq = new SQLiteCommand();
+                qq.Connection = liteConnectionSql;
+                qq.CommandText = "Delete from ClienteProdutos";
+
+                qq.ExecuteNonQuery();
+                rd_pda = qs.ExecuteReader();
+                while (rd_pda.Read())
+                {
+                    try
+                    {
+                        qq.Parameters.Clear();
+                        StringBuilder sb = new StringBuilder();
+                        // SQLite matches table names without regard to case, so CLienteProdutos
+                        // resolves to the ClienteProdutos table cleared above.
+                        sb.Append("Insert into CLienteProdutos (Cliente,Produto)");
+                        sb.Append(" Values (@cliente,@produto)");
+                        qq.CommandText = sb.ToString();
+                        qq.Parameters.Add("@cliente", DbType.String).Value = rd_pda["cliente"];
+                        qq.Parameters.Add("@produto", DbType.String).Value = rd_pda["produto"];
+                        qq.ExecuteNonQuery();
+                    }
+                    catch (Exception ex)
+                    {
+                        s_Resultado = "exp_Exception found while exporting the Customer Products Table.\n" + ex.Message;
+                        break;
+                    }
+                }
+                rd_pda.Close();
+
+                rows = 0;
+                qs = new SqlCommand();
+                // Inventory rows are copied column for column, with every field passed as a
+                // string.
+                qs.CommandText = "Select * from PDA_ProdutosInventario where vendedor=@Vendedor order by Produto";
+                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                qs.Connection = mysqlConnection;
+                qq = new SQLiteCommand();
+                qq.Connection = liteConnectionSql;
+                qq.CommandText = "Delete from ProdutosInventario";
+                qq.ExecuteNonQuery();
+                rd_pda = qs.ExecuteReader();
+                while (rd_pda.Read())
+                {
+                    try
+                    {
+                        qq.Parameters.Clear();
+                        StringBuilder sb = new StringBuilder();
+                        sb.Append("Insert into ProdutosInventario (grupo,familia,subfamilia,tipoproduto,produto,produtodescricao,armazem,localizacao,lote,estacao,sexo,referencia,modelo,cor,tamanho,comprimento,fornecedor)");
+                        sb.Append(" Values (@grupo,@familia,@subfamilia,@tipoproduto,@produto,@produtodescricao,@armazem,@localizacao,@lote,@estacao,@sexo,@referencia,@modelo,@cor,@tamanho,@comprimento,@fornecedor)");
+                        qq.CommandText = sb.ToString();
+                        qq.Parameters.Add("@grupo", DbType.String).Value = rd_pda["grupo"];
+                        qq.Parameters.Add("@familia", DbType.String).Value = rd_pda["familia"];
+                        qq.Parameters.Add("@subfamilia", DbType.String).Value = rd_pda["subfamilia"];
+                        qq.Parameters.Add("@tipoproduto", DbType.String).Value = rd_pda["tipoproduto"];
+                        qq.Parameters.Add("@produto", DbType.String).Value = rd_pda["produto"];
+                        qq.Parameters.Add("@produtodescricao", DbType.String).Value = rd_pda["produtodescricao"];
+                        qq.Parameters.Add("@armazem", DbType.String).Value = rd_pda["armazem"];
+                        qq.Parameters.Add("@localizacao", DbType.String).Value = rd_pda["localizacao"];
+                        qq.Parameters.Add("@lote", DbType.String).Value = rd_pda["lote"];
+                        qq.Parameters.Add("@estacao", DbType.String).Value = rd_pda["estacao"];
+                        qq.Parameters.Add("@sexo", DbType.String).Value = rd_pda["sexo"];
+                        qq.Parameters.Add("@referencia", DbType.String).Value = rd_pda["referencia"];
+                        qq.Parameters.Add("@modelo", DbType.String).Value = rd_pda["modelo"];
+                        qq.Parameters.Add("@cor", DbType.String).Value = rd_pda["cor"];
+                        qq.Parameters.Add("@tamanho", DbType.String).Value = rd_pda["tamanho"];
+                        qq.Parameters.Add("@comprimento", DbType.String).Value = rd_pda["comprimento"];
+                        qq.Parameters.Add("@fornecedor", DbType.String).Value = rd_pda["fornecedor"];
+                        qq.ExecuteNonQuery();
+                    }
+                    catch (Exception ex)
+                    {
+                        s_Resultado = "exp_Exception found while exporting the Inventory Table.\n" + ex.Message;
+                        break;
+                    }
+                }
+                rd_pda.Close();
+
+                rows = 0;
+                qs = new SqlCommand();
+                qs.CommandText = "Select * from PDA_ClienteProdutos where vendedor=@Vendedor order by Cliente";
+                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                qs.Connection = mysqlConnection;
+                qq = new SQLiteCommand();
+                qq.Connection = liteConnectionSql;
+                // ProdutosInventarioTabelas is emptied first, like every other local table, before
+                // its rows are inserted.
+                qq.CommandText = "Delete from ProdutosInventarioTabelas";
+                qq.ExecuteNonQuery();
+                rd_pda = qs.ExecuteReader();
+                while (rd_pda.Read())
+                {
+                    try
+                    {
+                        qq.Parameters.Clear();
+                        StringBuilder sb = new StringBuilder();
+                        sb.Append("Insert into ProdutosInventarioTabelas (Tabela,Codigo,Descricao)");
+                        sb.Append(" Values (@Tabela,@Codigo,@Descricao)");
+                        qq.CommandText = sb.ToString();
+                        qq.Parameters.Add("@Tabela", DbType.String).Value = rd_pda["tabela"];
+                        qq.Parameters.Add("@Codigo", DbType.String).Value = rd_pda["codigo"];
+                        qq.Parameters.Add("@Descricao", DbType.String).Value = rd_pda["Descricao"];
+                        qq.ExecuteNonQuery();
+                    }
+                    catch (Exception ex)
+                    {
+                        s_Resultado = "exp_Exception found while exporting the Inventory tables.\n" + ex.Message;
+                        break;
+                    }
+                }
+                rd_pda.Close();
+
+
+                // The source connection closes once every stage has run; the SQLite connection
+                // stays open so synchronous can be reset before it closes.
+                mysqlConnection.Close();
+
+                b_Result = true;
+            }
+            catch (Exception ex)
+            {
+                // Any exception not caught inside a stage, such as a failed local Delete, a failed
+                // ExecuteReader or the temporary-table CREATE, lands here; both data connections
+                // are closed, an exp_ message is recorded, and execution carries on to the file
+                // and lock steps below.
+                if (mysqlConnection.State == ConnectionState.Open)
+                {
+                    mysqlConnection.Close();
+                }
+                if (liteConnectionSql.State == ConnectionState.Open)
+                {
+                    liteConnectionSql.Close();
+                }
+                s_Resultado = "exp_Não foi possível importar a informação porque ocorreu um erro.\n" + ex.Message;
+            }
+
+            // These checks close whatever is still open on the success path and do nothing after
+            // the catch has already closed both connections.
+            if (mysqlConnection.State == ConnectionState.Open)
+            {
+                mysqlConnection.Close();
+            }
+            if (liteConnectionSql.State == ConnectionState.Open)
+            {
+                // synchronous goes back to 1 before closing, which needs the SQLite connection
+                // still open; when the catch has already closed it, this step is skipped.
+                sq_liteCommand.CommandText = "PRAGMA synchronous = 1";
+                sq_liteCommand.ExecuteNonQuery();
+                liteConnectionSql.Close();
+            }
+
+            mysqlConnection.Dispose();
+            liteConnectionSql.Dispose();
+            
+            // The whole SQLite file is read into one byte array sized from the stream length, and
+            // the Int32 cast limits that to files under 2 GB.
+            FileStream stream = File.Open(s_ppPath, FileMode.Open);
+            byte[] buffer = new byte[stream.Length];
+            stream.Read(buffer, 0, (Int32)stream.Length);
+            stream.Close();
+            // Base64 turns the binary file into text a string return can carry; every 3 bytes
+            // become 4 characters, so a 3,000-byte file gives 4,000 characters.
+            s_Resultado = Convert.ToBase64String(buffer);
+
+            // The seller is released through the lock connection only after the file has been
+            // read, and that connection is then closed and disposed.
+            LockVendedor(liteConnection, db, Vendedor, true);
+            liteConnection.Close();
+            liteConnection.Dispose();
+            try
+            {
+                // Deleting the file is best-effort: a failure is written to the event log under
+                // SQLToDevice and DeleteFile as an error, and the returned string is unchanged.
+                File.Delete(s_ppPath);
+            }
+            catch (Exception ex)
+            {
+                WriteEventLog(ex, "SQLToDevice", "DeleteFile", System.Diagnostics.EventLogEntryType.Error);
+            }
+            DateTime dt_FimExportacao = DateTime.Now;
+            TimeSpan tsTimeElapsed = dt_FimExportacao - dt_InicioExportacao;
+
+            return s_Resultado;
+        }
+
+        /// <summary>
+        /// Doubles every ] so the value can sit inside a [ ] delimited SQL Server identifier; A]B
+        /// becomes A]]B, which SQL Server reads back as the name A]B. Other characters pass through
+        /// unchanged, and a null value throws when Replace is called.
+        /// </summary>
+        private static string EscapeBracketIdentifierPart(string value)
+        {
+            return value.Replace("]", "]]");
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace LicencasMan
+{
+    public class Contribuinte
+    {
+        public string Contrib;
+        public string Data;
+    }
+}

@@ -1,0 +1,8 @@
+namespace LicencasMan
+{
+    public class MachineLogin
+    {
+        public string machinename;
+        public string logintime;
+    }
+}
