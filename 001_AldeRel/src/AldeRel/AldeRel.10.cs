@@ -5,12 +5,10 @@
     using System.Runtime.InteropServices;
     using System.Web.SessionState;
     using System.Data.Common;
-    using WebService.ANDROIDC.en.jalridor.webservice.common;
-    using JalridorAccounts;
 
     namespace AldeRel
     {
-        public class AldeRel : EN_IAndroidImport
+        public partial class AldeRel : EN_IAndroidImport
         {
             private string CriaDatabase(string v, string s, string db, ref string filecreated)
             {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Web.Services;
-using Jalridor.Comum.Utilites;
 
 namespace AldeRel
 {

@@ -4,7 +4,7 @@ using System.Text;
 
 namespace AldeRel
 {
-    public class AldeRel : EN_IAndroidImport
+    public partial class AldeRel : EN_IAndroidImport
     {
         public String DadosEmpresaToVerba(string pp, string ContCli, string SupplierID)
         {

@@ -5,10 +5,9 @@ using System.Data.SqlClient;
 using System.Data.SQLite;
 using System.Text;
 using System.Security.Cryptography;
-using ElsifComUtils;
 
 namespace AldeRel {
-    public class AldeRel : EN_IAndroidImport {
+    public partial class AldeRel : EN_IAndroidImport {
 
         private string CopiaReferenciasAUtil(SqlConnection connSQL, SQLiteConnection connSQLite, string Produto) {
             StringBuilder sqlString1 = new StringBuilder();

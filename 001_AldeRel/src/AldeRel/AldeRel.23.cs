@@ -4,7 +4,6 @@ using System.IO;
 using System.Data.SqlClient;
 using System.Data.SQLite;
 using System.Data;
-using ElsifComUtils;
 
 namespace AldeRel {
     public partial class AldeRel : EN_IAndroidImport {

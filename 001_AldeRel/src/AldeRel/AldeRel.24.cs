@@ -10,8 +10,6 @@ using System.Data.SQLite;
 using System.Text;
 using System.Security.Cryptography;
 using System.ServiceModel.Configuration;
-using GenFun;
-using ClsSQLServer;
 
 namespace AldeRel
 {

@@ -8,21 +8,8 @@ namespace AldeRel
     using System.IO;
     using System.Text;
 
-    public class AldeRel : EN_IAndroidImport
+    public partial class AldeRel : EN_IAndroidImport
     {
-        private int cmdTimeout;
-
-        private static bool IsInsideFolder(string basePath, string path)
-        {
-            string fullBase = Path.GetFullPath(string.Format("{0}\\", basePath));
-            if (!fullBase.EndsWith(Path.DirectorySeparatorChar.ToString()))
-            {
-                fullBase += Path.DirectorySeparatorChar;
-            }
-            string fullPath = Path.GetFullPath(path);
-            return fullPath.Length > fullBase.Length && fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
-        }
-
         public string AUtil_OL_RecolhaDocCli_Ins_GravaLinha(int pp, string sqlServer, string dbName, string uid, string pwd, string sl, string ul, string pl, string identifica, string tipomov, string cliente, string produto, string armazem, decimal quantidade, decimal preco, decimal d1, decimal d2, decimal d3, string observacoes, string localizacao, string lote, string loteDataValidade, string loteDataFabrico, string estacao, string sexo, string referencia, string modelo, string cor, string tamanho, string comprimento, string fornecedor, string utilizador, string vendedor, string tabiva, decimal taxaiva, int ivaincluido, string unidadevenda, int produtoservicos, int produtodiversos, int clienteirs, decimal clienteirstaxa, string outunicod, decimal outuniquant, string strPvp, string produtoempromocao, decimal pcusto, decimal pcompra, int atualizacustospdiversos, decimal descontopromocaovalor)
         {
             string text = "";

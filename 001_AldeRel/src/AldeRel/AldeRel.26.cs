@@ -532,17 +532,6 @@ string file = filename;
 
         }
 
-        private static bool IsInsideFolder(string baseFolder, string path)
-        {
-            string baseDir = Path.GetFullPath(string.Format("{0}\\", baseFolder));
-            if (!baseDir.EndsWith(Path.DirectorySeparatorChar.ToString()))
-            {
-                baseDir += Path.DirectorySeparatorChar;
-            }
-            string fullPath = Path.GetFullPath(path);
-            return fullPath.Length > baseDir.Length && fullPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
-        }
-
         private string CheckAndroidImportIDCtrl(SqlConnection conn, string id)
         {
             string ret = "";

@@ -6,7 +6,6 @@ using System.Data.SqlClient;
 using System.Web;
 using System.ServiceModel;
 using System.Data;
-using JalridorComUtils;
 
 namespace AldeRel
 {

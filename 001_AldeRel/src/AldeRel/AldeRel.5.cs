@@ -9,7 +9,7 @@ using System.Data.SQLite;
 
 namespace AldeRel
 {    
-    public class AldeRel:EN_IAndroidImport
+    public partial class AldeRel:EN_IAndroidImport
     {     
         private static bool IsInsideFolder(string basePath, string path)
         {

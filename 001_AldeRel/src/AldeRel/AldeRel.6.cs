@@ -13,12 +13,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Security.Cryptography;
 using System.Threading;
-using EN_WSUploadFile;
-using Org.BouncyCastle.Crypto;
-using EncDec;
-using EN_ECNUtil;
-using ElsifComUtils;
-using ElsifComUploadFile;
 
 namespace AldeRel
 {

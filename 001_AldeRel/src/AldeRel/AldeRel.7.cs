@@ -4,8 +4,6 @@ using System.Data.SqlClient;
 using System.Data;
 using System.Data.SQLite;
 using System.IO;
-using EN_Import_Export_Functions;
-using ElsifComUtils;
 
 /***
  * Importa dados de sqlServer para arquivos sqlite(PDA)

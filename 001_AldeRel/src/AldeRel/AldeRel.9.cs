@@ -8,7 +8,7 @@ using System.IO;
 
 namespace AldeRel
 {
-    public class AldeRel : EN_IAndroidImport
+    public partial class AldeRel : EN_IAndroidImport
     {
 
 

@@ -10,11 +10,8 @@ using System.Web.Services;
 using System.Web;
 using System.Data.SqlClient;
 
-using Interop.EncDec;
 using System.ServiceModel;
-using System.Data.Services.Client;
 using System.Security.Policy;
-using Elsif;
 
 namespace AldeRel
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using ErpGeralV1;
-using DocumentosV2;
 
 namespace AldeRel
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Data.SqlClient;
 using System.Data;
-using ElsifComUtils;
 using System.ServiceModel.Description;
 using System.Xml.Schema;
 

@@ -1,6 +1,5 @@
  using System;
 using System.Data;
-using ElsifComUtils;
 using System.Data.SqlClient;
 using System.IO.Ports;
 using System.ServiceModel;
