@@ -666,7 +666,7 @@ namespace AldeRel
             }
             catch (Exception exception5)
             {
-                str = string.Format("exx_{0}", exception5.Message);
+                str = string.Format("exp_{0}", exception5.Message);
             }
             connection.Close();
             connection.Dispose();

@@ -151,15 +151,20 @@ namespace AldeRel {
                     // "A1;B2;" gives " and ( MovProduto.Armazem=@armazem0 or
                     // MovProduto.Armazem=@armazem1 ) ". The binding loop further down must use the
                     // same indexes and the same skip rule.
+                    bool first = true;
                     for (int i = 0; i < list_armazens.Length; i++) {
                         if (list_armazens[i].Trim().Length > 0) {
-                            if (i > 0) {
+                            if (!first) {
                                 conditionArm.Append(" or ");
                             }
+                            first = false;
                             conditionArm.AppendFormat(" MovProduto.Armazem=@armazem{0}", i);
                         }
                     }
                     conditionArm.Append(" ) ");
+                    if (first) {
+                        conditionArm.Length = 0;
+                    }
                 }
                 // First union branch: products with neither lots nor structure (PRDT.Lote=0,
                 // Referencia='0'), one row per warehouse and location, with TipoProduto and all

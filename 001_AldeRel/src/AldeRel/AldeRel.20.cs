@@ -113,44 +113,24 @@ namespace AldeRel
                ret = CopiaProdutoAUtil(connSQL, connSQLite, Produto);
                if (ret.Trim() != "")
                {
-                  connSQL.Close();
-                  connSQL.Dispose();
-
-                  connSQLite.Close();
-                  connSQLite.Dispose();
                   return ret;
                }
 
                ret = CopiaArmazensAUtil(connSQL, connSQLite, Produto);
                if (ret.Trim() != "")
                {
-                  connSQL.Close();
-                  connSQL.Dispose();
-
-                  connSQLite.Close();
-                  connSQLite.Dispose();
                   return ret;
                }
 
                ret = CopiaLotesAUtil(connSQL, connSQLite, Produto);
                if (ret.Trim() != "")
                {
-                  connSQL.Close();
-                  connSQL.Dispose();
-
-                  connSQLite.Close();
-                  connSQLite.Dispose();
                   return ret;
                }
 
                ret = CopiaReferenciasAUtil(connSQL, connSQLite, Produto);
                if (ret.Trim() != "")
                {
-                  connSQL.Close();
-                  connSQL.Dispose();
-
-                  connSQLite.Close();
-                  connSQLite.Dispose();
                   return ret;
                }
 
@@ -495,7 +475,7 @@ namespace AldeRel
                   connSQL.Dispose();
 
 
-                  ret = string.Format("exp_{0} {1}", "Lotes", ex.Message);
+                  ret = string.Format("exp_{0} {1}", "Produtos", ex.Message);
                   break;
                }
                //======================================================

@@ -72,7 +72,7 @@ namespace AldeRel {
                 cmd.Dispose();
                 connSQL.Close();
                 connSQL.Dispose();
-                return String.Format("exp_{0} {1}", "Lotes", ex.Message);
+                return String.Format("exp_{0} {1}", "Referencias", ex.Message);
             }
 
             insert.Dispose();
@@ -151,7 +151,7 @@ namespace AldeRel {
                 cmd.Dispose();
                 connSQL.Close();
                 connSQL.Dispose();
-                return String.Format("exp_{0} {1}", "Lotes", ex.Message);
+                return String.Format("exp_{0} {1}", "Produto", ex.Message);
             }
 
             insert.Dispose();
@@ -413,12 +413,14 @@ namespace AldeRel {
                 result = String.Format("exp_{0}", ex.Message);
             }
 
+            if (!result.StartsWith("exp_")) {
             if (iTotalProcessados > 0 && iTotal > 0) {
                 result = String.Format("inf_There are {0} already processed products in the transfer which were ignored.\nThe remaining {1} were successfully processed.", iTotalProcessados, iTotal);
             } else if (iTotalProcessados > 0 && iTotal == 0) {
                 result = String.Format("inf_{0} Products ignored because they were already processed!", iTotalProcessados);
             } else if (iTotal > 0) {
                 result = String.Format("inf_{0} Products sent and successfully processed!", iTotal);
+            }
             }
 
             return result;

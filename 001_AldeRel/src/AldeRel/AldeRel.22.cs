@@ -194,6 +194,7 @@ namespace AldeRel
                     sqLiteCmd.CommandText = "Insert into AAZZ (Letra) Values (@Letra)";
                     // The insert text now targets AAZZ; the @Letra parameter is bound again before
                     // the second pass.
+                    sqLiteCmd.Parameters.Clear();
                     sqLiteCmd.Parameters.Add("@Letra", DbType.String);
                     // The same SqlCommand is reused for the second query. Clearing it drops the
                     // filter parameters of the first pass before the identical set is rebuilt for
@@ -403,6 +404,7 @@ namespace AldeRel
                     sqLiteCmd.CommandText = "Insert into Familias (Codigo,Descricao) Values (@Codigo,@Descricao)";
                     // The parameters are bound again for the Familias insert, which follows the
                     // same pattern as Grupos.
+                    sqLiteCmd.Parameters.Clear();
                     sqLiteCmd.Parameters.Add("@Codigo", DbType.String);
                     sqLiteCmd.Parameters.Add("@Descricao", DbType.String);
                     // The same three-way choice as for Grupos is made, now joining each entity's
@@ -435,6 +437,7 @@ namespace AldeRel
 
                     /* Sub-Familias */
                     sqLiteCmd.CommandText = "Insert into SubFamilias (Codigo,Descricao) Values (@Codigo,@Descricao)";
+                    sqLiteCmd.Parameters.Clear();
                     sqLiteCmd.Parameters.Add("@Codigo", DbType.String);
                     sqLiteCmd.Parameters.Add("@Descricao", DbType.String);
                     // Sub-families follow the same pattern, with the same join and distinct rules

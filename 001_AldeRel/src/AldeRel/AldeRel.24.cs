@@ -727,6 +727,7 @@ namespace AldeRel
 
                     loteN = false;
 
+                    bool agravado = false;
                     reader = command_.ExecuteReader();
                     while (reader.Read())
                     {     // Apenas no "Read"
@@ -737,7 +738,7 @@ namespace AldeRel
                         precoLote = 0;
                         cn.Open();
 
-                        if (promo == "N" && desconto == "N")
+                        if (promo == "N" && desconto == "N" && !agravado)
                         {
                             pvp1 = cWizOne.TaxaAgravamento_cur(cn, cliente, pvp1);
                             pvp2 = cWizOne.TaxaAgravamento_cur(cn, cliente, pvp2);
@@ -747,6 +748,7 @@ namespace AldeRel
                             pvp6 = cWizOne.TaxaAgravamento_cur(cn, cliente, pvp6);
                             pvp7 = cWizOne.TaxaAgravamento_cur(cn, cliente, pvp7);
                             PrecoVenda = cWizOne.TaxaAgravamento_cur(cn, cliente, PrecoVenda);
+                            agravado = true;
                         }
                         //
                         string prodLoteDataFab;
@@ -758,7 +760,7 @@ namespace AldeRel
                         //
                         if (cWizOne.ProdutoLotePreco(cn, armazem, produto, loteExiste, ref precoLote))
                         {
-                            if (promo != "N" && desconto != "N")
+                            if (promo == "N" && desconto == "N")
                             {
                                 precoLote = cWizOne.TaxaAgravamento_cur(cn, cliente, precoLote);
                             }

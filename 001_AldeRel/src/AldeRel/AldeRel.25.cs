@@ -88,7 +88,7 @@ namespace AldeRel
             catch (Exception caught)
             {
                 ex = caught;
-                text = string.Format("exx_{0}", ex.Message);
+                text = string.Format("exp_{0}", ex.Message);
             }
             return text;
         }

@@ -299,6 +299,16 @@ using System.IO;
 
 
                             }
+                            else
+                            {
+                                if (mErro.StartsWith("exp_")) mErro = mErro.Substring(4);
+
+                                da_comm.CommandText = "Update MovObras Set SyncStatus=@syncstatus where numregisto=@numregisto";
+                                da_comm.Parameters.Clear();
+                                da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                                da_comm.Parameters.Add("@syncstatus", DbType.String).Value = mErro;
+                                da_comm.ExecuteNonQuery();
+                            }
                         }
 
                         catch (Exception e)

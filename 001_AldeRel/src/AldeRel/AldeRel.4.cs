@@ -302,7 +302,8 @@ namespace AldeRel
             byte[] Bytes = new byte[myOpenFileStream.Length];
             myOpenFileStream.Read(Bytes, 0, (int)myOpenFileStream.Length);
             myOpenFileStream.Close();
-            Ret = Convert.ToBase64String(Bytes);
+            if (!Ret.StartsWith("exp_"))
+                Ret = Convert.ToBase64String(Bytes);
             
             // The lock is released only after the file is encoded, so no second import for the
             // Vendedor can begin while this one is still building the file.
@@ -619,12 +620,13 @@ namespace AldeRel
             ConnectionSQL.Dispose();
             cn.Dispose();
 
-            // The finished SQLite file is read fully into memory and its base64 text replaces Ret.
+            // The finished SQLite file is read fully into memory and, unless a stage failed, its base64 text replaces Ret.
             FileStream myOpenFileStream = File.Open(LocalToConnectTo, FileMode.Open);
             byte[] Bytes = new byte[myOpenFileStream.Length];
             myOpenFileStream.Read(Bytes, 0, (int)myOpenFileStream.Length);
             myOpenFileStream.Close();
-            Ret = Convert.ToBase64String(Bytes);
+            if (!Ret.StartsWith("exp_"))
+                Ret = Convert.ToBase64String(Bytes);
             // The lock is released after encoding and before the temporary file is deleted.
             LockVendedor(ConnectionSQLLock, db, Vendedor, true);
             ConnectionSQLLock.Close();

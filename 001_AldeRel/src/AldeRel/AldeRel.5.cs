@@ -37,7 +37,7 @@ namespace AldeRel
             string ficheiro;
             System.Data.SqlClient.SqlCommand cmd;
             System.Data.SqlClient.SqlCommand cmdsql;
-            System.Data.SqlClient.SqlDataReader rdr;
+            System.Data.Common.DbDataReader rdr;
             System.Data.SQLite.SQLiteCommand cmdsqlite;
             string[] words;
             System.Text.StringBuilder sql;
@@ -45,19 +45,6 @@ namespace AldeRel
             if (pp == 0)
             {
                 return "exp_Unauthorized";
-            }
-            //
-            if (licSrv == null)
-            {
-                licSrv = s;
-            }
-            if (licUid == null)
-            {
-                licUid = u;
-            }
-            if (licPwd == null)
-            {
-                licPwd = p;
             }
             //
             CWEuroLic objlic;
@@ -71,6 +58,19 @@ namespace AldeRel
                 u = wesrv.Login;
                 p = wesrv.Pwd;
                 p = MainMod.DecryptData(p, MainMod.P.ToString());
+            }
+            //
+            if (licSrv == null)
+            {
+                licSrv = s;
+            }
+            if (licUid == null)
+            {
+                licUid = u;
+            }
+            if (licPwd == null)
+            {
+                licPwd = p;
             }
             //
             try

@@ -111,6 +111,7 @@ namespace AldeRel
                             con.Dispose();
                             sqliteConn.Dispose();
 
+                            MainMod.AddPrepDbError(myArg.db_filename.Substring(0, myArg.db_filename.Length - 3), jobResult);
                             e.Result = jobResult;
                             return;
                         }
@@ -330,14 +331,14 @@ namespace AldeRel
                     try
                     {
                         StringBuilder sb = new StringBuilder();
-                        sb.Append("Insert into Clientes (Codigo,Descricao,Deferencia,Morada,Localidade,CodigoPostal,");
+                        sb.Append("Insert into Clientes (Codigo,Descricao,Deferencia,Morada,Localidade,CodigoPostal,Grupo,Familia,SubFamilia,");
                         sb.Append("Contribuinte,Situacao,Telefone,Telemovel,Fax,Email,");
                         sb.Append("LimiteCredito,Desconto1,Desconto2,Desconto3,Precario,Saldo,NumSercla, ");
                         sb.Append("DecValor, DecDesc, DecIva, DecMerLin, DecDescLin, DecIvaLin, DecMerGeral, ");
                         sb.Append("DecDescGeral, DecIvaGeral, DecTotalGeral, ArreValor, ArreDesc, ArreIva, ");
                         sb.Append("ArreMerLin, ArreDescLin, ArreIvaLin, ArreMerGeral, ArreDescGeral, ArreIvaGeral, ");
                         sb.Append("ArreTotalGeral, FormulaIVA, Diversos, CodigoPostal_Codigo, CondPag )");
-                        sb.Append("Values (@Codigo,@Descricao,@Deferencia,@Morada,@Localidade,@CodigoPostal,");
+                        sb.Append("Values (@Codigo,@Descricao,@Deferencia,@Morada,@Localidade,@CodigoPostal,@Grupo,@Familia,@SubFamilia,");
                         sb.Append("@Contribuinte,@Situacao,@Telefone,@Telemovel,@Fax,@Email,");
                         sb.Append("@LimiteCredito,@Desconto1,@Desconto2,@Desconto3,@Precario,@Saldo,@NumSercla, ");
                         sb.Append("@DecValor, @DecDesc, @DecIva, @DecMerLin, @DecDescLin, @DecIvaLin, @DecMerGeral, ");

@@ -272,14 +272,14 @@ namespace AldeRel {
                 string _descricao = recordClientes["descricao"].ToString();
                 try {
                     StringBuilder sb = new StringBuilder();
-                    sb.Append("Insert into Clientes (Codigo,Descricao,Deferencia,Morada,Localidade,CodigoPostal,");
+                    sb.Append("Insert into Clientes (Codigo,Descricao,Deferencia,Morada,Localidade,CodigoPostal,Grupo,Familia,SubFamilia,");
                     sb.Append("Contribuinte,Situacao,Telefone,Telemovel,Fax,Email,");
                     sb.Append("LimiteCredito,Desconto1,Desconto2,Desconto3,Precario,Saldo,NumSercla, ");
                     sb.Append("DecValor, DecDesc, DecIva, DecMerLin, DecDescLin, DecIvaLin, DecMerGeral, ");
                     sb.Append("DecDescGeral, DecIvaGeral, DecTotalGeral, ArreValor, ArreDesc, ArreIva, ");
                     sb.Append("ArreMerLin, ArreDescLin, ArreIvaLin, ArreMerGeral, ArreDescGeral, ArreIvaGeral, ");
                     sb.Append("ArreTotalGeral, FormulaIVA, Diversos, CodigoPostal_Codigo, CondPag )");
-                    sb.Append("Values (@Codigo,@Descricao,@Deferencia,@Morada,@Localidade,@CodigoPostal,");
+                    sb.Append("Values (@Codigo,@Descricao,@Deferencia,@Morada,@Localidade,@CodigoPostal,@Grupo,@Familia,@SubFamilia,");
                     sb.Append("@Contribuinte,@Situacao,@Telefone,@Telemovel,@Fax,@Email,");
                     sb.Append("@LimiteCredito,@Desconto1,@Desconto2,@Desconto3,@Precario,@Saldo,@NumSercla, ");
                     sb.Append("@DecValor, @DecDesc, @DecIva, @DecMerLin, @DecDescLin, @DecIvaLin, @DecMerGeral, ");
@@ -540,7 +540,7 @@ namespace AldeRel {
 
             //Vendedores
             nrRecords = 0;
-            cmdPdaSChannel.CommandText = String.Format("Select * from PDA_Vet_Vendedores order by Codigo");
+            cmdPdaSChannel.CommandText = String.Format("Select * from PDA_Vet_Vendedores where vendedor=@Vendedor order by Codigo");
             cmdPdaSChannel.Connection = cnnSql;
             cmdSql.Connection = cnnSq;
             cmdSql.CommandText = "Delete from Vendedores";
@@ -766,9 +766,6 @@ namespace AldeRel {
                 fsDatabase.Read(datas, 0, (int)fsDatabase.Length);
                 fsDatabase.Close();
                 b = Convert.ToBase64String(datas);
-                LockVendedor(cnn, db, Vendedor, true);
-                cnn.Close();
-                cnn.Dispose();
                 //Delete
                 try {
                     System.IO.File.Delete(databaseName);
@@ -776,6 +773,9 @@ namespace AldeRel {
                     WriteEventLog(Ex, "SQLToDevice", "DeleteFile", System.Diagnostics.EventLogEntryType.Error);
                 }
             }
+            LockVendedor(cnn, db, Vendedor, true);
+            cnn.Close();
+            cnn.Dispose();
             #endregion
             DateTime dtEnd = DateTime.Now;
             TimeSpan ts = dtEnd - dtStart;

@@ -295,7 +295,7 @@ namespace AldeRel
                         cmdIns.Parameters.Add("@Preco", SqlDbType.Money).Value = dr["Preco"];
                         cmdIns.Parameters.Add("@DescontoPer1", SqlDbType.Money).Value = dr["DescontoPer1"];
                         cmdIns.Parameters.Add("@DescontoPer2", SqlDbType.Money).Value = dr["DescontoPer2"];
-                        cmdIns.Parameters.Add("@DescontoPer3", SqlDbType.Money).Value = dr["DescontoPer2"];
+                        cmdIns.Parameters.Add("@DescontoPer3", SqlDbType.Money).Value = dr["DescontoPer3"];
                         cmdIns.Parameters.Add("@DescontoVal1", SqlDbType.Money).Value = dr["DescontoVal1"];
                         cmdIns.Parameters.Add("@DescontoVal2", SqlDbType.Money).Value = dr["DescontoVal2"];
                         cmdIns.Parameters.Add("@DescontoVal3", SqlDbType.Money).Value = dr["DescontoVal3"];

@@ -1100,7 +1100,7 @@ namespace AldeRel
 
                 rows = 0;
                 qs = new SqlCommand();
-                qs.CommandText = "Select * from PDA_ClienteProdutos where vendedor=@Vendedor order by Cliente";
+                qs.CommandText = "Select * from PDA_ProdutosInventarioTabelas where vendedor=@Vendedor order by Tabela, Codigo";
                 qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
                 qs.Connection = mysqlConnection;
                 qq = new SQLiteCommand();
@@ -1182,7 +1182,8 @@ namespace AldeRel
             stream.Close();
             // Base64 turns the binary file into text a string return can carry; every 3 bytes
             // become 4 characters, so a 3,000-byte file gives 4,000 characters.
-            s_Resultado = Convert.ToBase64String(buffer);
+            if (!s_Resultado.StartsWith("exp_"))
+                s_Resultado = Convert.ToBase64String(buffer);
 
             // The seller is released through the lock connection only after the file has been
             // read, and that connection is then closed and disposed.

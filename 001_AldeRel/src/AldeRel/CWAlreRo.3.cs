@@ -182,10 +182,10 @@ namespace AldeRel
 
                         cmd2 = new SqlCommand();
                         cmd2.Connection = connRead;
-                        // The next code is based on the highest non-empty barcode in the whole
+                        // The next code is based on the highest generated 654321 barcode in the whole
                         // MovProduto table, not just this product's rows. Its string maximum is
                         // used.
-                        cmd2.CommandText = "select UltimoCodBarritas=max(CodigoBarras) from MovProduto with (NoLock) where CodigoBarras<>''";
+                        cmd2.CommandText = "select UltimoCodBarritas=max(CodigoBarras) from MovProduto with (NoLock) where CodigoBarras<>'' and CodigoBarras like '654321%'";
                         drRead = cmd2.ExecuteReader();
                         if (drRead.Read())
                         {
@@ -200,11 +200,11 @@ namespace AldeRel
 
 
 
-                        // The highest code is converted with MainMod.drint and incremented. When
+                        // The counter after the 654321 prefix is converted with MainMod.drint and incremented. When
                         // the result has fewer than 15 digits, it is padded by MainMod.Zerar to
                         // width 9 with "0" and placed after the fixed prefix 654321. A
                         // 15-character code of this form is then stored.
-                        int intRETValor = MainMod.drint(strRET_CodBarritas) + 1;
+                        int intRETValor = MainMod.drint(strRET_CodBarritas.Length == 15 ? strRET_CodBarritas.Substring(6) : "0") + 1;
                         if (intRETValor.ToString().Length < 15)
                             strRET_CodBarritas = String.Format("654321{0}", MainMod.Zerar(intRETValor.ToString(), 9, "0"));
 

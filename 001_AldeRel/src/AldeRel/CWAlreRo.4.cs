@@ -83,7 +83,8 @@ namespace AldeRel
 
             if (identifica.Trim().Length > 0)
             {
-                EliminaLinhaObra(connRead, cmmovprod, obra, identifica, false);
+                string r = EliminaLinhaObra(connRead, cmmovprod, obra, identifica, false);
+                if (r.Length > 0) { Transmovprod.Rollback(); return r.StartsWith("exp_") ? r : "exp_" + r; }
                 cmmovprod.CommandType = CommandType.Text;
             }
 
@@ -96,10 +97,7 @@ namespace AldeRel
                 {
                     if (quantidade > curStockArmazem)
                     {
-                        if (identifica.Trim().Length > 0)
-                        {
-                            if (Transmovprod != null) { Transmovprod.Rollback(); }
-                        }
+                        if (Transmovprod != null) { Transmovprod.Rollback(); }
                         functionReturnValue = "exp_ATTENTION! Product count under input quantity.";
                         return functionReturnValue;
                     }
@@ -122,10 +120,7 @@ namespace AldeRel
             {
                 if (MainMod.drint(dtAuto.Rows[0]["AutoFechado"]) == 1)
                 {
-                    if (identifica.Trim().Length > 0)
-                    {
-                        if (Transmovprod != null) { Transmovprod.Rollback(); }
-                    }
+                    if (Transmovprod != null) { Transmovprod.Rollback(); }
 
                     functionReturnValue = "exp_This report is closed.";
                     return functionReturnValue;
@@ -139,10 +134,7 @@ namespace AldeRel
 
             if (ControlaUnidades(connRead, "", quantidade, produto, "V", "", false) == false)
             {
-                if (identifica.Trim().Length > 0)
-                {
-                    if (Transmovprod != null) { Transmovprod.Rollback(); }
-                }
+                if (Transmovprod != null) { Transmovprod.Rollback(); }
 
                 functionReturnValue = "exp_This unit type allows ony unity quantities.";
                 return functionReturnValue;
@@ -153,6 +145,7 @@ namespace AldeRel
             if (functionReturnValue.Trim().Length > 0)
             {
                 string strErro = functionReturnValue;
+                Transmovprod.Rollback();
                 return "exp_" + strErro;
             }
 
@@ -204,10 +197,7 @@ namespace AldeRel
                 {
                     dr1.Close();
 
-                    if (identifica.Trim().Length > 0)
-                    {
-                        if (Transmovprod != null) { Transmovprod.Rollback(); }
-                    }
+                    if (Transmovprod != null) { Transmovprod.Rollback(); }
 
                     functionReturnValue = "";
                     return functionReturnValue;
@@ -285,10 +275,7 @@ namespace AldeRel
             {
                 drObras.Close();
 
-                if (identifica.Trim().Length > 0)
-                {
-                    if (Transmovprod != null) { Transmovprod.Rollback(); }
-                }
+                if (Transmovprod != null) { Transmovprod.Rollback(); }
 
                 functionReturnValue = "exp_Work not found!";
                 return functionReturnValue;
@@ -311,10 +298,7 @@ namespace AldeRel
 
             if (dtCliente.Rows.Count == 0)
             {
-                if (identifica.Trim().Length > 0)
-                {
-                    if (Transmovprod != null) { Transmovprod.Rollback(); }
-                }
+                if (Transmovprod != null) { Transmovprod.Rollback(); }
                 functionReturnValue = "exp_Customer not found!";
                 return functionReturnValue;
             }
@@ -353,20 +337,14 @@ namespace AldeRel
 
                     if (curStockAtual < quantidade)
                     {
-                        if (identifica.Trim().Length > 0)
-                        {
-                            if (Transmovprod != null) { Transmovprod.Rollback(); }
-                        }
+                        if (Transmovprod != null) { Transmovprod.Rollback(); }
                         functionReturnValue = "exp_Can't post this quantity because it has exceeded the original quantity (" + MainMod.FDNum(curStockAtual, m_gintCasaDecQuant) + ")";
                         return functionReturnValue;
                     }
                 }
                 else
                 {
-                    if (identifica.Trim().Length > 0)
-                    {
-                        if (Transmovprod != null) { Transmovprod.Rollback(); }
-                    }
+                    if (Transmovprod != null) { Transmovprod.Rollback(); }
                     functionReturnValue = "exp_This product was not registered on the original document!";
                     return functionReturnValue;
                 }
@@ -375,10 +353,7 @@ namespace AldeRel
             //Verifica a quantidade constante do orçamento
             if (Ver_Produto_no_Orcamento(connRead, obra, produto, quantidade, tipolancamento, 0) == false)
             {
-                if (identifica.Trim().Length > 0)
-                {
-                    if (Transmovprod != null) { Transmovprod.Rollback(); }
-                }
+                if (Transmovprod != null) { Transmovprod.Rollback(); }
 
                 functionReturnValue = "exp_Budget quantity was exceeded!";
                 return functionReturnValue;
@@ -386,10 +361,7 @@ namespace AldeRel
 
             if (data.Trim().Length == 0)
             {
-                if (identifica.Trim().Length > 0)
-                {
-                    if (Transmovprod != null) { Transmovprod.Rollback(); }
-                }
+                if (Transmovprod != null) { Transmovprod.Rollback(); }
 
                 functionReturnValue = "exp_The posting date was not defined!";
                 return functionReturnValue;
@@ -628,10 +600,7 @@ namespace AldeRel
                     {
                         if (curValorTotalDocOrc + curValTotal > curOrcamentado)
                         {
-                            if (identifica.Trim().Length > 0)
-                            {
-                                if (Transmovprod != null) { Transmovprod.Rollback(); }
-                            }
+                            if (Transmovprod != null) { Transmovprod.Rollback(); }
                             functionReturnValue = "exp_Budget has been exceeded!\nCan't post anything more.";
                             return functionReturnValue;
                         }
@@ -644,10 +613,7 @@ namespace AldeRel
                     {
                         if (curValorTotalDocOrc + (curValTotal - curValorIVA) > curOrcamentado)
                         {
-                            if (identifica.Trim().Length > 0)
-                            {
-                                if (Transmovprod != null) { Transmovprod.Rollback(); }
-                            }
+                            if (Transmovprod != null) { Transmovprod.Rollback(); }
                             functionReturnValue = "exp_Budget has been exceeded!\nCan't post anything more.";
                             return functionReturnValue;
                         }
@@ -658,10 +624,7 @@ namespace AldeRel
             //Ve se esta dentro das margens do preco de custo
             if (VerificaPrecos_bln(connRead, produto, curPrecoSIVA, curDescEsp, curDescQuant, curDescGeral, strTipoVenda, cliente, armazem) == false)
             {
-                if (identifica.Trim().Length > 0)
-                {
-                    if (Transmovprod != null) { Transmovprod.Rollback(); }
-                }
+                if (Transmovprod != null) { Transmovprod.Rollback(); }
 
                 functionReturnValue = "exp_Net price is under cost price.";
                 return functionReturnValue;
@@ -698,10 +661,7 @@ namespace AldeRel
             if (blnInfo == false)
             {
 
-                if (identifica.Trim().Length > 0)
-                {
-                    if (Transmovprod != null) { Transmovprod.Rollback(); }
-                }
+                if (Transmovprod != null) { Transmovprod.Rollback(); }
 
                 functionReturnValue = "exp_ATTENTION! Check the document type settings!";
                 return functionReturnValue;

@@ -304,7 +304,7 @@ namespace AldeRel
 			}
 
 
-			cmdBDLBInner.Parameters.Clear();
+			cmdTrans.Parameters.Clear();
 			cmdTrans.CommandText = "Delete from MovProduto Where identifica=@identifica";
 			cmdTrans.Parameters.Add("@identifica", SqlDbType.VarChar, 50).Value = identifica;
 			cmdTrans.ExecuteNonQuery();
@@ -319,7 +319,7 @@ namespace AldeRel
 
 			if (loggeral)
 			{
-				LancLogGeral(conn, cmdTrans, "ST", "E", rstMovObra.Rows[0]["Tipo"].ToString(), rstMovObra.Rows[0]["Numero"].ToString(), rstMovObra.Rows[0]["Data"].ToString().Substring(0, 3), rstMovObra.Rows[0]["Produto"].ToString(), rstObra.Rows[0]["Cliente"].ToString(), string.Format("Obra nº{0}", rstObra.Rows[0]["NumObra"]), "AUTIL", MainMod.drdecimal(rstMovObra.Rows[0]["Preco"]), "");
+				LancLogGeral(conn, cmdTrans, "ST", "E", rstMovObra.Rows[0]["Tipo"].ToString(), rstMovObra.Rows[0]["Numero"].ToString(), rstMovObra.Rows[0]["Data"].ToString().Substring(0, 4), rstMovObra.Rows[0]["Produto"].ToString(), rstObra.Rows[0]["Cliente"].ToString(), string.Format("Obra nº{0}", rstObra.Rows[0]["NumObra"]), "AUTIL", MainMod.drdecimal(rstMovObra.Rows[0]["Preco"]), "");
 			}
 
 			return tmpResultados;
