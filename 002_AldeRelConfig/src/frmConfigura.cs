@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.ServiceProcess;
 using System.IO;
 using System.Xml;
+using AldeRel;
 
 namespace AldeRelConfig
 {
