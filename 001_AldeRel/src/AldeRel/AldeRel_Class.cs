@@ -525,6 +525,11 @@ namespace AldeRel
             comm.CommandText = "PRAGMA synchronous = 0";         // Turns off synchronize
             comm.ExecuteNonQuery();
 
+            // Settings copied from PDA_Config by VendedoresSQLToDevice; VendedoresDeviceToSQL reads Comando back
+            comm.CommandText = "Create Table Config (NumRegisto integer primary key autoincrement, Armazem text null COLLATE NOCASE, Comando text null COLLATE NOCASE)";
+            comm.ExecuteNonQuery();
+
+            comm.Dispose();
             conn.Close();
             conn.Dispose();
             return strConn;
