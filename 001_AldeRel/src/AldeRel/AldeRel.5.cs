@@ -16,9 +16,9 @@ namespace AldeRel
             try
             {
                 string baseFull = System.IO.Path.GetFullPath(basePath + "\\");
-                if (!baseFull.EndsWith("\\"))
+                if (!baseFull.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
                 {
-                    baseFull += "\\";
+                    baseFull += System.IO.Path.DirectorySeparatorChar;
                 }
                 string full = System.IO.Path.GetFullPath(path);
                 return full.Length > baseFull.Length && full.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase);
