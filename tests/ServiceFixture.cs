@@ -42,10 +42,12 @@ namespace Tests
             }
             Start("mono", args.ToString(), "sqlserver.log");
             WaitForPort(SqlPort);
+            Start("mono", string.Format("\"{0}\" --port 8099 --data \"{1}\" --files \"{2}\"", Path.Combine(Bin, "UpdateServer.exe"), Path.Combine(dataDir, "updates", "versions.xml"), Path.Combine(dataDir, "updates")), "updateserver.log");
+            WaitForPort(8099);
 
             File.WriteAllText(Path.Combine(Work, "settings", "AndroidImportConfig.xml"), string.Format(
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?><Config><HostName>127.0.0.1</HostName><portnumber>{0}</portnumber>" +
-                "<FilePath>{1}</FilePath><JalridorURL></JalridorURL><WAlreRoServers><Server><ID>7</ID><SQLServer>{2}</SQLServer>" +
+                "<FilePath>{1}</FilePath><JalridorURL>http://127.0.0.1:8099/</JalridorURL><WAlreRoServers><Server><ID>7</ID><SQLServer>{2}</SQLServer>" +
                 "<SQLLogin>{3}</SQLLogin><SQLPwd>{4}</SQLPwd><CodEmpresa>01</CodEmpresa><Vendedor>01</Vendedor></Server></WAlreRoServers></Config>",
                 ServicePort, FilePath, SqlServer, Login, Convert.ToBase64String(Encoding.UTF8.GetBytes(Password))));
             Start("mono-service", string.Format("--no-daemon -l:\"{0}\" -d:\"{1}\" AldeRel.exe", Path.Combine(Work, "svc.lock"), Bin), "service.log");
