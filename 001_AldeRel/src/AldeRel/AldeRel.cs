@@ -527,7 +527,7 @@ namespace AldeRel
                         sb.Append("Lote,Existencia,QtyConverteEtiquetas,UltPrecoCusto,UltPrecoCompra,PrecoMedioCusto,ValorImposto, ParaCriar)");
 
                         sb.Append(" Values (");
-                        sb.Append("@Codigo,@Descricao,@Situacao,@Unidade,@IvaIncluido,@TaxaIva,@Grupo,@Familia,@Subfamilia,@PrecoVenda1,");
+                        sb.Append("@Codigo,@Descricao,@Situacao,@Unidade,@IvaIncluido,@TaxaIva,@Grupo,@Familia,@SubFamilia,@PrecoVenda1,");
                         sb.Append("@PrecoVenda2,@PrecoVenda3,@PrecoVenda4,@PrecoVenda5,@PrecoVenda6,@PrecoVenda7,@Desconto1,@Desconto2,@Desconto3,");
                         sb.Append("@Lote,@Existencia,@QtyConverteEtiquetas,@UltPrecoCusto,@UltPrecoCompra,@PrecoMedioCusto,@ValorImposto, @ParaCriar)");
 
@@ -628,7 +628,7 @@ namespace AldeRel
                         qq.Parameters.Clear();
                         StringBuilder sb = new StringBuilder();
                         sb.Append("Insert into ArmazensExistencia (Produto,Armazem,Existencia,lote,localizacao,datafabrico,datavalidade)");
-                        sb.Append(" Values (@Produto,@Armazem,@Existencia,@lote,@localizacao,@datafabrico,@datavalidade)");
+                        sb.Append(" Values (@Produto,@Armazem,@Existencia,@Lote,@Localizacao,@DataFabrico,@DataValidade)");
                         qq.CommandText = sb.ToString();
                         qq.Parameters.Add("@Produto", DbType.String).Value = s_Codigo;
                         qq.Parameters.Add("@Armazem", DbType.String).Value = s_Descricao;
