@@ -102,6 +102,7 @@ namespace Tests
                 catch (SocketException) { Thread.Sleep(100); }
                 if (processes.Any(p => p.HasExited)) break;
             }
+            Dispose();
             throw new Exception("nothing listens on port " + port + "; see the logs in " + Work);
         }
 
