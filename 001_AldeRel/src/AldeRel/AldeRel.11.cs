@@ -341,7 +341,7 @@ namespace AldeRel
 						SQLiteCmd.Parameters["@Referencia"].Value = MainMod.drint(SQLReader["Referencia"]);
 						SQLiteCmd.Parameters["@CodigoProForneceExterno"].Value = SQLReader["CodigoProForneceExterno"].ToString();
 						SQLiteCmd.Parameters["@CodigoProForneceLocal"].Value = SQLReader["CodigoProForneceLocal"].ToString();
-						SQLiteCmd.Parameters["@Medic"].Value = SQLReader["Medic"].ToString();
+						SQLiteCmd.Parameters["@Medic"].Value = MainMod.drint(SQLReader["Medic"]);
 						SQLiteCmd.Parameters["@FormulaLote"].Value = SQLReader["FormulaLote"];
 						SQLiteCmd.Parameters["@ControlaDataValidade_Fabrico"].Value = SQLReader["ControlaDataValidade_Fabrico"];
 						SQLiteCmd.Parameters["@IvaIncluido"].Value = SQLReader["Incluido"];
@@ -528,7 +528,7 @@ namespace AldeRel
 						SQLiteCmd.Parameters["@Fornecedor"].Value = SQLReader["Fornecedor"].ToString();
 						SQLiteCmd.Parameters["@Armazem"].Value = SQLReader["Armazem"].ToString();
 						SQLiteCmd.Parameters["@Localizacao"].Value = SQLReader["Localizacao"].ToString();
-						SQLiteCmd.Parameters["@OutUnidades"].Value = SQLReader["OutUnidades"].ToString();
+						SQLiteCmd.Parameters["@OutUnidades"].Value = MainMod.drint(SQLReader["OutUnidades"]);
 						SQLiteCmd.Parameters["@Existencia"].Value = Existencia; 
 						SQLiteCmd.Parameters["@Identifica"].Value = "{"+	Guid.NewGuid().ToString().ToUpper()+"}";
 						bool ctrlprod=Eg.CtrlExistenciaProduto_semsql(SQLReader["Codigo"].ToString(),SQLReader["IgnoraCtrlExistencia"],TabelaParam.Rows[0]["proddiversos"],TabelaParam.Rows[0]["proddiversos2"],TabelaParam.Rows[0]["ControlaQuant"],TabelaParam.Rows[0]["controlaQuant_Diversos"],TabelaParam.Rows[0]["controlaQuant_Servicos"],TabelaParam.Rows[0]["controlaQuant_Portes"],SQLReader["ctrlexistencia"],SQLReader["servico"],SQLReader["portes"],SQLReader["Lote"]);

@@ -16,7 +16,7 @@ namespace AldeRel {
             System.Text.StringBuilder strbSQL;
             System.Data.SQLite.SQLiteException e;
             db_full_path = string.Format(db_wcf, ServerBasePath, db, uid, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"));
-            if (System.IO.File.Exists(db_full_path)) {
+            if (System.IO.File.Exists(db_full_path) || System.IO.File.Exists(db_full_path + "___")) {
                 MainMod.Espera(1000);
                 return "exp_exists";
             } else {

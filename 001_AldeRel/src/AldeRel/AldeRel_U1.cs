@@ -12,7 +12,7 @@ namespace AldeRel
             const string filepathname = @"{0}\{1}_{2}_{3}.db3___";
             string createf = string.Format(filepathname, inipath, db, uid, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"));
 
-            if (System.IO.File.Exists(createf))
+            if (System.IO.File.Exists(createf) || System.IO.File.Exists(createf.Substring(0, createf.Length - 3)))
             {
                 MainMod.Espera(1000);
                 return "exp_exists";
