@@ -243,6 +243,12 @@ CREATE TABLE TabIva (
     TaxaCustos money NULL
 )
 GO
+CREATE TABLE TabUnidades (
+    Codigo varchar(3) NULL,
+    Descricao varchar(50) NULL,
+    SoMovimentaUnidade smallint NULL
+)
+GO
 CREATE TABLE Armazens (
     NumRegisto numeric(18,0) IDENTITY(1,1) NOT NULL,
     Codigo varchar(3) NULL,
@@ -1415,6 +1421,87 @@ CREATE TABLE PDA_DocFor (
     ComprimentoC varchar(5) NULL,
     ComprimentoD varchar(15) NULL,
     Fornece varchar(10) NULL,
+    Identifica varchar(50) NULL,
+    Processado varchar(1) NULL
+)
+GO
+-- AUtil collections (AldeRel.31.cs: AUtil_RecolhasDocCli, AUtil_Transferencias, AUtil_RecolhasInventario; DeviceToSQLInv)
+CREATE TABLE PDA_DocCli (
+    NumRegisto numeric(18,0) IDENTITY(1,1) NOT NULL,
+    Utilizador varchar(2) NULL,
+    Vendedor varchar(2) NULL,
+    Cliente varchar(10) NULL,
+    Tipo varchar(3) NULL,
+    Armazem varchar(3) NULL,
+    Localizacao varchar(5) NULL,
+    Produto varchar(15) NULL,
+    Descricao varchar(50) NULL,
+    Quantidade money NULL,
+    LoteC varchar(10) NULL,
+    LoteD varchar(30) NULL,
+    LoteDataFabrico varchar(10) NULL,
+    LoteDataValidade varchar(10) NULL,
+    EstacaoC varchar(1) NULL,
+    EstacaoD varchar(15) NULL,
+    SexoC varchar(1) NULL,
+    SexoD varchar(15) NULL,
+    ReferenciaC varchar(20) NULL,
+    ReferenciaD varchar(20) NULL,
+    ModeloC varchar(10) NULL,
+    ModeloD varchar(15) NULL,
+    CorC varchar(10) NULL,
+    CorD varchar(15) NULL,
+    TamanhoC varchar(5) NULL,
+    TamanhoD varchar(15) NULL,
+    ComprimentoC varchar(5) NULL,
+    ComprimentoD varchar(15) NULL,
+    Fornece varchar(10) NULL,
+    Identifica varchar(50) NULL,
+    Processado varchar(1) NULL
+)
+GO
+CREATE TABLE PDA_TransferenciasArmazens (
+    NumRegisto numeric(18,0) IDENTITY(1,1) NOT NULL,
+    Utilizador varchar(2) NULL,
+    Vendedor varchar(2) NULL,
+    TipoOpcao int NULL,
+    Produto varchar(15) NULL,
+    ArmOri varchar(3) NULL,
+    ArmDest varchar(3) NULL,
+    LocalizacaoOrigem varchar(5) NULL,
+    LocalizacaoDestino varchar(5) NULL,
+    Lote varchar(30) NULL,
+    Estacao varchar(1) NULL,
+    Sexo varchar(1) NULL,
+    Referencia varchar(20) NULL,
+    Modelo varchar(10) NULL,
+    Cor varchar(10) NULL,
+    Tamanho varchar(5) NULL,
+    Comprimento varchar(5) NULL,
+    Fornece varchar(10) NULL,
+    Quantidade money NULL,
+    Observacoes text NULL,
+    Identifica varchar(50) NULL,
+    Processado varchar(1) NULL
+)
+GO
+CREATE TABLE PDA_ProdutosInventarioContagem (
+    NumRegisto numeric(18,0) IDENTITY(1,1) NOT NULL,
+    Utilizador varchar(2) NULL,
+    Vendedor varchar(2) NULL,
+    Produto varchar(15) NULL,
+    Armazem varchar(3) NULL,
+    Localizacao varchar(5) NULL,
+    Lote varchar(30) NULL,
+    Estacao varchar(1) NULL,
+    Sexo varchar(1) NULL,
+    Referencia varchar(20) NULL,
+    Modelo varchar(10) NULL,
+    Cor varchar(10) NULL,
+    Tamanho varchar(5) NULL,
+    Comprimento varchar(5) NULL,
+    Fornece varchar(10) NULL,
+    Quantidade money NULL,
     Identifica varchar(50) NULL,
     Processado varchar(1) NULL
 )
