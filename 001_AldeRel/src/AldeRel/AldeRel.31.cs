@@ -184,8 +184,14 @@ namespace AldeRel
             {
                 return result;
             }
+            return ImportaRecolhaAUtil(s, db, u, p, db_filename, db_data, selectDevice, tabelaPDA, colunas, fixos);
+        }
+
+        // The frame's work behind the licence check.
+        private string ImportaRecolhaAUtil(string s, string db, string u, string p, string db_filename, byte[] db_data, string selectDevice, string tabelaPDA, string colunas, object[] fixos)
+        {
             string ficheiro = "";
-            result = GravaFicheiroRecebido(db_filename, db_data, ref ficheiro);
+            string result = GravaFicheiroRecebido(db_filename, db_data, ref ficheiro);
             if (result.Length > 0)
             {
                 return result;
@@ -356,6 +362,13 @@ namespace AldeRel
             {
                 return retorno;
             }
+            return ImportaContagemInv(Vendedor, s, db, u, p, db_filename, db_data);
+        }
+
+        // The counted inventory's import behind the licence check.
+        private string ImportaContagemInv(string Vendedor, string s, string db, string u, string p, string db_filename, byte[] db_data)
+        {
+            string retorno;
             string ficheiro = "";
             retorno = GravaFicheiroRecebido(db_filename, db_data, ref ficheiro);
             if (retorno.Length > 0)

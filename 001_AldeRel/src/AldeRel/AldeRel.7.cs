@@ -885,9 +885,9 @@ namespace AldeRel
                         sb.Append("VALUES (@Produto, @Armazem, @Existencia) ");
 
                         cmd2.CommandText = sb.ToString();
-                        cmd2.Parameters.Add("@produto", DbType.String).Value = dr["Produto"];
-                        cmd2.Parameters.Add("@armazem", DbType.String).Value = dr["Armazem"];
-                        cmd2.Parameters.Add("@existencia", DbType.Currency).Value = dr["Existencia"];
+                        cmd2.Parameters.Add("@Produto", DbType.String).Value = dr["Produto"];
+                        cmd2.Parameters.Add("@Armazem", DbType.String).Value = dr["Armazem"];
+                        cmd2.Parameters.Add("@Existencia", DbType.Currency).Value = dr["Existencia"];
                         cmd2.ExecuteNonQuery();
 
                         numrows++;

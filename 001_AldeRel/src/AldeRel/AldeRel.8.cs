@@ -729,9 +729,9 @@ namespace AldeRel {
                     sb.Append("INSERT INTO ArmazensExistencias (Produto, Armazem, Existencia) ");
                     sb.Append("VALUES (@Produto, @Armazem, @Existencia) ");
                     cmdSql.CommandText = sb.ToString();
-                    cmdSql.Parameters.Add("@produto", DbType.String).Value = recordArmExistencias["Produto"];
-                    cmdSql.Parameters.Add("@armazem", DbType.String).Value = recordArmExistencias["Armazem"];
-                    cmdSql.Parameters.Add("@existencia", DbType.Currency).Value = recordArmExistencias["Existencia"];
+                    cmdSql.Parameters.Add("@Produto", DbType.String).Value = recordArmExistencias["Produto"];
+                    cmdSql.Parameters.Add("@Armazem", DbType.String).Value = recordArmExistencias["Armazem"];
+                    cmdSql.Parameters.Add("@Existencia", DbType.Currency).Value = recordArmExistencias["Existencia"];
                     cmdSql.ExecuteNonQuery();
                     nrRecords++;
                 } catch (Exception excp2) {

@@ -601,7 +601,7 @@ namespace AldeRel
         {
             string basePath = MainMod.GetServerBasePath();
             string fullpath = string.Format("{0}\\{1}", basePath, db_filename);
-            string baseFull = Path.GetFullPath(string.Format("{0}\\", basePath)).TrimEnd('\\') + "\\";
+            string baseFull = Path.GetFullPath(string.Format("{0}\\", basePath)).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             string target = Path.GetFullPath(fullpath);
             if (!target.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase) || target.Length <= baseFull.Length)
             {

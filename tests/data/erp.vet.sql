@@ -1,0 +1,30 @@
+-- MobilVet (seller V1), inventory (V2) and Vendedores (V3) jobs; V9's step fails.
+INSERT INTO TabJobs (Vendedor, Passo, Descricao, Comando) VALUES ('V1', 1, 'Config', 'Insert into PDA_Config (Vendedor, NomeEmpresa, Armazem, DecimaisPreco, DecimaisQuantidade, DecimaisGeral) Values (''V1'', ''Vet Lda'', ''V01'', 2, 2, 2)')
+INSERT INTO TabJobs (Vendedor, Passo, Descricao, Comando) VALUES ('V2', 1, 'Config', 'Insert into PDA_Config (Vendedor, NomeEmpresa, Armazem) Values (''V2'', ''Inv Lda'', ''V02'')')
+INSERT INTO TabJobs (Vendedor, Passo, Descricao, Comando) VALUES ('V3', 1, 'Config', 'Insert into PDA_Config (Vendedor, NomeEmpresa, Armazem) Values (''V3'', ''Vend Lda'', ''V03'')')
+INSERT INTO TabJobs (Vendedor, Passo, Descricao, Comando) VALUES ('V9', 1, 'Broken step', 'Insert into PDA_NoSuchTable (Vendedor) Values (''V9'')')
+GO
+INSERT INTO PDA_Clientes (Vendedor, Codigo, Descricao, Localidade, Grupo, Saldo) VALUES ('V1', 'VC1', 'Quinta do Vale', 'Beja', 'VG1', 10)
+INSERT INTO PDA_Clientes (Vendedor, Codigo, Descricao, Localidade, Saldo) VALUES ('V1', 'VC2', 'Herdade Nova', 'Evora', 0)
+INSERT INTO PDA_Produtos (Vendedor, Codigo, Descricao, Unidade, TaxaIva, PrecoVenda1) VALUES ('V1', 'VP1', 'Vacina A', 'UN', 6, 12.5)
+INSERT INTO PDA_Produtos (Vendedor, Codigo, Descricao, Unidade, TaxaIva, PrecoVenda1) VALUES ('V1', 'VP2', 'Palheta', 'UN', 23, 3)
+INSERT INTO PDA_Vet_TabAnimais (Vendedor, NumSanitario, Descricao, Tipo, Activo, ProprietarioActual) VALUES ('V1', 'VA1', 'Mimosa', 'Vaca', 'S', 'VC1')
+INSERT INTO PDA_Vet_TabAnimais (Vendedor, NumSanitario, Descricao, Tipo, Activo, ProprietarioActual) VALUES ('V1', 'VA2', 'Estrela', 'Vaca', 'S', 'VC2')
+INSERT INTO PDA_Vet_TabSemen (Vendedor, NumSanitario, Descricao, Tipo, Activo, Produto) VALUES ('V1', 'VS1', 'Touro 1', 'Semen', 'S', 'VP2')
+INSERT INTO PDA_Vet_Vendedores (Vendedor, Codigo, Descricao, ArmazemINS) VALUES ('V1', 'V1', 'Inseminador', 'V01')
+INSERT INTO PDA_Vet_Vendedores (Vendedor, Codigo, Descricao, ArmazemINS) VALUES ('V2', 'V1', 'Other seller copy', 'V02')
+INSERT INTO PDA_PagaComo (Vendedor, Codigo, Descricao) VALUES ('V1', 'N', 'Numerario')
+INSERT INTO PDA_Vet_TabTipoMov (Vendedor, Tipo, Descricao, AfectaCli, AfectaStk, UltNumero) VALUES ('V1', 'VIN', 'Inseminacao', 'S', 'S', '7')
+INSERT INTO PDA_Vet_MovProduto (Vendedor, Data, Cliente, Movimento, NumSanitario_Animal, Produto, Quantidade, Preco) VALUES ('V1', '2026-01-02', 'VC1', 'VIN', 'VA1', 'VP2', 1, 3)
+INSERT INTO PDA_ArmazensExistencia (Vendedor, Produto, Armazem, Existencia) VALUES ('V1', 'VP1', 'V01', 4)
+INSERT INTO PDA_ArmazensExistencia (Vendedor, Produto, Armazem, Existencia) VALUES ('V1', 'VP1', 'V01', 6)
+INSERT INTO Vet_MovCliente (Tipo, Numero, Utilizador, Integrado) VALUES ('VIN', '1', 'V7', 'N')
+INSERT INTO Vet_MovCliente (Tipo, Numero, Utilizador, Integrado) VALUES ('VIN', '2', 'V7', 'N')
+INSERT INTO Vet_MovCliente (Tipo, Numero, Utilizador, Integrado) VALUES ('VIN', '3', 'V7', 'S')
+GO
+INSERT INTO PDA_ProdutosInventario (Vendedor, Produto, ProdutoDescricao, Armazem, Localizacao, Fornecedor) VALUES ('V2', 'VI1', 'Racao', 'V02', 'L1', 'F1')
+INSERT INTO PDA_ProdutosInventario (Vendedor, Produto, ProdutoDescricao, Armazem, Localizacao, Fornecedor) VALUES ('V2', 'VI2', 'Sal', 'V02', 'L2', 'F1')
+INSERT INTO PDA_ProdutosInventarioTabelas (Vendedor, Tabela, Codigo, Descricao) VALUES ('V2', 'Cor', 'AZ', 'Azul')
+GO
+INSERT INTO Vet_TabAnimais (NumSanitario, Descricao, ProprietarioActual) VALUES ('VA9', 'Velha', 'VC1')
+GO
