@@ -616,39 +616,7 @@
                 myCommand.CommandText = myBuilder.ToString();
                 myCommand.ExecuteNonQuery();
 
-                myBuilder = new StringBuilder();
-                myBuilder.Append("create table ProdutosInventario (");
-                myBuilder.Append("NumRegisto integer primary key autoincrement,");
-                myBuilder.Append("grupo text null COLLATE NOCASE,");
-                myBuilder.Append("familia text null COLLATE NOCASE,");
-                myBuilder.Append("subfamilia text null COLLATE NOCASE,");
-                myBuilder.Append("tipoproduto text null COLLATE NOCASE,");
-                myBuilder.Append("produto text null COLLATE NOCASE,");
-                myBuilder.Append("produtodescricao text null COLLATE NOCASE,");
-                myBuilder.Append("armazem text null COLLATE NOCASE,");
-                myBuilder.Append("localizacao text null COLLATE NOCASE,");
-                myBuilder.Append("lote text null COLLATE NOCASE,");
-                myBuilder.Append("estacao text null COLLATE NOCASE,");
-                myBuilder.Append("sexo text null COLLATE NOCASE,");
-                myBuilder.Append("referencia text null COLLATE NOCASE,");
-                myBuilder.Append("modelo text null COLLATE NOCASE,");
-                myBuilder.Append("cor text null COLLATE NOCASE,");
-                myBuilder.Append("tamanho text null COLLATE NOCASE,");
-                myBuilder.Append("comprimento text null COLLATE NOCASE,");
-                myBuilder.Append("fornecedor text null COLLATE NOCASE");
-                myBuilder.Append(");");
-                myCommand.CommandText = myBuilder.ToString();
-                myCommand.ExecuteNonQuery();
-
-                myBuilder = new StringBuilder();
-                myBuilder.Append("create table ProdutosInventarioTabelas (");
-                myBuilder.Append("NumRegisto integer primary key autoincrement,");
-                myBuilder.Append("Tabela text null COLLATE NOCASE,");
-                myBuilder.Append("Codigo text null COLLATE NOCASE,");
-                myBuilder.Append("Descricao text null COLLATE NOCASE");
-                myBuilder.Append(");");
-                myCommand.CommandText = myBuilder.ToString();
-                myCommand.ExecuteNonQuery();
+                CriaTabelasInventario(myCommand);
                 
                 myConnection.Close();
                 myConnection.Dispose();

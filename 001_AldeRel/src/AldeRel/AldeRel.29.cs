@@ -21,6 +21,25 @@ namespace AldeRel
             return s;
         }
 
+        // The inventory lists' tables (ProdutosInventario, ProdutosInventarioTabelas), filled by
+        // SQLToDevice and SQLToDeviceInv.
+        private static void CriaTabelasInventario(SQLiteCommand myCommand)
+        {
+            StringBuilder myBuilder = new StringBuilder();
+            myBuilder.Append("create table ProdutosInventario (");
+            myBuilder.Append("NumRegisto integer primary key autoincrement");
+            foreach (string col in new string[] { "grupo", "familia", "subfamilia", "tipoproduto", "produto", "produtodescricao", "armazem", "localizacao", "lote", "estacao", "sexo", "referencia", "modelo", "cor", "tamanho", "comprimento", "fornecedor" })
+            {
+                myBuilder.AppendFormat(",{0} text null COLLATE NOCASE", col);
+            }
+            myBuilder.Append(");");
+            myCommand.CommandText = myBuilder.ToString();
+            myCommand.ExecuteNonQuery();
+
+            myCommand.CommandText = "create table ProdutosInventarioTabelas (NumRegisto integer primary key autoincrement,Tabela text null COLLATE NOCASE,Codigo text null COLLATE NOCASE,Descricao text null COLLATE NOCASE);";
+            myCommand.ExecuteNonQuery();
+        }
+
         private string CriaDatabaseInventario(string v, string s, string db, ref string filecreated)
         {
             string path = string.Format("{0}\\{1}_{2}_{3}.db3", MainMod.GetServerBasePath(), DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"), db, v);
@@ -37,19 +56,7 @@ namespace AldeRel
             myCommand.CommandText = "PRAGMA synchronous = 0";
             myCommand.ExecuteNonQuery();
 
-            StringBuilder myBuilder = new StringBuilder();
-            myBuilder.Append("create table ProdutosInventario (");
-            myBuilder.Append("NumRegisto integer primary key autoincrement");
-            foreach (string col in new string[] { "grupo", "familia", "subfamilia", "tipoproduto", "produto", "produtodescricao", "armazem", "localizacao", "lote", "estacao", "sexo", "referencia", "modelo", "cor", "tamanho", "comprimento", "fornecedor" })
-            {
-                myBuilder.AppendFormat(",{0} text null COLLATE NOCASE", col);
-            }
-            myBuilder.Append(");");
-            myCommand.CommandText = myBuilder.ToString();
-            myCommand.ExecuteNonQuery();
-
-            myCommand.CommandText = "create table ProdutosInventarioTabelas (NumRegisto integer primary key autoincrement,Tabela text null COLLATE NOCASE,Codigo text null COLLATE NOCASE,Descricao text null COLLATE NOCASE);";
-            myCommand.ExecuteNonQuery();
+            CriaTabelasInventario(myCommand);
 
             myCommand.CommandText = "CREATE INDEX idx_ProdutosInventarioTabelas0 ON ProdutosInventarioTabelas (Tabela, Codigo);CREATE INDEX idx_ProdutosInventarioTabelas1 ON ProdutosInventarioTabelas (Tabela,descricao);";
             try
