@@ -26,8 +26,6 @@ namespace Tests
                 "<Server><ID>3</ID><SQLServer>sqlA</SQLServer><SQLLogin>sa</SQLLogin><SQLPwd>" + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("pw é")) +
                 "</SQLPwd><CodEmpresa>01</CodEmpresa><Vendedor>05</Vendedor></Server></WAlreRoServers></Config>");
             form = new frmConfigura();
-            // The service status refresh goes through ServiceController, which Mono does not implement.
-            Field<Timer>(form, "tmrRefreshService").Stop();
             form.Show();
             Application.DoEvents();
         }
@@ -75,6 +73,46 @@ namespace Tests
         private string[] Row(int i)
         {
             return Rows.Items[i].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray();
+        }
+
+        // Runs the window's loop until the condition holds (the status refresh ticks every second).
+        private static bool Until(Func<bool> condition, int seconds = 30)
+        {
+            for (DateTime end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; System.Threading.Thread.Sleep(100))
+            {
+                Application.DoEvents();
+                if (condition()) return true;
+            }
+            return false;
+        }
+
+        [Fact]
+        public void Start_and_Stop_start_and_stop_the_service()
+        {
+            int port = ServiceFixture.FreePort();
+            File.WriteAllText(Path.Combine(settings, "AndroidImportConfig.xml"), string.Format(
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?><Config><HostName>127.0.0.1</HostName><portnumber>{0}</portnumber>" +
+                "<FilePath>{1}</FilePath><JalridorURL>http://127.0.0.1:8099/</JalridorURL><WAlreRoServers></WAlreRoServers></Config>", port, settings));
+            var client = new System.ServiceModel.ChannelFactory<EN_IAndroidImport>(new System.ServiceModel.BasicHttpBinding(),
+                new System.ServiceModel.EndpointAddress(string.Format("http://127.0.0.1:{0}/", port))).CreateChannel();
+            Func<bool> answers = () => { try { return client.Teste("up") == "up"; } catch (Exception) { return false; } };
+            RadioButton start = Field<RadioButton>(form, "optServiceStart"), stop = Field<RadioButton>(form, "optServiceStop");
+            try
+            {
+                Assert.True(Until(() => start.Enabled && !stop.Enabled), "the stopped service was never shown");
+                start.Checked = true;
+                Assert.True(Until(answers), "the service did not answer");
+                Assert.True(Until(() => stop.Enabled && !start.Enabled), "the running service was never shown");
+                stop.Checked = true;
+                Assert.True(Until(() => !answers() && start.Enabled), "the service did not stop");
+            }
+            finally
+            {
+                string lockFile = Path.Combine(Path.GetTempPath(), "EN_EAndroidTransfer.lock");
+                int pid;
+                if (File.Exists(lockFile) && int.TryParse(File.ReadAllText(lockFile).Trim(), out pid))
+                    try { System.Diagnostics.Process.GetProcessById(pid).Kill(); File.Delete(lockFile); } catch (Exception) { }
+            }
         }
 
         [Fact]

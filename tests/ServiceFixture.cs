@@ -106,7 +106,7 @@ namespace Tests
             throw new Exception("nothing listens on port " + port + "; see the logs in " + Work);
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
