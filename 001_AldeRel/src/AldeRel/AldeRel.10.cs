@@ -22,7 +22,7 @@
 
                 basepath = MainMod.GetServerBasePath();
 
-                path = string.Format("{0}\\{1}_{2}_{3}.db3", basepath, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"), db, v);
+                path = string.Format("{0}\\{1}-{4}_{2}_{3}.db3", basepath, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"), db, v, Guid.NewGuid().ToString("N"));
                 filecreated = path;
 
                 connectionString = string.Format("Data Source={0};", path);
@@ -636,7 +636,7 @@
                 StringBuilder myBuilder;
 
                 basepath = MainMod.GetServerBasePath();
-                path = string.Format("{0}\\{1}_{2}_{3}.db3", basepath, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"), db, v);
+                path = string.Format("{0}\\{1}-{4}_{2}_{3}.db3", basepath, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"), db, v, Guid.NewGuid().ToString("N"));
                 filecreated = path;
 
                 connectionString = string.Format("Data Source={0};", path);
