@@ -95,7 +95,7 @@ namespace Tests
                 Thread.Sleep(200);
                 r = f.Client.CheckFile_New(0, fn);
             }
-            Assert.StartsWith("exp_Invalid object name", r);
+            Assert.StartsWith("exp_PDA_Servico Invalid object name", r);
             Assert.Equal("", f.Client.CheckFile(0, fn));
         }
 

@@ -53,6 +53,11 @@ namespace AldeRel
 			}
 			catch(Exception EE)
 			{
+			SQLiteConn.Dispose();
+			SQLCmd.Dispose();
+			SQLConn.Close();
+			SQLConn.Dispose();
+			RptSQLConn.Dispose();
 			return "exp_" + EE.Message;
 			}
 			SQLiteCommand SQLiteCmd = new SQLiteCommand();
@@ -90,6 +95,8 @@ namespace AldeRel
 			SqlCommand SQLCmdtmp = new SqlCommand();
 			SQLCmdtmp.Connection = SQLConn;
 			SQLCmdtmp.CommandText = "Select Comando from PDA_Servico";
+			try
+			{
 			SqlDataReader SQLReadertmp = SQLCmdtmp.ExecuteReader();
 			if(SQLReadertmp.Read())
 			{
@@ -98,6 +105,18 @@ namespace AldeRel
 			SQLReadertmp.Close();
 			SQLReadertmp.Dispose();
 			SQLCmdtmp.Dispose();
+			}
+			catch (Exception EE)
+			{
+			SQLCmdtmp.Dispose();
+			SQLiteCmd.Dispose();
+			SQLiteConn.Close();
+			SQLiteConn.Dispose();
+			SQLCmd.Dispose();
+			SQLConn.Close();
+			SQLConn.Dispose();
+			return "exp_" + "PDA_Servico" + " " + EE.Message;
+			}
 
 			string ProdRequisitado1 = "";
 			string ProdRequisitado2 = "";
@@ -108,6 +127,8 @@ namespace AldeRel
 			SqlCommand SQLCmdtmp2 = new SqlCommand();
 			SQLCmdtmp2.Connection = SQLConn;
 			SQLCmdtmp2.CommandText = "Select * from ConfigObras ";
+			try
+			{
 			SqlDataReader SQLReadertmp2 = SQLCmdtmp2.ExecuteReader();
 			if(SQLReadertmp2.Read())
 			{
@@ -120,6 +141,18 @@ namespace AldeRel
 			SQLReadertmp2.Close();
 			SQLReadertmp2.Dispose();
 			SQLCmdtmp2.Dispose();
+			}
+			catch (Exception EE)
+			{
+			SQLCmdtmp2.Dispose();
+			SQLiteCmd.Dispose();
+			SQLiteConn.Close();
+			SQLiteConn.Dispose();
+			SQLCmd.Dispose();
+			SQLConn.Close();
+			SQLConn.Dispose();
+			return "exp_" + "ConfigObras" + " " + EE.Message;
+			}
 
 			SQL1 = new StringBuilder();
 			SQL1.Append("Select ParamGeral.ZerarProduto, ParamGeral.CasaDec, ParamGeral.CasaDecPreco, ParamGeral.CasaDecQuant, ParamGeral.NomeEmpresa, ");
@@ -453,7 +486,22 @@ namespace AldeRel
 		    Cmdps.Connection = SQLConn ;
 		    Cmdps.CommandText = "Select proddiversos,proddiversos2,ControlaQuant,controlaQuant_Diversos,controlaQuant_Servicos,controlaQuant_Portes from ParamGeral With (NoLock)" ;
 		    SqlDataAdapter daps = new SqlDataAdapter(Cmdps);
+		    try
+		    {
 		    daps.Fill(TabelaParam);
+		    }
+		    catch (Exception EE)
+		    {
+		    daps.Dispose();
+		    Cmdps.Dispose();
+		    SQLiteCmd.Dispose();
+		    SQLiteConn.Close();
+		    SQLiteConn.Dispose();
+		    SQLCmd.Dispose();
+		    SQLConn.Close();
+		    SQLConn.Dispose();
+		    return "exp_" + "ParamGeral" + " " + EE.Message;
+		    }
 			SQLCmd = new SqlCommand();
 			SQLCmd.Connection = SQLConn;
 			SQLCmd.CommandText = SQL1.ToString();
@@ -465,6 +513,7 @@ namespace AldeRel
 					SQLCmd.Parameters.Add("@armazem" + x1.ToString(), SqlDbType.VarChar).Value = arr[x1];
 				}
 			}
+			SQLiteCmd.Dispose();
 			SQLiteCmd = new SQLiteCommand();
 			SQLiteCmd.Connection = SQLiteConn;
 			
@@ -577,6 +626,8 @@ namespace AldeRel
                         	
                         	}
 					}
+					cmda.Dispose();
+					cmd.Dispose();
 			}
 			catch (Exception EE)
 			{
@@ -634,6 +685,7 @@ namespace AldeRel
 			SQLCmd.Connection = SQLConn;
 			SQLCmd.CommandTimeout = cmdTimeout;
 			SQLCmd.CommandText = SQL1.ToString();
+			SQLiteCmd.Dispose();
 			SQLiteCmd = new SQLiteCommand();
 			SQLiteCmd.Connection = SQLiteConn;
 			
@@ -1627,11 +1679,13 @@ namespace AldeRel
 			}
 
 
+			SQLiteCmd.Dispose();
 			SQLiteConn.Close();
 			SQLiteConn.Dispose();
 			SQLCmd.Dispose();
 			SQLConn.Close();
 			SQLConn.Dispose();
+			RptSQLConn.Dispose();
 			System.IO.File.Move(db_filename,db_filename.Substring(0,db_filename.Length-3));
 			
 			return "";
