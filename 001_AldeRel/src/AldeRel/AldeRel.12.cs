@@ -62,6 +62,14 @@ namespace AldeRel
                 }
                 catch (Exception exp)
                 {
+                    conSQLite.Dispose();
+
+                    command.Dispose();
+
+                    // Fecha conexão com o SQL Server
+                    conn.Close();
+                    conn.Dispose();
+
                     return "exp_" + exp.Message;
                 }
 
