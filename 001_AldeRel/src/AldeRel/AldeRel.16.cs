@@ -65,6 +65,12 @@ namespace AldeRel
                     }
                     catch (Exception sqlE)
                     {
+                        conn.Dispose();
+
+                        cmd_SERVER.Dispose();
+                        cn1.Close();
+                        cn1.Dispose();
+
                         return "exp_" + sqlE.Message;
                     }
 
@@ -97,16 +103,32 @@ namespace AldeRel
 
 
                     SqlCommand server_cmd = new SqlCommand();
-                    server_cmd.Connection = cn1;
-                    server_cmd.CommandText = "Select Comando from PDA_Servico";
-                    SqlDataReader reader = server_cmd.ExecuteReader();
-                    if (reader.Read())
+                    SqlDataReader reader;
+                    try
                     {
-                        comando = reader["Comando"].ToString();
+                        server_cmd.Connection = cn1;
+                        server_cmd.CommandText = "Select Comando from PDA_Servico";
+                        reader = server_cmd.ExecuteReader();
+                        if (reader.Read())
+                        {
+                            comando = reader["Comando"].ToString();
+                        }
+                        reader.Close();
+                        reader.Dispose();
+                        server_cmd.Dispose();
                     }
-                    reader.Close();
-                    reader.Dispose();
-                    server_cmd.Dispose();
+                    catch (Exception)
+                    {
+                        server_cmd.Dispose();
+                        cmd_SQLITE.Dispose();
+                        conn.Close();
+                        conn.Dispose();
+
+                        cmd_SERVER.Dispose();
+                        cn1.Close();
+                        cn1.Dispose();
+                        throw;
+                    }
 
 
                     // 20130622 - obter os produtos requisitados
@@ -117,21 +139,36 @@ namespace AldeRel
                     int cdev = 0;
 
                     server_cmd = new SqlCommand();
-                    server_cmd.Connection = cn1;
-                    server_cmd.CommandText = "Select * from ConfigObras ";
-                    reader = server_cmd.ExecuteReader();
-                    if (reader.Read())
+                    try
                     {
-                        prod1 = reader["produto1"].ToString();
-                        prod2 = reader["produto2"].ToString();
+                        server_cmd.Connection = cn1;
+                        server_cmd.CommandText = "Select * from ConfigObras ";
+                        reader = server_cmd.ExecuteReader();
+                        if (reader.Read())
+                        {
+                            prod1 = reader["produto1"].ToString();
+                            prod2 = reader["produto2"].ToString();
 
-                        maq = MainMod.drint(reader["MaquinaObrigatorio"]);
-                        secc = MainMod.drint(reader["SeccaoObrigatoria"]);
-                        cdev = MainMod.drint(reader["ControlaDevol"]);
+                            maq = MainMod.drint(reader["MaquinaObrigatorio"]);
+                            secc = MainMod.drint(reader["SeccaoObrigatoria"]);
+                            cdev = MainMod.drint(reader["ControlaDevol"]);
+                        }
+                        reader.Close();
+                        reader.Dispose();
+                        server_cmd.Dispose();
                     }
-                    reader.Close();
-                    reader.Dispose();
-                    server_cmd.Dispose();
+                    catch (Exception)
+                    {
+                        server_cmd.Dispose();
+                        cmd_SQLITE.Dispose();
+                        conn.Close();
+                        conn.Dispose();
+
+                        cmd_SERVER.Dispose();
+                        cn1.Close();
+                        cn1.Dispose();
+                        throw;
+                    }
 
 
 
