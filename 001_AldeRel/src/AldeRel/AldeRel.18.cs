@@ -26,6 +26,9 @@ namespace AldeRel
             string myRetorno = "";
             string fileName = string.Format("{0}\\{1}", MainMod.GetServerBasePath(), db_filename);
             byte[] data = db_data;
+            SQLiteConnection myConn_SQLite = null;
+            SqlConnection myConnRead = null;
+            SqlConnection myConnWrite = null;
             try
             {
                 if (!IsPathInFolder(MainMod.GetServerBasePath(), fileName))
@@ -36,14 +39,17 @@ namespace AldeRel
                 try
                 {
                     // gravar ficheiro
-                    FileStream newFile = new FileStream(fileName, FileMode.Create);
+                    using (FileStream newFile = new FileStream(fileName, FileMode.Create))
+                    {
                     newFile.Write(data, 0, data.Length);
                     newFile.Close();
+                    }
                 }
                 catch (Exception ex)
                 {
                     // erro ao guardar ficheiro
-                    myRetorno = ex.Message;
+                    myRetorno = "exp_" + ex.Message;
+                    return myRetorno;
                 }
 
                 CWAlreRo MyAlreRo = new CWAlreRo();
@@ -52,7 +58,6 @@ namespace AldeRel
                 // CONSTROI CONNECTION STRING
                 string myConnStr_SQLite = MainMod.ConnStrDB(fileName);
 
-                SQLiteConnection myConn_SQLite;
                 SQLiteCommand cmd_SQLite;
                 myConn_SQLite = new SQLiteConnection(myConnStr_SQLite);
                 myConn_SQLite.Open();
@@ -60,10 +65,10 @@ namespace AldeRel
 
                 DateTime myDataHoraSistema = DateTime.Now;
                 
-                SqlConnection myConnRead = new SqlConnection();
+                myConnRead = new SqlConnection();
                 myConnRead.ConnectionString = MainMod.ConnStrManual(server, db, uid, pwd);
                 myConnRead.Open();
-                SqlConnection myConnWrite = new SqlConnection();
+                myConnWrite = new SqlConnection();
                 myConnWrite.ConnectionString = MainMod.ConnStrManual(server, db, uid, pwd);
                 myConnWrite.Open();
 
@@ -150,6 +155,9 @@ namespace AldeRel
             }
             catch (Exception ex)
             {
+                if (myConnWrite != null) myConnWrite.Dispose();
+                if (myConnRead != null) myConnRead.Dispose();
+                if (myConn_SQLite != null) myConn_SQLite.Dispose();
                 myRetorno = "exp_" + ex.Message;
                 return myRetorno;
             }
@@ -201,6 +209,10 @@ namespace AldeRel
                 }
                 catch (Exception ex)
                 {
+                    myConn_SQLite.Dispose();
+                    cmdReadSQL.Dispose();
+                    myConnReadSQL.Close();
+                    myConnReadSQL.Dispose();
                     myRetorno = "exp_" + ex.Message;
                     break;
                 }
