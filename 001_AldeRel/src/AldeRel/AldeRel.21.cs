@@ -196,6 +196,9 @@ namespace AldeRel {
             string sTargetFile = String.Format("{0}\\{1}", sBasePath, db_filename);
             int iTotal = 0;
             int iTotalProcessados = 0;
+            SQLiteConnection connecti = null;
+            SqlConnection conn1 = null;
+            SqlConnection conn2 = null;
 
             try {
                 if (!FicheiroDentroDaPasta(sBasePath, sTargetFile)) {
@@ -206,15 +209,17 @@ namespace AldeRel {
                 byte[] arrDb = db_data;
                 try {
 
-                    FileStream InputFile = new FileStream(sTargetFile, FileMode.Create);
-                    InputFile.Write(arrDb, 0, arrDb.Length);
-                    InputFile.Close();
+                    using (FileStream InputFile = new FileStream(sTargetFile, FileMode.Create)) {
+                        InputFile.Write(arrDb, 0, arrDb.Length);
+                        InputFile.Close();
+                    }
                 } catch (Exception ex) {
                     result = ex.Message;
+                    throw;
                 }
 
                 // abre-se a ligação sqlite ao ficheiro da base de dados do dispositivo
-                SQLiteConnection connecti = new SQLiteConnection(MainMod.ConnStrDB(sTargetFile));
+                connecti = new SQLiteConnection(MainMod.ConnStrDB(sTargetFile));
                 connecti.Open();
 
                 SQLiteCommand transforCommandi = new SQLiteCommand(connecti);
@@ -225,10 +230,10 @@ namespace AldeRel {
 
                 DateTime dataJuncao = DateTime.Now;
                 // abre as ligações à base de dados principal
-                SqlConnection conn1 = new SqlConnection();
+                conn1 = new SqlConnection();
                 conn1.ConnectionString = MainMod.ConnStrManual(s, db, u, p);
                 conn1.Open();
-                SqlConnection conn2 = new SqlConnection();
+                conn2 = new SqlConnection();
                 conn2.ConnectionString = MainMod.ConnStrManual(s, db, u, p);
                 conn2.Open();
 
@@ -411,6 +416,9 @@ namespace AldeRel {
             }
             catch (Exception ex) {
                 result = String.Format("exp_{0}", ex.Message);
+                if (conn2 != null) conn2.Dispose();
+                if (conn1 != null) conn1.Dispose();
+                if (connecti != null) connecti.Dispose();
             }
 
             if (!result.StartsWith("exp_")) {
