@@ -33,6 +33,9 @@ namespace AldeRel {
                 sqlSConn.Close();
             }
             catch (Exception ex) {
+                sqlSConn.Dispose();
+                sqlConn.Close();
+                sqlConn.Dispose();
                 return "exp_" + ex.Message;
             }
 
@@ -68,6 +71,11 @@ namespace AldeRel {
                     sqliteConn.Open();
                 }
                 catch (Exception exExec) {
+                    sqliteConn.Dispose();
+                    sqlCmd.Dispose();
+                    sqlConn.Close();
+                    sqlConn.Dispose();
+                    sqlSConn.Dispose();
                     return "exp_" + exExec.Message;
                 }
                 SQLiteCommand sqliteCmd = new SQLiteCommand();
@@ -170,7 +178,19 @@ namespace AldeRel {
 
                 // The totals call inside the next loop needs its own connection, because sqlConn
                 // is busy with an open data reader for as long as the loop runs.
-                sqlSConn.Open();
+                try {
+                    sqlSConn.Open();
+                }
+                catch (Exception exExec) {
+                    sqliteCmd.Dispose();
+                    sqliteConn.Close();
+                    sqliteConn.Dispose();
+                    sqlCmd.Dispose();
+                    sqlConn.Close();
+                    sqlConn.Dispose();
+                    sqlSConn.Dispose();
+                    return "exp_" + exExec.Message;
+                }
 
                 sqlBuilder = new StringBuilder();
                 sqliteBuild = new StringBuilder();
@@ -331,6 +351,10 @@ namespace AldeRel {
                     sqliteConn.Open();
                 }
                 catch (Exception exExec) {
+                    sqliteConn.Dispose();
+                    sqlCmd.Dispose();
+                    sqlConn.Close();
+                    sqlConn.Dispose();
                     return "exp_" + exExec.Message;
                 }
                 SQLiteCommand sqliteCmd = new SQLiteCommand();
@@ -361,7 +385,20 @@ namespace AldeRel {
                 // two characters.
                 sqlcmdCG.Parameters.Add("@utilizador", SqlDbType.VarChar, 2).Value = utilizador;
                 SqlDataAdapter dtaCG = new SqlDataAdapter(sqlcmdCG);
-                dtaCG.Fill(dta);
+                try {
+                    dtaCG.Fill(dta);
+                }
+                catch (Exception exExec) {
+                    dtaCG.Dispose();
+                    sqlcmdCG.Dispose();
+                    sqliteCmd.Dispose();
+                    sqliteConn.Close();
+                    sqliteConn.Dispose();
+                    sqlCmd.Dispose();
+                    sqlConn.Close();
+                    sqlConn.Dispose();
+                    return "exp_" + exExec.Message;
+                }
                 // With no settings row there is nothing to merge, so the method stops, and the
                 // local file it created is not read or deleted.
                 if (dta.Rows.Count == 0) {
