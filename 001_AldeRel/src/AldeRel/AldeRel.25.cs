@@ -84,6 +84,10 @@ namespace AldeRel
                 {
                     text = alrero.LancaLinhaFaturasAberto(identifica, tipomov, cliente, produto, armazem, quantidade, preco, d1, d2, d3, observacoes, localizacao, lote, loteDataValidade, loteDataFabrico, estacao, sexo, referencia, modelo, cor, tamanho, comprimento, fornecedor, utilizador, vendedor, tabiva, taxaiva, ivaincluido, unidadevenda, produtoservicos, produtodiversos, clienteirs, clienteirstaxa, outunicod, outuniquant, strPvp, produtoempromocao, pcusto, pcompra, atualizacustospdiversos, descontopromocaovalor);
                 }
+                else
+                {
+                    text = string.Format("exp_{0}", "Could not initialize posting!");
+                }
             }
             catch (Exception caught)
             {
@@ -128,9 +132,10 @@ namespace AldeRel
                 ex = caught;
                 return string.Format("exp_{0}", ex.Message);
             }
+            SqlConnection connection = null;
             try
             {
-                SqlConnection connection = new SqlConnection(MainMod.ConnStrManual(sqlServer, dbName, uid, pwd));
+                connection = new SqlConnection(MainMod.ConnStrManual(sqlServer, dbName, uid, pwd));
                 connection.Open();
                 SqlCommand command = new SqlCommand();
                 bool found = false;
@@ -161,6 +166,10 @@ namespace AldeRel
             }
             catch (Exception caught)
             {
+                if (connection != null)
+                {
+                    connection.Dispose();
+                }
                 ex = caught;
                 return string.Format("exp_{0}", ex.Message);
             }
@@ -201,9 +210,10 @@ namespace AldeRel
                 ex = caught;
                 return string.Format("exp_{0}", ex.Message);
             }
+            SqlConnection connection = null;
             try
             {
-                SqlConnection connection = new SqlConnection(MainMod.ConnStrManual(sqlServer, dbName, uid, pwd));
+                connection = new SqlConnection(MainMod.ConnStrManual(sqlServer, dbName, uid, pwd));
                 connection.Open();
                 SqlCommand command = new SqlCommand();
                 bool found = false;
@@ -243,6 +253,10 @@ namespace AldeRel
             }
             catch (Exception caught)
             {
+                if (connection != null)
+                {
+                    connection.Dispose();
+                }
                 ex = caught;
                 return string.Format("exp_{0}", ex.Message);
             }
@@ -388,6 +402,9 @@ namespace AldeRel
 
             string basePath = MainMod.GetServerBasePath();
             string path = string.Format("{0}\\{1}", basePath, db_filename);
+            SQLiteConnection sqliteConnection = null;
+            SqlConnection secondConnection = null;
+            SqlConnection sqlConnection = null;
             try
             {
                 byte[] buffer = db_data;
@@ -397,26 +414,29 @@ namespace AldeRel
                 }
                 try
                 {
-                    FileStream fileStream = new FileStream(path, FileMode.Create);
+                    using (FileStream fileStream = new FileStream(path, FileMode.Create))
+                    {
                     fileStream.Write(buffer, 0, buffer.Length);
                     fileStream.Close();
+                    }
                 }
                 catch (Exception ex)
                 {
                     message = ex.Message;
+                    throw;
                 }
                 CWAlreRo alrero = new CWAlreRo();
                 alrero.Init(s, db, u, p, utilizador, "");
-                SQLiteConnection sqliteConnection = new SQLiteConnection(MainMod.ConnStrDB(path));
+                sqliteConnection = new SQLiteConnection(MainMod.ConnStrDB(path));
                 sqliteConnection.Open();
                 SQLiteCommand command = new SQLiteCommand(sqliteConnection);
                 command.CommandText = "Select * from Composicao ";
                 DataTable composicao = new DataTable();
                 new SQLiteDataAdapter(command).Fill(composicao);
-                SqlConnection secondConnection = new SqlConnection();
+                secondConnection = new SqlConnection();
                 secondConnection.ConnectionString = MainMod.ConnStrManual(s, db, u, p);
                 secondConnection.Open();
-                SqlConnection sqlConnection = new SqlConnection();
+                sqlConnection = new SqlConnection();
                 sqlConnection.ConnectionString = MainMod.ConnStrManual(s, db, u, p);
                 sqlConnection.Open();
                 message = alrero.GravaComposicaoProdutos(sqlConnection, composicao, utilizador, vendedor, armazem, cliente, tipo, quantidade, clienteirs);
@@ -429,6 +449,18 @@ namespace AldeRel
             }
             catch (Exception ex)
             {
+                if (sqlConnection != null)
+                {
+                    sqlConnection.Dispose();
+                }
+                if (secondConnection != null)
+                {
+                    secondConnection.Dispose();
+                }
+                if (sqliteConnection != null)
+                {
+                    sqliteConnection.Dispose();
+                }
                 return string.Format("exp_{0}", ex.Message);
             }
             return message;
