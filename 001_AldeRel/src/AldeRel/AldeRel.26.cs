@@ -16,6 +16,9 @@ using System.IO;
         {
             string mErro = "";
             string filename = string.Format("{0}\\{1}", MainMod.GetServerBasePath(), db_filename);
+            SQLiteConnection conn = null;
+            SqlConnection cn = null;
+            SqlConnection ecn = null;
             try
             {
             byte[] buffer = db_data;
@@ -28,12 +31,14 @@ using System.IO;
 
             try
             {
-                FileStream reader = new FileStream(filename, FileMode.Create); reader.Write(buffer, 0, buffer.Length);
-                reader.Close();
+                FileStream reader = new FileStream(filename, FileMode.Create);
+                try { reader.Write(buffer, 0, buffer.Length); }
+                finally { reader.Close(); }
             }
             catch (Exception e)
             {
                 mErro = e.Message;
+                throw;
             }
 
 
@@ -41,7 +46,7 @@ using System.IO;
             CWAlreRo objws = new CWAlreRo();
 
             objws.Init(s, db, u, p, utilizador, "");
-            SQLiteConnection conn = new SQLiteConnection(MainMod.ConnStrDB(filename));
+            conn = new SQLiteConnection(MainMod.ConnStrDB(filename));
             conn.Open();
             SQLiteCommand da_comm = new SQLiteCommand(conn);
             da_comm.CommandText = "Select * from Obras ";
@@ -50,14 +55,14 @@ using System.IO;
             da_adapter.Fill(dt_datapa);
             DateTime dt = DateTime.Now;
 
-            SqlConnection cn = new SqlConnection();
+            cn = new SqlConnection();
             cn.ConnectionString = MainMod.ConnStrManual(s, db, u, p);
             cn.Open();
 
             this.CriaAndroidImportIDCtrl_Table(cn);
 
 
-            SqlConnection ecn = new SqlConnection();
+            ecn = new SqlConnection();
             ecn.ConnectionString = MainMod.ConnStrManual(s, db, u, p);
             ecn.Open();
             SqlCommand ecmd = new SqlCommand();
@@ -533,6 +538,9 @@ using System.IO;
             catch (Exception e)
             {
                string  erro = "exp_" + e.Message;
+               if (ecn != null) ecn.Dispose();
+               if (cn != null) cn.Dispose();
+               if (conn != null) conn.Dispose();
                return erro;
             }
 string file = filename;
