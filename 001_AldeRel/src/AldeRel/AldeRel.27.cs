@@ -59,6 +59,10 @@ namespace AldeRel
             }
             catch (Exception exp)
             {
+                SqliteConn.Dispose();
+                SqlCmd.Dispose();
+                SqlConn.Close();
+                SqlConn.Dispose();
                 return "exp_" + exp.Message;
             }
             SQLiteCommand SqliteCmd = new SQLiteCommand();
@@ -234,6 +238,8 @@ namespace AldeRel
             }
             catch (Exception exp)
             {
+                SqlConn.Close();
+                SqlConn.Dispose();
                 return "exp_" + exp.Message;
             }
             SqlConn.Close();
