@@ -224,7 +224,7 @@ namespace AldeRel
             }
             catch (Exception exe)
             {
-
+                FechaLigacoes(sqlconnLocal, SQLconn, path);
                 return "exp_" + exe.Message;
             }
             #endregion
@@ -465,6 +465,7 @@ namespace AldeRel
             }
             catch (Exception exe)
             {
+                FechaLigacoes(sqlconnLocal, SQLconn, path);
                 return "exp_" + exe.Message;
             }
 
@@ -715,6 +716,7 @@ namespace AldeRel
             }
             catch (Exception exe)
             {
+                FechaLigacoes(sqlconnLocal, SQLconn, path);
                 return "exp_" + exe.Message;
             }
             #endregion
@@ -794,6 +796,7 @@ namespace AldeRel
             }
             catch (Exception exe)
             {
+                FechaLigacoes(sqlconnLocal, SQLconn, path);
                 return "exp_" + exe.Message;
             }
 
@@ -869,6 +872,7 @@ namespace AldeRel
             }
             catch (Exception exe)
             {
+                FechaLigacoes(sqlconnLocal, SQLconn, path);
                 return "exp_" + exe.Message;
             }
 
@@ -922,6 +926,7 @@ namespace AldeRel
 
                 catch (Exception exe)
                 {
+                    FechaLigacoes(sqlconnLocal, SQLconn, path);
                     return "exp_" + exe.Message;
                 }
             }
@@ -952,6 +957,21 @@ namespace AldeRel
 
             return RetString;
             #endregion
+        }
+
+        private static void FechaLigacoes(SqlConnection sqlconn, SQLiteConnection liteconn, string path)
+        {
+            sqlconn.Close();
+            sqlconn.Dispose();
+            liteconn.Close();
+            liteconn.Dispose();
+            try
+            {
+                File.Delete(path);
+            }
+            catch
+            {
+            }
         }
     }
 }
