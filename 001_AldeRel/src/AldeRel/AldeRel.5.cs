@@ -115,13 +115,16 @@ namespace AldeRel
             }
             try
             {
-                System.IO.FileStream fileStream = new System.IO.FileStream(ficheiro , System.IO.FileMode.Create);
+                using (System.IO.FileStream fileStream = new System.IO.FileStream(ficheiro , System.IO.FileMode.Create))
+                {
                 fileStream.Write(filebytes, 0, filebytes.Length);
                 fileStream.Close();
+                }
             }
             catch (Exception ErrObj)
             {
                 retorno = ErrObj.Message;
+                return retorno;
             }
             //
             System.Data.SqlClient.SqlConnection cn = new System.Data.SqlClient.SqlConnection(MainMod.ConnStrManual(s,
@@ -133,6 +136,8 @@ namespace AldeRel
             if (pp == 451263 || pp == 784512)
             {
 
+                try
+                {
                 cn.Open();
                 cnsqlite.Open();                
                 cnsql.Open();
@@ -417,11 +422,7 @@ namespace AldeRel
                                 cmdsql.Parameters.Add("@observa", System.Data.SqlDbType.VarChar, 50).Value = dr["observa"].ToString().Trim();
                                 cmdsql.Parameters.Add("@guid", System.Data.SqlDbType.VarChar, 40).Value = dr["guid"].ToString().Trim();
                                 //
-                                try
-                                {
-                                    cmdsql.ExecuteNonQuery();
-                                }
-                                catch { }
+                                cmdsql.ExecuteNonQuery();
                             }
                         }
                         //
@@ -470,11 +471,7 @@ namespace AldeRel
                                 cmdsql.Parameters.Add("@data", System.Data.SqlDbType.VarChar, 10).Value = dr["data"].ToString().Trim();
                                 cmdsql.Parameters.Add("@hora", System.Data.SqlDbType.VarChar, 5).Value = dr["hora"].ToString().Trim();
                                 //
-                                try
-                                {
-                                    cmdsql.ExecuteNonQuery();
-                                }
-                                catch { }
+                                cmdsql.ExecuteNonQuery();
                             }
                         }
                         //
@@ -655,11 +652,7 @@ namespace AldeRel
                                 cmdprodsql.Parameters.Add("@ParaCriar", System.Data.SqlDbType.SmallInt).Value = MainMod.drdecimal(dr["ParaCriar"]);
                                 cmdprodsql.Parameters.Add("@Vendedor", System.Data.SqlDbType.VarChar, 2).Value = Vendedor;
                                 //
-                                try
-                                {
-                                    cmdprodsql.ExecuteNonQuery();
-                                }
-                                catch { }
+                                cmdprodsql.ExecuteNonQuery();
                             }
                         }
                         //
@@ -679,6 +672,9 @@ namespace AldeRel
                         retorno = ErrObj.Message;
                     }
                     //
+                }
+                finally
+                {
                 cnsqlite.Close();
                 cn.Close();
                 cnsql.Close();
@@ -692,6 +688,7 @@ namespace AldeRel
                 }
                 catch { }
                 //
+                }
             }
             return retorno;
         }
