@@ -38,6 +38,8 @@ namespace AldeRel
                 return -1;
             }
             SqlCommand cmd = new SqlCommand();
+            try
+            {
             cmd.Connection = cnn;
             cmd.CommandText = "Select count(*) from PDA_Recibos where isnull(processado,'')<>'S' and isnull(enviadoECN,'')<>'S' and vendedor=@vendedor";
             cmd.Parameters.AddWithValue("@vendedor", vendedor ?? "");
@@ -56,6 +58,8 @@ namespace AldeRel
             if (srvecn.Length > 0 && codecn_vend.Length > 0)
             {
                 SqlConnection cn2 = new SqlConnection(MainMod.ConnStrManual(srvecn, "elsifcomnet", admin, pwd));
+                try
+                {
                 cn2.Open();
                 SqlCommand cmd2 = new SqlCommand();
                 cmd2.Connection = cn2;
@@ -63,13 +67,21 @@ namespace AldeRel
                 cmd2.Parameters.AddWithValue("@emissor", codecn_vend);
                 cmd2.Parameters.AddWithValue("@receptor", codecn_forn ?? "");
                 numrPendECN = (int)cmd2.ExecuteScalar();
+                }
+                finally
+                {
                 cn2.Close();
                 cn2.Dispose();
+                }
             }
 
+            }
+            finally
+            {
             cmd.Dispose();
             cnn.Close();
             cnn.Dispose();
+            }
             return numrPendRec + numrPendECN;
         }
 
@@ -131,6 +143,11 @@ namespace AldeRel
             {
                 WriteEventLog(ex, "ExecuteJobSteps", string.Format("Exception found while exporting data for seller {0}", vend), EventLogEntryType.Error);
                 em = string.Format("exp_{0}", ex.Message);
+            }
+            finally
+            {
+                cnn.Dispose();
+                cnnexec.Dispose();
             }
             return em;
         }
