@@ -43,14 +43,28 @@ namespace AldeRel
 
             DateTime StartDate = DateTime.Now;
 
-            sqliteConn.Open();
             SQLiteCommand sqliteCmd = new SQLiteCommand(sqliteConn);
+            try
+            {
+                sqliteConn.Open();
 
-            sqliteCmd.CommandText  = "PRAGMA journal_mode = OFF";
-            sqliteCmd.ExecuteNonQuery();
-            sqliteCmd.CommandText = "PRAGMA synchronous = 0";
-            sqliteCmd.ExecuteNonQuery();
+                sqliteCmd.CommandText  = "PRAGMA journal_mode = OFF";
+                sqliteCmd.ExecuteNonQuery();
+                sqliteCmd.CommandText = "PRAGMA synchronous = 0";
+                sqliteCmd.ExecuteNonQuery();
+            }
+            catch (Exception exp)
+            {
+                LockVendedor(con, myArg.db, myArg.vendedor, true);
+                con.Close();
+                con.Dispose();
+                sqliteCmd.Dispose();
+                sqliteConn.Dispose();
+                MainMod.AddPrepDbError(myArg.db_filename.Substring(0, myArg.db_filename.Length - 3), string.Format("exp_Exception found!\n{0}", exp.Message));
+                return;
+            }
 
+            bool importFailed = false;
             try
             {
                 SqlCommand myCmd;
@@ -87,16 +101,22 @@ namespace AldeRel
                     {
                         string jobToRun = string.Format("{0} - Export to PDA - (Vendedor {1})", myArg.db, myArg.vendedor);
                         SqlConnection conJobs = new SqlConnection(MainMod.ConnStrManual(myArg.s, "MSDB", myArg.u, myArg.p));
-                        conJobs.Open();
-                        SqlCommand myCmdJob = new SqlCommand();
-                        myCmdJob.Connection = conJobs;
-                        myCmdJob.CommandText = "sp_start_job @job_name = @JobName";
-                        myCmdJob.Parameters.AddWithValue("@JobName", jobToRun);
-                        myCmdJob.ExecuteNonQuery();
+                        try
+                        {
+                            conJobs.Open();
+                            SqlCommand myCmdJob = new SqlCommand();
+                            myCmdJob.Connection = conJobs;
+                            myCmdJob.CommandText = "sp_start_job @job_name = @JobName";
+                            myCmdJob.Parameters.AddWithValue("@JobName", jobToRun);
+                            myCmdJob.ExecuteNonQuery();
 
-                        myCmdJob.Dispose();
-                        conJobs.Close();
-                        conJobs.Dispose();
+                            myCmdJob.Dispose();
+                            conJobs.Close();
+                        }
+                        finally
+                        {
+                            conJobs.Dispose();
+                        }
                     }
                     else
                     {
@@ -907,6 +927,7 @@ namespace AldeRel
 
                 if (sqliteConn.State == ConnectionState.Open) sqliteConn.Close();
                 MainMod.AddPrepDbError(myArg.db_filename.Substring(0, myArg.db_filename.Length - 3), string.Format("exp_Exception found.\n{0}",exp.Message));
+                importFailed = true;
             }
 
             // desbloqueia vendedor
@@ -930,7 +951,8 @@ namespace AldeRel
             sqliteConn.Dispose();
 
             // muda extensao para pda
-           File.Move(myArg.db_filename, myArg.db_filename.Substring(0, myArg.db_filename.Length - 3));
+           if (!importFailed)
+               File.Move(myArg.db_filename, myArg.db_filename.Substring(0, myArg.db_filename.Length - 3));
         }
 
 
