@@ -205,6 +205,10 @@ namespace Tests
             l = f.Query("select * from MovProduto where Identifica='OL-N1'").Rows.Cast<DataRow>().Single();
             Assert.Equal(1m, Dec(l, "QuantNormal"));
 
+            // the customer's extra tax is charged even when it stands first in its list
+            Assert.Equal("", cw.LancaLinhaFaturasAberto("OL-N3", "OLF", "OLC4", "OLP2", "OL2", 1, 5, 0, 0, 0, "", "0", "", "", "", "", "", "", "", "", "", "", "", "OL", "O1", "OL", 23, 0, "UN", 0, 0, 0, 0, "", 0, "1", "N", 0, 0, 0, 0));
+            Assert.Equal("OLI", f.Query("select CodigoImposto from ImpostosMovProduto where Identifica='OL-N3'").Rows.Cast<DataRow>().Single()[0]);
+
             Assert.StartsWith("exp_", cw.LancaLinhaFaturasAberto("OL-N2", "OLX", "OLC3", "OLP2", "OL2", 1, 5, 0, 0, 0, "", "0", "", "", "", "", "", "", "", "", "", "", "", "OL", "O1", "OL", 23, 0, "UN", 0, 0, 0, 0, "", 0, "1", "N", 0, 0, 0, 0));
         }
 

@@ -66,7 +66,7 @@ namespace AldeRel
             ProdutosImpostos objProdutosImpostos;
             while (dr1.Read())
             {
-                if (strImpostosTerceiro.IndexOf(dr1["Codigo"].ToString()) > 0)
+                if (strImpostosTerceiro.IndexOf(dr1["Codigo"].ToString()) >= 0)
                 {
                     objProdutosImpostos = new ProdutosImpostos();
                     objProdutosImpostos.Codigo = dr1["Codigo"].ToString();
