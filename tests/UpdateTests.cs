@@ -28,6 +28,8 @@ namespace Tests
         {
             Assert.StartsWith("0<@>pt.brivatro.armazem<@>3.0.0<@>AlreRo<@>6.0.0<@>5.3.0<@>", Lista("pt.brivatro.armazem"));
             Assert.StartsWith("0<@>pt.brivatro.vendas<@>1.9.0<@>AlreRo<@>5.0.0<@>5.3.0<@>9.0.0<@>", Lista("pt.brivatro.vendas"));
+            // versions compare by number: 5.3.0 is older than 5.10.0
+            Assert.StartsWith("0<@>pt.brivatro.stock<@>1.0.0<@>AlreRo<@>5.10.0<@>5.3.0<@>", Lista("pt.brivatro.stock"));
             Assert.Equal("exp_Unknown package pt.brivatro.nada", Lista("pt.brivatro.nada"));
             Assert.StartsWith("exp_", Lista("pt.brivatro.tecnico", "wrong"));
         }
@@ -48,8 +50,12 @@ namespace Tests
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "BTTecnico_2.3.0.apk"), "old");
             File.WriteAllText(Path.Combine(dir, "BTTecnico_2.5.0.apk"), "kept");
+            File.WriteAllText(Path.Combine(dir, "BTTecnico_2.10.0.apk"), "newer");
+            File.WriteAllText(Path.Combine(dir, "BTTecnico2_1.0.0.apk"), "other app");
             Assert.Equal(Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("kept")), f.Client.RequestDownload("BTTecnico", "2.5.0"));
             Assert.False(File.Exists(Path.Combine(dir, "BTTecnico_2.3.0.apk")));
+            Assert.True(File.Exists(Path.Combine(dir, "BTTecnico_2.10.0.apk")));
+            Assert.True(File.Exists(Path.Combine(dir, "BTTecnico2_1.0.0.apk")));
             Assert.StartsWith("exp_It was not possible to download the update.\nPlease try again later.", f.Client.RequestDownload("BTNada", "1.0.0").Replace("\r", ""));
             Assert.Equal("exp_It was not possible to download the update.\nInvalid application name or version.", f.Client.RequestDownload("BTTecnico", "../../x").Replace("\r", ""));
         }

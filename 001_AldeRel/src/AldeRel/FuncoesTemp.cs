@@ -40,7 +40,8 @@ namespace AldeRel
                     fi = fiTemp;
                     break;
                 }
-                else if (fiTemp.Name.ToLower().CompareTo(fileName.ToLower()) < 0)
+                else if (fiTemp.Name.ToLower().StartsWith((appName + "_").ToLower()) && fiTemp.Name.ToLower().EndsWith(".apk")
+                    && CompararVersoes(fiTemp.Name.Substring(appName.Length + 1, fiTemp.Name.Length - appName.Length - 5), packageVersion) < 0)
                 {
                     //Apagar ficheiros mais antigos
                     try{
@@ -161,12 +162,16 @@ namespace AldeRel
                     {
                         return string.Format("exp_{0}",ex.Message);
                     }
+                    finally
+                    {
+                        connection.Dispose();
+                    }
 
-                    if (versaoSrv.CompareTo(parentVersion) >= 0)
+                    if (CompararVersoes(versaoSrv, parentVersion) >= 0)
                     {
                         necessita = 1;
                     }
-                    if (srvversion.CompareTo(minSrvVersion) < 0)
+                    if (CompararVersoes(srvversion, minSrvVersion) < 0)
                     {
                         necessita=0;
                     }
@@ -186,6 +191,25 @@ namespace AldeRel
                 strRet = string.Format("{0}<@>{1}<@>{2}<@>{3}<@>{4}<@>{5}<@>{6}<@>{7}", "0", "", "", "", "", "", "", "");
             }
             return strRet;
+        }
+
+        private static int CompararVersoes(string a, string b)
+        {
+            string[] pa = a.Split('.');
+            string[] pb = b.Split('.');
+            for (int i = 0; i < Math.Max(pa.Length, pb.Length); i++)
+            {
+                int na = 0, nb = 0;
+                if ((i < pa.Length && !int.TryParse(pa[i], out na)) || (i < pb.Length && !int.TryParse(pb[i], out nb)))
+                {
+                    return a.CompareTo(b);
+                }
+                if (na != nb)
+                {
+                    return na.CompareTo(nb);
+                }
+            }
+            return 0;
         }
     }
 }
