@@ -49,6 +49,8 @@ namespace AldeRel{
             SqlConnection conn = new SqlConnection();
             conn.ConnectionString = m_connstrDB;
             conn.Open();
+            try
+            {
             cmdBase.CommandType = CommandType.Text;
             cmdBase.Parameters.Clear();
             cmdBase.CommandText = "select descricao,vendedorhabitual,ctrlexistencia,precomediocusto,ultprecocompra,ultprecocompraCIva,ultprecocusto,DataUltCompra,DiasDevolucao,UnidadeVenda,Lote,Referencia,PrecoVendaArmPVPMax,PrecoVendaArm,IvaTaxaCompra from produtos where codigo=@Produto";
@@ -56,6 +58,13 @@ namespace AldeRel{
             SqlDataAdapter adoRecordset = new SqlDataAdapter(cmdBase);
             DataTable rstGenerico = new DataTable();
             adoRecordset.Fill(rstGenerico);
+            if (rstGenerico.Rows.Count == 0)
+            {
+                conn.Close();
+                conn.Dispose();
+                functionReturnValue = false;
+                return functionReturnValue;
+            }
             if (rstGenerico.Rows.Count > 0)
             {
                 if (AfStk == "S+" || AfStk == "E-")
@@ -489,6 +498,11 @@ namespace AldeRel{
             conn.Close();
             conn.Dispose();
             return functionReturnValue;
+            }
+            finally
+            {
+                conn.Dispose();
+            }
         }
     }
 
