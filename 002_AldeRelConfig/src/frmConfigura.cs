@@ -406,7 +406,8 @@ namespace AldeRelConfig
         private void tmrRefreshService_Tick(object sender, EventArgs e)
         {
             tmrRefreshService.Stop();
-            
+            try
+            {
             srvCont.ServiceName = "EN_EAndroidTransfer";
             srvCont.Refresh();
             bool btnStart = false;
@@ -432,6 +433,8 @@ namespace AldeRelConfig
 
             if (optServiceStop.Enabled != btnStop)
                 optServiceStop.Enabled = btnStop;
+            }
+            catch (InvalidOperationException) { }
             
             tmrRefreshService.Start();
         }
@@ -536,13 +539,22 @@ namespace AldeRelConfig
             if (optServiceStart.Checked == true)
             {
                 tmrRefreshService.Enabled = false;
-                srvCont.Stop();
-                try { srvCont.WaitForStatus(ServiceControllerStatus.Stopped, new TimeSpan(0, 0, 15)); }
-                catch { }
-                srvCont.Start();
-                try { srvCont.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, 0, 15)); }
-                catch { }
-                tmrRefreshService.Enabled = true;
+                try
+                {
+                    srvCont.Stop();
+                    srvCont.WaitForStatus(ServiceControllerStatus.Stopped, new TimeSpan(0, 0, 15));
+                    srvCont.Start();
+                    try { srvCont.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, 0, 15)); }
+                    catch { }
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "Atenção:", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                }
+                finally
+                {
+                    tmrRefreshService.Enabled = true;
+                }
             }
         }
 
