@@ -50,9 +50,11 @@ namespace AldeRel
             }
             try
             {
-                FileStream fs = new FileStream(ficheiro, FileMode.Create);
+                using (FileStream fs = new FileStream(ficheiro, FileMode.Create))
+                {
                 fs.Write(db_data, 0, db_data.Length);
                 fs.Close();
+                }
             }
             catch (Exception ex)
             {

@@ -75,13 +75,16 @@ namespace AldeRel
 
             try
             {
-                fsSQLite = new FileStream(filename, FileMode.Create);
+                using (fsSQLite = new FileStream(filename, FileMode.Create))
+                {
                 fsSQLite.Write(db1, 0, db1.Length);
                 fsSQLite.Close();
+                }
             }
             catch (Exception ex)
             {
                 ret = ex.Message;
+                return ret;
             }
 
             SqlConnection cn_sql = new SqlConnection(MainMod.ConnStrManual(s, db, u, p));
