@@ -663,6 +663,10 @@ namespace AldeRel
                         str = gest.UpdateObra(connection2, command, numobra, descricao, cliente, desccliente, datainicio, dataprevista, vendedor, tipoobra, maquina, maquinaano, observacoes);
                     }
                 }
+                else
+                {
+                    str = string.Format("exp_{0}", "Could not initialize posting!");
+                }
             }
             catch (Exception exception5)
             {
