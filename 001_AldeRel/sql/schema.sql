@@ -1425,7 +1425,7 @@ CREATE TABLE PDA_DocFor (
     Processado varchar(1) NULL
 )
 GO
--- AUtil collections (AldeRel.31.cs: AUtil_RecolhasDocCli, AUtil_Transferencias, AUtil_RecolhasInventario; DeviceToSQLInv)
+-- AUtil collections (AldeRel.Recolhas.cs: AUtil_RecolhasDocCli, AUtil_Transferencias, AUtil_RecolhasInventario; DeviceToSQLInv)
 CREATE TABLE PDA_DocCli (
     NumRegisto numeric(18,0) IDENTITY(1,1) NOT NULL,
     Utilizador varchar(2) NULL,
@@ -1506,7 +1506,7 @@ CREATE TABLE PDA_ProdutosInventarioContagem (
     Processado varchar(1) NULL
 )
 GO
--- the same shape DeviceToSQL creates (AldeRel.5.cs) when the table is missing
+-- the same shape DeviceToSQL creates (AldeRel.DeviceToSQL.cs) when the table is missing
 CREATE TABLE PDA_ProdutosEnviar (
     NumRegisto numeric(18,0) IDENTITY(1,1) NOT NULL,
     Vendedor varchar(2) NULL,
@@ -1664,7 +1664,7 @@ CREATE TABLE FicheirosRecebe (
 GO
 
 -- Stored procedures called with CommandType.StoredProcedure
--- MeteNoMovPro (called by CWAlreRo.MeteNoMovPro, CWAlreRo.2.cs): inserts one MovProduto row and returns its NumRegisto
+-- MeteNoMovPro (called by CWAlreRo.MeteNoMovPro, CWAlreRo.Impostos.cs): inserts one MovProduto row and returns its NumRegisto
 CREATE PROCEDURE MeteNoMovPro
     @Codigo varchar(15),
     @Descricao varchar(50),
@@ -1827,7 +1827,7 @@ BEGIN
 END
 GO
 
--- MeteNoLogGeral (called from CWAlreRo.3.cs): writes one LogGeral row
+-- MeteNoLogGeral (called from CWAlreRo.LogGeralHash.cs): writes one LogGeral row
 CREATE PROCEDURE MeteNoLogGeral
     @Utilizador varchar(2),
     @Modulo varchar(2),

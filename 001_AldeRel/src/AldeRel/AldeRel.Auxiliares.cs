@@ -164,7 +164,7 @@ namespace AldeRel
             return 0;
         }
 
-        // The stock block of AUTIL_Obras_Mov_Ins1_OL (AldeRel.17.cs) for one component product,
+        // The stock block of AUTIL_Obras_Mov_Ins1_OL (AldeRel.ObrasMovIns1OL.cs) for one component product,
         // on its own connection, into the SQLite ProdutosInventario. Failures throw.
         private void AUTIL_Obras_Mov_Ins1_OL_ProdutosInventario(CWAlreRo cwalrero, string s, string db, string u, string p, SQLiteConnection lite, string produto, string armazens)
         {
