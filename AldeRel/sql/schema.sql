@@ -1,7 +1,7 @@
--- SQL Server schema for the AldeRel service (001_AldeRel): every table its code reads or
+-- SQL Server schema for the AldeRel service (AldeRel): every table its code reads or
 -- writes, with only the columns the code uses, plus the two stored procedures it calls
 -- (MeteNoMovPro, MeteNoLogGeral). No data. Batches are separated by GO lines.
--- Stand-in SQL Server: SqlServer.exe --load <db>=001_AldeRel/sql/schema.sql
+-- Stand-in SQL Server: SqlServer.exe --load <db>=AldeRel/sql/schema.sql
 
 -- ERP settings
 CREATE TABLE ParamGeral (
