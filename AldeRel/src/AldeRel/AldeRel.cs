@@ -34,13 +34,13 @@ namespace AldeRel
             // Holds the text for the error returns; each copy stage also writes its failure
             // message here.
             string s_Resultado = "";
-            // liteConnection is a SqlConnection used only for the LockVendedor calls; it stays
+            // lockConnection is a SqlConnection used only for the LockVendedor calls; it stays
             // open until the very end so the closing LockVendedor call can run on it after the
             // data connections are gone.
-            SqlConnection liteConnection = new SqlConnection(MainMod.ConnStrManual(s, db, u, p));
+            SqlConnection lockConnection = new SqlConnection(MainMod.ConnStrManual(s, db, u, p));
             try
             {
-                liteConnection.Open();
+                lockConnection.Open();
             }
             catch (Exception ex)
             {
@@ -51,10 +51,10 @@ namespace AldeRel
             // LockVendedor with false is the acquiring call; a false result means another run
             // holds this seller, and the method returns an exp_ message before deleting pda_config
             // rows or creating any file.
-            if (LockVendedor(liteConnection, db, Vendedor, false) == false)
+            if (LockVendedor(lockConnection, db, Vendedor, false) == false)
             {
-                liteConnection.Close();
-                liteConnection.Dispose();
+                lockConnection.Close();
+                lockConnection.Dispose();
                 return "exp_This seller is currently using the transfer service.\r\nCan't import";
             }
 
@@ -71,12 +71,12 @@ namespace AldeRel
             // which a SqlConnection needs unless multiple active result sets are enabled in its
             // connection string.
             SqlConnection mysqlConnection = new SqlConnection(MainMod.ConnStrManual(s, db, u, p));
-            SQLiteConnection liteConnectionSql = new SQLiteConnection(sqlCon);
+            SQLiteConnection liteConnection = new SQLiteConnection(sqlCon);
             DateTime dt;
             dt = System.DateTime.Now;
             mysqlConnection.Open();
-            liteConnectionSql.Open();
-            SQLiteCommand sq_liteCommand = new SQLiteCommand(liteConnectionSql);
+            liteConnection.Open();
+            SQLiteCommand sq_liteCommand = new SQLiteCommand(liteConnection);
             // journal_mode OFF drops SQLite's rollback journal and synchronous 0 stops waiting for
             // writes to reach disk, which speeds up the thousands of single-row inserts below;
             // without a journal a failed run cannot roll the file back and simply leaves whatever
@@ -164,11 +164,11 @@ namespace AldeRel
                         string s_Result = ExecuteJobSteps(s, db, u, p, Vendedor);
                         if (s_Result.Trim().Length > 0)
                         {
-                            LockVendedor(liteConnection, db, Vendedor, true);
+                            LockVendedor(lockConnection, db, Vendedor, true);
                             mysqlConnection.Close();
-                            liteConnectionSql.Close();
+                            liteConnection.Close();
                             mysqlConnection.Dispose();
-                            liteConnectionSql.Dispose();
+                            liteConnection.Dispose();
                             return s_Result;
                         }
                     }
@@ -179,12 +179,12 @@ namespace AldeRel
                     // message is returned; any other exception type from this block goes to the
                     // outer catch further down, which lets the method carry on to the file and
                     // lock steps.
-                    LockVendedor(liteConnection, db, Vendedor, true);
+                    LockVendedor(lockConnection, db, Vendedor, true);
                     s_Resultado = "exp_Ocorreu um erro!\n" + ex.Message;
                     mysqlConnection.Close();
-                    liteConnectionSql.Close();
+                    liteConnection.Close();
                     mysqlConnection.Dispose();
-                    liteConnectionSql.Dispose();
+                    liteConnection.Dispose();
                     return s_Resultado;
                 }
 
@@ -219,8 +219,8 @@ namespace AldeRel
                    " create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null,Datasys DateTime null CONSTRAINT [DF_{0}_datasys]  DEFAULT (getdate()) )", EscapeBracketIdentifierPart(Vendedor.ToUpper()), EscapeBracketIdentifierPart(db.ToUpper()));
 
                 q.ExecuteNonQuery();
-                SqlCommand qs = new SqlCommand();
-                SQLiteCommand qq = new  SQLiteCommand();
+                SqlCommand cmdSql = new SqlCommand();
+                SQLiteCommand cmdLite = new  SQLiteCommand();
 
                 int iStage = -1;
                 Int64  rows=0;
@@ -242,19 +242,19 @@ namespace AldeRel
 
                 rows = 0;
                 iStage++;
-                qs = new SqlCommand();
-                // This qs command and its @Vendedor parameter are reused for the customers query,
+                cmdSql = new SqlCommand();
+                // This cmdSql command and its @Vendedor parameter are reused for the customers query,
                 // so the parameter added here also filters PDA_Clientes.
-                qs.CommandText = "Select * from PDA_Config where vendedor=@Vendedor ";
-                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
-                qs.Connection = mysqlConnection;
-                qq = new SQLiteCommand();
-                qq.Connection = liteConnectionSql;
+                cmdSql.CommandText = "Select * from PDA_Config where vendedor=@Vendedor ";
+                cmdSql.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                cmdSql.Connection = mysqlConnection;
+                cmdLite = new SQLiteCommand();
+                cmdLite.Connection = liteConnection;
                 // Each local table is emptied before its stage inserts, so the file holds only
                 // rows copied during this run.
-                qq.CommandText = "Delete from Config";
-                qq.ExecuteNonQuery();
-                SqlDataReader rd_pda = qs.ExecuteReader();
+                cmdLite.CommandText = "Delete from Config";
+                cmdLite.ExecuteNonQuery();
+                SqlDataReader rd_pda = cmdSql.ExecuteReader();
                 // Inside every stage a failing row stores a message naming the table and ends that
                 // table's copy, but the method still moves on to the next stage; a later failure
                 // replaces an earlier message in s_Resultado.
@@ -264,7 +264,7 @@ namespace AldeRel
                     {
                         // The parameters are cleared and added again for each row because the
                         // whole insert is rebuilt per row; the SQL text is the same every time.
-                        qq.Parameters.Clear();
+                        cmdLite.Parameters.Clear();
                         StringBuilder sb = new StringBuilder();
                         sb.Append("Insert into Config (NomeEmpresa,Armazem,VendedorNome,TabDescontosMandaDataVazia,");
                         sb.Append("TipoPreco,Preco,TipoDesconto,Desconto1,Desconto2,Desconto3,DecimaisPreco,DecimaisQuantidade,DecimaisGeral,Fornecedor_Contribuinte,Fornecedor_CodigoECN,");
@@ -274,46 +274,46 @@ namespace AldeRel
                         sb.Append("@VendedorNome,@TabDescontosMandaDataVazia,@TipoPreco,@Preco,@TipoDesconto,@Desconto1,@Desconto2,@Desconto3,@DecimaisPreco,@DecimaisQuantidade,@DecimaisGeral,");
                         sb.Append("@Fornecedor_Contribuinte,@Fornecedor_CodigoECN,@AlteraPrecos,@AlteraDescontos,@TipoRec,@UltNumeroRec,@TipoRec1,@UltNumeroRec1,@MovimentaClientesBloqueados,");
                         sb.Append("@EmpresaCab1,@EmpresaCab2,@EmpresaCab3,@EmpresaCab4,@EmpresaCab5,@EmpresaCab6,@EmpresaCab7,@EliminaRecibos,@AlteraNumerosRecibos,@UltimaImportacao,@UltimaExportacao, @Comando)");
-                        qq.CommandText = sb.ToString();
+                        cmdLite.CommandText = sb.ToString();
                         // Values go in as the reader returns them, so a NULL source column arrives
                         // as DBNull and is stored as NULL in SQLite.
-                        qq.Parameters.Add("@NomeEmpresa", DbType.String).Value = rd_pda["NomeEmpresa"];
-                        qq.Parameters.Add("@Armazem", DbType.String).Value = rd_pda["armazem"];
-                        qq.Parameters.Add("@VendedorNome", DbType.String).Value = rd_pda["VendedorDescricao"];
-                        qq.Parameters.Add("@TabDescontosMandaDataVazia", DbType.String,1).Value = rd_pda["TabDescontosMandaDataVazia"];
-                        qq.Parameters.Add("@TipoPreco", DbType.String).Value = rd_pda["tipopreco"];
-                        qq.Parameters.Add("@Preco", DbType.String).Value = rd_pda["preco"];
-                        qq.Parameters.Add("@TipoDesconto", DbType.String).Value = rd_pda["tipodesconto"];
-                        qq.Parameters.Add("@Desconto1", DbType.String).Value = rd_pda["desconto1"];
-                        qq.Parameters.Add("@Desconto2", DbType.String).Value = rd_pda["desconto2"];
-                        qq.Parameters.Add("@Desconto3", DbType.String).Value = rd_pda["Desconto3"];
-                        qq.Parameters.Add("@DecimaisPreco", DbType.Int16).Value = rd_pda["DecimaisPreco"];
-                        qq.Parameters.Add("@DecimaisQuantidade", DbType.Int16).Value = rd_pda["DecimaisQuantidade"];
-                        qq.Parameters.Add("@DecimaisGeral", DbType.Int16).Value = rd_pda["DecimaisGeral"];
-                        qq.Parameters.Add("@Fornecedor_Contribuinte", DbType.String).Value = rd_pda["fornecedor_contribuinte"];
-                        qq.Parameters.Add("@Fornecedor_CodigoECN", DbType.String).Value = rd_pda["fornecedor_codigoecn"];
-                        qq.Parameters.Add("@AlteraPrecos", DbType.String).Value = rd_pda["AlteraPrecos"];
-                        qq.Parameters.Add("@AlteraDescontos", DbType.String).Value = rd_pda["AlteraDescontos"];
-                        qq.Parameters.Add("@TipoRec", DbType.String).Value = rd_pda["TipoRec"];
-                        qq.Parameters.Add("@UltNumeroRec", DbType.String).Value = rd_pda["UltNumeroRec"];
-                        qq.Parameters.Add("@TipoRec1", DbType.String).Value = rd_pda["TipoRec1"];
-                        qq.Parameters.Add("@UltNumeroRec1", DbType.String).Value = rd_pda["UltNumeroRec1"];
-                        qq.Parameters.Add("@MovimentaClientesBloqueados", DbType.String).Value = rd_pda["MovimentaClientesBloqueados"];
-                        qq.Parameters.Add("@EmpresaCab1", DbType.String).Value = rd_pda["Cabecalho1"];
-                        qq.Parameters.Add("@EmpresaCab2", DbType.String).Value = rd_pda["Cabecalho2"];
-                        qq.Parameters.Add("@EmpresaCab3", DbType.String).Value = rd_pda["Cabecalho3"];
-                        qq.Parameters.Add("@EmpresaCab4", DbType.String).Value = rd_pda["Cabecalho4"];
-                        qq.Parameters.Add("@EmpresaCab5", DbType.String).Value = rd_pda["Cabecalho5"];
-                        qq.Parameters.Add("@EmpresaCab6", DbType.String).Value = rd_pda["Cabecalho6"];
-                        qq.Parameters.Add("@EmpresaCab7", DbType.String).Value = rd_pda["Cabecalho7"];
-                        qq.Parameters.Add("@EliminaRecibos", DbType.String).Value = rd_pda["PermiteEliminarRecibos"];
-                        qq.Parameters.Add("@AlteraNumerosRecibos", DbType.String).Value = rd_pda["AlterarNumeroRecibo"];
+                        cmdLite.Parameters.Add("@NomeEmpresa", DbType.String).Value = rd_pda["NomeEmpresa"];
+                        cmdLite.Parameters.Add("@Armazem", DbType.String).Value = rd_pda["armazem"];
+                        cmdLite.Parameters.Add("@VendedorNome", DbType.String).Value = rd_pda["VendedorDescricao"];
+                        cmdLite.Parameters.Add("@TabDescontosMandaDataVazia", DbType.String,1).Value = rd_pda["TabDescontosMandaDataVazia"];
+                        cmdLite.Parameters.Add("@TipoPreco", DbType.String).Value = rd_pda["tipopreco"];
+                        cmdLite.Parameters.Add("@Preco", DbType.String).Value = rd_pda["preco"];
+                        cmdLite.Parameters.Add("@TipoDesconto", DbType.String).Value = rd_pda["tipodesconto"];
+                        cmdLite.Parameters.Add("@Desconto1", DbType.String).Value = rd_pda["desconto1"];
+                        cmdLite.Parameters.Add("@Desconto2", DbType.String).Value = rd_pda["desconto2"];
+                        cmdLite.Parameters.Add("@Desconto3", DbType.String).Value = rd_pda["Desconto3"];
+                        cmdLite.Parameters.Add("@DecimaisPreco", DbType.Int16).Value = rd_pda["DecimaisPreco"];
+                        cmdLite.Parameters.Add("@DecimaisQuantidade", DbType.Int16).Value = rd_pda["DecimaisQuantidade"];
+                        cmdLite.Parameters.Add("@DecimaisGeral", DbType.Int16).Value = rd_pda["DecimaisGeral"];
+                        cmdLite.Parameters.Add("@Fornecedor_Contribuinte", DbType.String).Value = rd_pda["fornecedor_contribuinte"];
+                        cmdLite.Parameters.Add("@Fornecedor_CodigoECN", DbType.String).Value = rd_pda["fornecedor_codigoecn"];
+                        cmdLite.Parameters.Add("@AlteraPrecos", DbType.String).Value = rd_pda["AlteraPrecos"];
+                        cmdLite.Parameters.Add("@AlteraDescontos", DbType.String).Value = rd_pda["AlteraDescontos"];
+                        cmdLite.Parameters.Add("@TipoRec", DbType.String).Value = rd_pda["TipoRec"];
+                        cmdLite.Parameters.Add("@UltNumeroRec", DbType.String).Value = rd_pda["UltNumeroRec"];
+                        cmdLite.Parameters.Add("@TipoRec1", DbType.String).Value = rd_pda["TipoRec1"];
+                        cmdLite.Parameters.Add("@UltNumeroRec1", DbType.String).Value = rd_pda["UltNumeroRec1"];
+                        cmdLite.Parameters.Add("@MovimentaClientesBloqueados", DbType.String).Value = rd_pda["MovimentaClientesBloqueados"];
+                        cmdLite.Parameters.Add("@EmpresaCab1", DbType.String).Value = rd_pda["Cabecalho1"];
+                        cmdLite.Parameters.Add("@EmpresaCab2", DbType.String).Value = rd_pda["Cabecalho2"];
+                        cmdLite.Parameters.Add("@EmpresaCab3", DbType.String).Value = rd_pda["Cabecalho3"];
+                        cmdLite.Parameters.Add("@EmpresaCab4", DbType.String).Value = rd_pda["Cabecalho4"];
+                        cmdLite.Parameters.Add("@EmpresaCab5", DbType.String).Value = rd_pda["Cabecalho5"];
+                        cmdLite.Parameters.Add("@EmpresaCab6", DbType.String).Value = rd_pda["Cabecalho6"];
+                        cmdLite.Parameters.Add("@EmpresaCab7", DbType.String).Value = rd_pda["Cabecalho7"];
+                        cmdLite.Parameters.Add("@EliminaRecibos", DbType.String).Value = rd_pda["PermiteEliminarRecibos"];
+                        cmdLite.Parameters.Add("@AlteraNumerosRecibos", DbType.String).Value = rd_pda["AlterarNumeroRecibo"];
                         // UltimaImportacao is stamped with the server's local time in 24-hour
                         // yyyy-MM-dd HH:mm:ss form, and UltimaExportacao starts as an empty
                         // string.
-                        qq.Parameters.Add("@UltimaImportacao", DbType.String).Value = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                        qq.Parameters.Add("@UltimaExportacao", DbType.String).Value = "";
-                        qq.Parameters.Add("@Comando", DbType.String).Value = s1;
+                        cmdLite.Parameters.Add("@UltimaImportacao", DbType.String).Value = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                        cmdLite.Parameters.Add("@UltimaExportacao", DbType.String).Value = "";
+                        cmdLite.Parameters.Add("@Comando", DbType.String).Value = s1;
 
                         // The three decimal settings are kept in MainMod for later stages: the
                         // products stage rounds its seven sale prices with Config_DecimaisPreco.
@@ -323,7 +323,7 @@ namespace AldeRel
                         MainMod.Config_DecimaisQuantidade = MainMod.drint(rd_pda["DecimaisQuantidade"]);
                         MainMod.Config_DecimaisGeral = MainMod.drint(rd_pda["DecimaisGeral"]);
 
-                        qq.ExecuteNonQuery();
+                        cmdLite.ExecuteNonQuery();
                         
                         rows++;
                     }
@@ -336,63 +336,63 @@ namespace AldeRel
                 rd_pda.Close();
 
                 rows = 0;
-                // Only CommandText changes; qs keeps the @Vendedor parameter it got for the config
+                // Only CommandText changes; cmdSql keeps the @Vendedor parameter it got for the config
                 // query.
-                qs.CommandText = "Select * from PDA_Clientes where vendedor=@Vendedor order by Codigo";
-                qs.Connection = mysqlConnection;
-                qq.Connection = liteConnectionSql;
-                qq.CommandText = "Delete from Clientes";
-                qq.ExecuteNonQuery();
-                qq.Parameters.Clear();
+                cmdSql.CommandText = "Select * from PDA_Clientes where vendedor=@Vendedor order by Codigo";
+                cmdSql.Connection = mysqlConnection;
+                cmdLite.Connection = liteConnection;
+                cmdLite.CommandText = "Delete from Clientes";
+                cmdLite.ExecuteNonQuery();
+                cmdLite.Parameters.Clear();
 
                 // Here the parameters are declared once with their types and only their values
                 // change per row, so each name looked up inside the loop must match a name added
                 // here or the lookup throws.
-                qq.Parameters.Add("@Codigo", DbType.String);
-                qq.Parameters.Add("@Descricao", DbType.String);
-                qq.Parameters.Add("@Deferencia", DbType.String);
-                qq.Parameters.Add("@Morada", DbType.String);
-                qq.Parameters.Add("@Localidade", DbType.String);
-                qq.Parameters.Add("@CodigoPostal", DbType.String);
-                qq.Parameters.Add("@Grupo", DbType.String);
-                qq.Parameters.Add("@Familia", DbType.String);
-                qq.Parameters.Add("@SubFamilia", DbType.String);
-                qq.Parameters.Add("@Contribuinte", DbType.String);
-                qq.Parameters.Add("@Situacao", DbType.String);
-                qq.Parameters.Add("@Telefone", DbType.String);
-                qq.Parameters.Add("@Telemovel", DbType.String);
-                qq.Parameters.Add("@Fax", DbType.String);
-                qq.Parameters.Add("@Email", DbType.String);
+                cmdLite.Parameters.Add("@Codigo", DbType.String);
+                cmdLite.Parameters.Add("@Descricao", DbType.String);
+                cmdLite.Parameters.Add("@Deferencia", DbType.String);
+                cmdLite.Parameters.Add("@Morada", DbType.String);
+                cmdLite.Parameters.Add("@Localidade", DbType.String);
+                cmdLite.Parameters.Add("@CodigoPostal", DbType.String);
+                cmdLite.Parameters.Add("@Grupo", DbType.String);
+                cmdLite.Parameters.Add("@Familia", DbType.String);
+                cmdLite.Parameters.Add("@SubFamilia", DbType.String);
+                cmdLite.Parameters.Add("@Contribuinte", DbType.String);
+                cmdLite.Parameters.Add("@Situacao", DbType.String);
+                cmdLite.Parameters.Add("@Telefone", DbType.String);
+                cmdLite.Parameters.Add("@Telemovel", DbType.String);
+                cmdLite.Parameters.Add("@Fax", DbType.String);
+                cmdLite.Parameters.Add("@Email", DbType.String);
                 // Money and discount columns are typed as Currency, while the Dec and Arre columns
                 // are typed Int16.
-                qq.Parameters.Add("@LimiteCredito", DbType.Currency);
-                qq.Parameters.Add("@Desconto1", DbType.Currency);
-                qq.Parameters.Add("@Desconto2", DbType.Currency);
-                qq.Parameters.Add("@Desconto3", DbType.Currency);
-                qq.Parameters.Add("@Precario", DbType.String);
-                qq.Parameters.Add("@Saldo", DbType.Currency);
-                qq.Parameters.Add("@DecValor", DbType.Int16);
-                qq.Parameters.Add("@DecDesc", DbType.Int16);
-                qq.Parameters.Add("@DecIva", DbType.Int16);
-                qq.Parameters.Add("@DecMerLin", DbType.Int16);
-                qq.Parameters.Add("@DecDescLin", DbType.Int16);
-                qq.Parameters.Add("@DecIvaLin", DbType.Int16);
-                qq.Parameters.Add("@DecMerGeral", DbType.Int16);
-                qq.Parameters.Add("@DecDescGeral", DbType.Int16);
-                qq.Parameters.Add("@DecIvaGeral", DbType.Int16);
-                qq.Parameters.Add("@DecTotalGeral", DbType.Int16);
-                qq.Parameters.Add("@ArreValor", DbType.Int16);
-                qq.Parameters.Add("@ArreDesc", DbType.Int16);
-                qq.Parameters.Add("@ArreIva", DbType.Int16);
-                qq.Parameters.Add("@ArreMerLin", DbType.Int16);
-                qq.Parameters.Add("@ArreDescLin", DbType.Int16);
-                qq.Parameters.Add("@ArreIvaLin", DbType.Int16);
-                qq.Parameters.Add("@ArreMerGeral", DbType.Int16);
-                qq.Parameters.Add("@ArreDescGeral", DbType.Int16);
-                qq.Parameters.Add("@ArreIvaGeral", DbType.Int16);
-                qq.Parameters.Add("@ArreTotalGeral", DbType.Int16);
-                qq.Parameters.Add("@FormulaIVA", DbType.Int16);
-                rd_pda = qs.ExecuteReader();
+                cmdLite.Parameters.Add("@LimiteCredito", DbType.Currency);
+                cmdLite.Parameters.Add("@Desconto1", DbType.Currency);
+                cmdLite.Parameters.Add("@Desconto2", DbType.Currency);
+                cmdLite.Parameters.Add("@Desconto3", DbType.Currency);
+                cmdLite.Parameters.Add("@Precario", DbType.String);
+                cmdLite.Parameters.Add("@Saldo", DbType.Currency);
+                cmdLite.Parameters.Add("@DecValor", DbType.Int16);
+                cmdLite.Parameters.Add("@DecDesc", DbType.Int16);
+                cmdLite.Parameters.Add("@DecIva", DbType.Int16);
+                cmdLite.Parameters.Add("@DecMerLin", DbType.Int16);
+                cmdLite.Parameters.Add("@DecDescLin", DbType.Int16);
+                cmdLite.Parameters.Add("@DecIvaLin", DbType.Int16);
+                cmdLite.Parameters.Add("@DecMerGeral", DbType.Int16);
+                cmdLite.Parameters.Add("@DecDescGeral", DbType.Int16);
+                cmdLite.Parameters.Add("@DecIvaGeral", DbType.Int16);
+                cmdLite.Parameters.Add("@DecTotalGeral", DbType.Int16);
+                cmdLite.Parameters.Add("@ArreValor", DbType.Int16);
+                cmdLite.Parameters.Add("@ArreDesc", DbType.Int16);
+                cmdLite.Parameters.Add("@ArreIva", DbType.Int16);
+                cmdLite.Parameters.Add("@ArreMerLin", DbType.Int16);
+                cmdLite.Parameters.Add("@ArreDescLin", DbType.Int16);
+                cmdLite.Parameters.Add("@ArreIvaLin", DbType.Int16);
+                cmdLite.Parameters.Add("@ArreMerGeral", DbType.Int16);
+                cmdLite.Parameters.Add("@ArreDescGeral", DbType.Int16);
+                cmdLite.Parameters.Add("@ArreIvaGeral", DbType.Int16);
+                cmdLite.Parameters.Add("@ArreTotalGeral", DbType.Int16);
+                cmdLite.Parameters.Add("@FormulaIVA", DbType.Int16);
+                rd_pda = cmdSql.ExecuteReader();
                 while (rd_pda.Read())
                 {
                     // Code and description are read before the try so the catch can name the
@@ -416,50 +416,50 @@ namespace AldeRel
                         sb.Append("@DecDescGeral, @DecIvaGeral, @DecTotalGeral, @ArreValor, @ArreDesc, @ArreIva, ");
                         sb.Append("@ArreMerLin, @ArreDescLin, @ArreIvaLin, @ArreMerGeral, @ArreDescGeral, @ArreIvaGeral, ");
                         sb.Append("@ArreTotalGeral, @FormulaIVA)");
-                        qq.CommandText = sb.ToString();
-                        qq.Parameters["@Codigo"].Value = s_Codigo;
-                        qq.Parameters["@Descricao"].Value = s_Descricao;
-                        qq.Parameters["@Deferencia"].Value = rd_pda["Deferencia"];
-                        qq.Parameters["@Morada"].Value = rd_pda["Morada"];
-                        qq.Parameters["@Localidade"].Value = rd_pda["Localidade"];
-                        qq.Parameters["@CodigoPostal"].Value = rd_pda["CodigoPostal"];
-                        qq.Parameters["@Grupo"].Value = rd_pda["Grupo"];
-                        qq.Parameters["@Familia"].Value = rd_pda["Familia"];
-                        qq.Parameters["@SubFamilia"].Value = rd_pda["SubFamilia"];
-                        qq.Parameters["@Contribuinte"].Value = rd_pda["Contribuinte"];
-                        qq.Parameters["@Situacao"].Value = rd_pda["Situacao"];
-                        qq.Parameters["@Telefone"].Value = rd_pda["Telefone"];
-                        qq.Parameters["@Telemovel"].Value = rd_pda["Telemovel"];
-                        qq.Parameters["@Fax"].Value = rd_pda["Fax"];
-                        qq.Parameters["@Email"].Value = rd_pda["Email"];
-                        qq.Parameters["@LimiteCredito"].Value = rd_pda["LimiteCredito"];
-                        qq.Parameters["@Desconto1"].Value = rd_pda["Desconto1"];
-                        qq.Parameters["@Desconto2"].Value = rd_pda["Desconto2"];
-                        qq.Parameters["@Desconto3"].Value = rd_pda["Desconto3"];
-                        qq.Parameters["@Precario"].Value = rd_pda["Precario"];
-                        qq.Parameters["@Saldo"].Value = rd_pda["Saldo"];
-                        qq.Parameters["@DecValor"].Value = rd_pda["DecValor"];
-                        qq.Parameters["@DecDesc"].Value = rd_pda["DecDesc"];
-                        qq.Parameters["@DecIva"].Value = rd_pda["DecIva"];
-                        qq.Parameters["@DecMerLin"].Value = rd_pda["DecMerLin"];
-                        qq.Parameters["@DecDescLin"].Value = rd_pda["DecDescLin"];
-                        qq.Parameters["@DecIvaLin"].Value = rd_pda["DecIvaLin"];
-                        qq.Parameters["@DecMerGeral"].Value = rd_pda["DecMerGeral"];
-                        qq.Parameters["@DecDescGeral"].Value = rd_pda["DecDescGeral"];
-                        qq.Parameters["@DecIvaGeral"].Value = rd_pda["DecIvaGeral"];
-                        qq.Parameters["@DecTotalGeral"].Value = rd_pda["DecTotalGeral"];
-                        qq.Parameters["@ArreValor"].Value = rd_pda["ArreValor"];
-                        qq.Parameters["@ArreDesc"].Value = rd_pda["ArreDesc"];
-                        qq.Parameters["@ArreIva"].Value = rd_pda["ArreIva"];
-                        qq.Parameters["@ArreMerLin"].Value = rd_pda["ArreMerLin"];
-                        qq.Parameters["@ArreDescLin"].Value = rd_pda["ArreDescLin"];
-                        qq.Parameters["@ArreIvaLin"].Value = rd_pda["ArreIvaLin"];
-                        qq.Parameters["@ArreMerGeral"].Value = rd_pda["ArreMerGeral"];
-                        qq.Parameters["@ArreDescGeral"].Value = rd_pda["ArreDescGeral"];
-                        qq.Parameters["@ArreIvaGeral"].Value = rd_pda["ArreIvaGeral"];
-                        qq.Parameters["@ArreTotalGeral"].Value = rd_pda["ArreTotalGeral"];
-                        qq.Parameters["@FormulaIVA"].Value = rd_pda["FormulaIVA"];
-                        qq.ExecuteNonQuery();
+                        cmdLite.CommandText = sb.ToString();
+                        cmdLite.Parameters["@Codigo"].Value = s_Codigo;
+                        cmdLite.Parameters["@Descricao"].Value = s_Descricao;
+                        cmdLite.Parameters["@Deferencia"].Value = rd_pda["Deferencia"];
+                        cmdLite.Parameters["@Morada"].Value = rd_pda["Morada"];
+                        cmdLite.Parameters["@Localidade"].Value = rd_pda["Localidade"];
+                        cmdLite.Parameters["@CodigoPostal"].Value = rd_pda["CodigoPostal"];
+                        cmdLite.Parameters["@Grupo"].Value = rd_pda["Grupo"];
+                        cmdLite.Parameters["@Familia"].Value = rd_pda["Familia"];
+                        cmdLite.Parameters["@SubFamilia"].Value = rd_pda["SubFamilia"];
+                        cmdLite.Parameters["@Contribuinte"].Value = rd_pda["Contribuinte"];
+                        cmdLite.Parameters["@Situacao"].Value = rd_pda["Situacao"];
+                        cmdLite.Parameters["@Telefone"].Value = rd_pda["Telefone"];
+                        cmdLite.Parameters["@Telemovel"].Value = rd_pda["Telemovel"];
+                        cmdLite.Parameters["@Fax"].Value = rd_pda["Fax"];
+                        cmdLite.Parameters["@Email"].Value = rd_pda["Email"];
+                        cmdLite.Parameters["@LimiteCredito"].Value = rd_pda["LimiteCredito"];
+                        cmdLite.Parameters["@Desconto1"].Value = rd_pda["Desconto1"];
+                        cmdLite.Parameters["@Desconto2"].Value = rd_pda["Desconto2"];
+                        cmdLite.Parameters["@Desconto3"].Value = rd_pda["Desconto3"];
+                        cmdLite.Parameters["@Precario"].Value = rd_pda["Precario"];
+                        cmdLite.Parameters["@Saldo"].Value = rd_pda["Saldo"];
+                        cmdLite.Parameters["@DecValor"].Value = rd_pda["DecValor"];
+                        cmdLite.Parameters["@DecDesc"].Value = rd_pda["DecDesc"];
+                        cmdLite.Parameters["@DecIva"].Value = rd_pda["DecIva"];
+                        cmdLite.Parameters["@DecMerLin"].Value = rd_pda["DecMerLin"];
+                        cmdLite.Parameters["@DecDescLin"].Value = rd_pda["DecDescLin"];
+                        cmdLite.Parameters["@DecIvaLin"].Value = rd_pda["DecIvaLin"];
+                        cmdLite.Parameters["@DecMerGeral"].Value = rd_pda["DecMerGeral"];
+                        cmdLite.Parameters["@DecDescGeral"].Value = rd_pda["DecDescGeral"];
+                        cmdLite.Parameters["@DecIvaGeral"].Value = rd_pda["DecIvaGeral"];
+                        cmdLite.Parameters["@DecTotalGeral"].Value = rd_pda["DecTotalGeral"];
+                        cmdLite.Parameters["@ArreValor"].Value = rd_pda["ArreValor"];
+                        cmdLite.Parameters["@ArreDesc"].Value = rd_pda["ArreDesc"];
+                        cmdLite.Parameters["@ArreIva"].Value = rd_pda["ArreIva"];
+                        cmdLite.Parameters["@ArreMerLin"].Value = rd_pda["ArreMerLin"];
+                        cmdLite.Parameters["@ArreDescLin"].Value = rd_pda["ArreDescLin"];
+                        cmdLite.Parameters["@ArreIvaLin"].Value = rd_pda["ArreIvaLin"];
+                        cmdLite.Parameters["@ArreMerGeral"].Value = rd_pda["ArreMerGeral"];
+                        cmdLite.Parameters["@ArreDescGeral"].Value = rd_pda["ArreDescGeral"];
+                        cmdLite.Parameters["@ArreIvaGeral"].Value = rd_pda["ArreIvaGeral"];
+                        cmdLite.Parameters["@ArreTotalGeral"].Value = rd_pda["ArreTotalGeral"];
+                        cmdLite.Parameters["@FormulaIVA"].Value = rd_pda["FormulaIVA"];
+                        cmdLite.ExecuteNonQuery();
                         rows++;
                     }
                     catch (Exception ex)
@@ -471,48 +471,48 @@ namespace AldeRel
                 rd_pda.Close();
 
                 rows = 0;
-                // From here on each stage builds fresh qs and qq commands, so @Vendedor is added
+                // From here on each stage builds fresh cmdSql and cmdLite commands, so @Vendedor is added
                 // again every time.
-                qs = new SqlCommand();
-                qs.CommandText = "Select * from PDA_Produtos where vendedor=@Vendedor order by Codigo";
-                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
-                qs.Connection = mysqlConnection;
-                qq = new SQLiteCommand();
-                qq.Connection = liteConnectionSql;
-                qq.CommandText = "Delete from Produtos";
-                qq.ExecuteNonQuery();
-                qq.Parameters.Clear();
+                cmdSql = new SqlCommand();
+                cmdSql.CommandText = "Select * from PDA_Produtos where vendedor=@Vendedor order by Codigo";
+                cmdSql.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                cmdSql.Connection = mysqlConnection;
+                cmdLite = new SQLiteCommand();
+                cmdLite.Connection = liteConnection;
+                cmdLite.CommandText = "Delete from Produtos";
+                cmdLite.ExecuteNonQuery();
+                cmdLite.Parameters.Clear();
 
-                qq.Parameters.Add("@Codigo", DbType.String);
-                qq.Parameters.Add("@Descricao", DbType.String);
-                qq.Parameters.Add("@Situacao", DbType.String);
-                qq.Parameters.Add("@Unidade", DbType.String);
-                qq.Parameters.Add("@IvaIncluido", DbType.String);
-                qq.Parameters.Add("@Grupo", DbType.String);
-                qq.Parameters.Add("@Familia", DbType.String);
-                qq.Parameters.Add("@SubFamilia", DbType.String);
+                cmdLite.Parameters.Add("@Codigo", DbType.String);
+                cmdLite.Parameters.Add("@Descricao", DbType.String);
+                cmdLite.Parameters.Add("@Situacao", DbType.String);
+                cmdLite.Parameters.Add("@Unidade", DbType.String);
+                cmdLite.Parameters.Add("@IvaIncluido", DbType.String);
+                cmdLite.Parameters.Add("@Grupo", DbType.String);
+                cmdLite.Parameters.Add("@Familia", DbType.String);
+                cmdLite.Parameters.Add("@SubFamilia", DbType.String);
                 // TaxaIva is declared as Currency like the prices; it is also the rate used below
                 // to strip tax from them.
-                qq.Parameters.Add("@TaxaIva", DbType.Currency);
-                qq.Parameters.Add("@PrecoVenda1", DbType.Currency);
-                qq.Parameters.Add("@PrecoVenda2", DbType.Currency);
-                qq.Parameters.Add("@PrecoVenda3", DbType.Currency);
-                qq.Parameters.Add("@PrecoVenda4", DbType.Currency);
-                qq.Parameters.Add("@PrecoVenda5", DbType.Currency);
-                qq.Parameters.Add("@PrecoVenda6", DbType.Currency);
-                qq.Parameters.Add("@PrecoVenda7", DbType.Currency);
-                qq.Parameters.Add("@UltPrecoCusto", DbType.Currency);
-                qq.Parameters.Add("@UltPrecoCompra", DbType.Currency);
-                qq.Parameters.Add("@PrecoMedioCusto", DbType.Currency);
-                qq.Parameters.Add("@Desconto1", DbType.Currency);
-                qq.Parameters.Add("@Desconto2", DbType.Currency);
-                qq.Parameters.Add("@Desconto3", DbType.Currency);
-                qq.Parameters.Add("@Lote", DbType.String);
-                qq.Parameters.Add("@Existencia", DbType.Currency);
-                qq.Parameters.Add("@QtyConverteEtiquetas", DbType.Currency);
-                qq.Parameters.Add("@ValorImposto", DbType.Currency);
-                qq.Parameters.Add("@ParaCriar", DbType.Int16);
-                rd_pda = qs.ExecuteReader();
+                cmdLite.Parameters.Add("@TaxaIva", DbType.Currency);
+                cmdLite.Parameters.Add("@PrecoVenda1", DbType.Currency);
+                cmdLite.Parameters.Add("@PrecoVenda2", DbType.Currency);
+                cmdLite.Parameters.Add("@PrecoVenda3", DbType.Currency);
+                cmdLite.Parameters.Add("@PrecoVenda4", DbType.Currency);
+                cmdLite.Parameters.Add("@PrecoVenda5", DbType.Currency);
+                cmdLite.Parameters.Add("@PrecoVenda6", DbType.Currency);
+                cmdLite.Parameters.Add("@PrecoVenda7", DbType.Currency);
+                cmdLite.Parameters.Add("@UltPrecoCusto", DbType.Currency);
+                cmdLite.Parameters.Add("@UltPrecoCompra", DbType.Currency);
+                cmdLite.Parameters.Add("@PrecoMedioCusto", DbType.Currency);
+                cmdLite.Parameters.Add("@Desconto1", DbType.Currency);
+                cmdLite.Parameters.Add("@Desconto2", DbType.Currency);
+                cmdLite.Parameters.Add("@Desconto3", DbType.Currency);
+                cmdLite.Parameters.Add("@Lote", DbType.String);
+                cmdLite.Parameters.Add("@Existencia", DbType.Currency);
+                cmdLite.Parameters.Add("@QtyConverteEtiquetas", DbType.Currency);
+                cmdLite.Parameters.Add("@ValorImposto", DbType.Currency);
+                cmdLite.Parameters.Add("@ParaCriar", DbType.Int16);
+                rd_pda = cmdSql.ExecuteReader();
                 while (rd_pda.Read())
                 {
                     // The product code read here is what the error message reports if this row's
@@ -558,42 +558,42 @@ namespace AldeRel
                             d_PrecoVenda7 = d_PrecoVenda7 / (1 + d_TaxaIva / 100);
                         }
 
-                        qq.CommandText = sb.ToString();
-                        qq.Parameters["@Codigo"].Value = s_Codigo;
-                        qq.Parameters["@Descricao"].Value = s_Descricao;
-                        qq.Parameters["@Situacao"].Value = rd_pda["Situacao"];
-                        qq.Parameters["@Unidade"].Value = rd_pda["Unidade"];
-                        qq.Parameters["@IvaIncluido"].Value = rd_pda["IvaIncluido"];
-                        qq.Parameters["@Grupo"].Value = rd_pda["Grupo"];
-                        qq.Parameters["@Familia"].Value = rd_pda["Familia"];
-                        qq.Parameters["@SubFamilia"].Value = rd_pda["SubFamilia"];
+                        cmdLite.CommandText = sb.ToString();
+                        cmdLite.Parameters["@Codigo"].Value = s_Codigo;
+                        cmdLite.Parameters["@Descricao"].Value = s_Descricao;
+                        cmdLite.Parameters["@Situacao"].Value = rd_pda["Situacao"];
+                        cmdLite.Parameters["@Unidade"].Value = rd_pda["Unidade"];
+                        cmdLite.Parameters["@IvaIncluido"].Value = rd_pda["IvaIncluido"];
+                        cmdLite.Parameters["@Grupo"].Value = rd_pda["Grupo"];
+                        cmdLite.Parameters["@Familia"].Value = rd_pda["Familia"];
+                        cmdLite.Parameters["@SubFamilia"].Value = rd_pda["SubFamilia"];
                         // TaxaIva and the IvaIncluido flag are copied as read, not adjusted.
-                        qq.Parameters["@TaxaIva"].Value = rd_pda["TaxaIva"];
+                        cmdLite.Parameters["@TaxaIva"].Value = rd_pda["TaxaIva"];
                         // Each price is rounded by MainMod.ArredondaVal with the decimals set
                         // during the config stage, so that stage must run before this one for the
                         // seller's own setting to apply.
-                        qq.Parameters["@PrecoVenda1"].Value = MainMod.ArredondaVal(d_PrecoVenda1, MainMod.Config_DecimaisPreco,1);
-                        qq.Parameters["@PrecoVenda2"].Value = MainMod.ArredondaVal(d_PrecoVenda2, MainMod.Config_DecimaisPreco, 1);
-                        qq.Parameters["@PrecoVenda3"].Value = MainMod.ArredondaVal(d_PrecoVenda3, MainMod.Config_DecimaisPreco, 1);
-                        qq.Parameters["@PrecoVenda4"].Value = MainMod.ArredondaVal(d_PrecoVenda4, MainMod.Config_DecimaisPreco,1);
-                        qq.Parameters["@PrecoVenda5"].Value = MainMod.ArredondaVal(d_PrecoVenda5, MainMod.Config_DecimaisPreco, 1);
-                        qq.Parameters["@PrecoVenda6"].Value = MainMod.ArredondaVal(d_PrecoVenda6, MainMod.Config_DecimaisPreco, 1);
-                        qq.Parameters["@PrecoVenda7"].Value = MainMod.ArredondaVal(d_PrecoVenda7, MainMod.Config_DecimaisPreco, 1);
+                        cmdLite.Parameters["@PrecoVenda1"].Value = MainMod.ArredondaVal(d_PrecoVenda1, MainMod.Config_DecimaisPreco,1);
+                        cmdLite.Parameters["@PrecoVenda2"].Value = MainMod.ArredondaVal(d_PrecoVenda2, MainMod.Config_DecimaisPreco, 1);
+                        cmdLite.Parameters["@PrecoVenda3"].Value = MainMod.ArredondaVal(d_PrecoVenda3, MainMod.Config_DecimaisPreco, 1);
+                        cmdLite.Parameters["@PrecoVenda4"].Value = MainMod.ArredondaVal(d_PrecoVenda4, MainMod.Config_DecimaisPreco,1);
+                        cmdLite.Parameters["@PrecoVenda5"].Value = MainMod.ArredondaVal(d_PrecoVenda5, MainMod.Config_DecimaisPreco, 1);
+                        cmdLite.Parameters["@PrecoVenda6"].Value = MainMod.ArredondaVal(d_PrecoVenda6, MainMod.Config_DecimaisPreco, 1);
+                        cmdLite.Parameters["@PrecoVenda7"].Value = MainMod.ArredondaVal(d_PrecoVenda7, MainMod.Config_DecimaisPreco, 1);
                         // The three cost fields go through MainMod.drdecimal but are not divided
                         // by the tax rate.
-                        qq.Parameters["@UltPrecoCusto"].Value = MainMod.drdecimal(rd_pda["UltPrecoCusto"]);
-                        qq.Parameters["@UltPrecoCompra"].Value = MainMod.drdecimal(rd_pda["UltPrecoCompra"]);
-                        qq.Parameters["@PrecoMedioCusto"].Value = MainMod.drdecimal(rd_pda["PrecoMedioCusto"]);
-                        qq.Parameters["@Desconto1"].Value = rd_pda["Desconto1"];
-                        qq.Parameters["@Desconto2"].Value = rd_pda["Desconto2"];
-                        qq.Parameters["@Desconto3"].Value = rd_pda["Desconto3"];
-                        qq.Parameters["@Lote"].Value = rd_pda["Lote"];
-                        qq.Parameters["@Existencia"].Value = rd_pda["Existencia"];
-                        qq.Parameters["@QtyConverteEtiquetas"].Value = rd_pda["QtyConverteEtiquetas"];
-                        qq.Parameters["@ValorImposto"].Value = rd_pda["ValorImposto"];
+                        cmdLite.Parameters["@UltPrecoCusto"].Value = MainMod.drdecimal(rd_pda["UltPrecoCusto"]);
+                        cmdLite.Parameters["@UltPrecoCompra"].Value = MainMod.drdecimal(rd_pda["UltPrecoCompra"]);
+                        cmdLite.Parameters["@PrecoMedioCusto"].Value = MainMod.drdecimal(rd_pda["PrecoMedioCusto"]);
+                        cmdLite.Parameters["@Desconto1"].Value = rd_pda["Desconto1"];
+                        cmdLite.Parameters["@Desconto2"].Value = rd_pda["Desconto2"];
+                        cmdLite.Parameters["@Desconto3"].Value = rd_pda["Desconto3"];
+                        cmdLite.Parameters["@Lote"].Value = rd_pda["Lote"];
+                        cmdLite.Parameters["@Existencia"].Value = rd_pda["Existencia"];
+                        cmdLite.Parameters["@QtyConverteEtiquetas"].Value = rd_pda["QtyConverteEtiquetas"];
+                        cmdLite.Parameters["@ValorImposto"].Value = rd_pda["ValorImposto"];
                         // ParaCriar is always stored as 0 for products that come from the server.
-                        qq.Parameters["@ParaCriar"].Value = 0;
-                        qq.ExecuteNonQuery();
+                        cmdLite.Parameters["@ParaCriar"].Value = 0;
+                        cmdLite.ExecuteNonQuery();
                         rows++;
                     }
                     catch (Exception ex)
@@ -605,16 +605,16 @@ namespace AldeRel
                 rd_pda.Close();
 
                 rows = 0;
-                qs = new SqlCommand();
+                cmdSql = new SqlCommand();
                 // Stock rows come ordered by warehouse then product, one local row per source row.
-                qs.CommandText = "Select * from PDA_ArmazensExistencia where vendedor=@Vendedor order by Armazem,Produto";
-                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
-                qs.Connection = mysqlConnection;
-                qq = new SQLiteCommand();
-                qq.Connection = liteConnectionSql;
-                qq.CommandText = "Delete from ArmazensExistencia";
-                qq.ExecuteNonQuery();
-                rd_pda = qs.ExecuteReader();
+                cmdSql.CommandText = "Select * from PDA_ArmazensExistencia where vendedor=@Vendedor order by Armazem,Produto";
+                cmdSql.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                cmdSql.Connection = mysqlConnection;
+                cmdLite = new SQLiteCommand();
+                cmdLite.Connection = liteConnection;
+                cmdLite.CommandText = "Delete from ArmazensExistencia";
+                cmdLite.ExecuteNonQuery();
+                rd_pda = cmdSql.ExecuteReader();
                 while (rd_pda.Read())
                 {
                     string s_Codigo = rd_pda["produto"].ToString();
@@ -625,19 +625,19 @@ namespace AldeRel
                     {
                         // This stage and the ones after it that clear parameters per row rebuild
                         // the whole insert for every row.
-                        qq.Parameters.Clear();
+                        cmdLite.Parameters.Clear();
                         StringBuilder sb = new StringBuilder();
                         sb.Append("Insert into ArmazensExistencia (Produto,Armazem,Existencia,lote,localizacao,datafabrico,datavalidade)");
                         sb.Append(" Values (@Produto,@Armazem,@Existencia,@Lote,@Localizacao,@DataFabrico,@DataValidade)");
-                        qq.CommandText = sb.ToString();
-                        qq.Parameters.Add("@Produto", DbType.String).Value = s_Codigo;
-                        qq.Parameters.Add("@Armazem", DbType.String).Value = s_Descricao;
-                        qq.Parameters.Add("@Lote", DbType.String).Value = rd_pda["lote"];
-                        qq.Parameters.Add("@Localizacao", DbType.String).Value = rd_pda["localizacao"];
-                        qq.Parameters.Add("@DataFabrico", DbType.String).Value = rd_pda["datafabrico"];
-                        qq.Parameters.Add("@DataValidade", DbType.String).Value = rd_pda["datavalidade"];
-                        qq.Parameters.Add("@Existencia", DbType.Currency).Value = rd_pda["Existencia"];
-                        qq.ExecuteNonQuery();
+                        cmdLite.CommandText = sb.ToString();
+                        cmdLite.Parameters.Add("@Produto", DbType.String).Value = s_Codigo;
+                        cmdLite.Parameters.Add("@Armazem", DbType.String).Value = s_Descricao;
+                        cmdLite.Parameters.Add("@Lote", DbType.String).Value = rd_pda["lote"];
+                        cmdLite.Parameters.Add("@Localizacao", DbType.String).Value = rd_pda["localizacao"];
+                        cmdLite.Parameters.Add("@DataFabrico", DbType.String).Value = rd_pda["datafabrico"];
+                        cmdLite.Parameters.Add("@DataValidade", DbType.String).Value = rd_pda["datavalidade"];
+                        cmdLite.Parameters.Add("@Existencia", DbType.Currency).Value = rd_pda["Existencia"];
+                        cmdLite.ExecuteNonQuery();
                         rows++;
                     }
                     catch (Exception ex)
@@ -649,27 +649,27 @@ namespace AldeRel
                 rd_pda.Close();
 
                 rows = 0;
-                qs = new SqlCommand();
+                cmdSql = new SqlCommand();
                 // Customer movements are read in customer and date order and copied one row at a
                 // time.
-                qs.CommandText = "Select * from PDA_MovCliente where vendedor=@Vendedor order by cliente,data";
-                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
-                qs.Connection = mysqlConnection;
-                qq = new SQLiteCommand();
-                qq.Connection = liteConnectionSql;
-                qq.CommandText = "Delete from MovCliente";
-                qq.ExecuteNonQuery();
+                cmdSql.CommandText = "Select * from PDA_MovCliente where vendedor=@Vendedor order by cliente,data";
+                cmdSql.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                cmdSql.Connection = mysqlConnection;
+                cmdLite = new SQLiteCommand();
+                cmdLite.Connection = liteConnection;
+                cmdLite.CommandText = "Delete from MovCliente";
+                cmdLite.ExecuteNonQuery();
 
-                qq.Parameters.Clear();
-                qq.Parameters.Add("@Cliente", DbType.String);
-                qq.Parameters.Add("@Data", DbType.String);
-                qq.Parameters.Add("@DataVenc", DbType.String);
-                qq.Parameters.Add("@Tipo", DbType.String);
-                qq.Parameters.Add("@Numero", DbType.String);
-                qq.Parameters.Add("@Afecta", DbType.String);
-                qq.Parameters.Add("@TotalDoc", DbType.Currency);
-                qq.Parameters.Add("@SaldoDoc", DbType.Currency);
-                rd_pda = qs.ExecuteReader();
+                cmdLite.Parameters.Clear();
+                cmdLite.Parameters.Add("@Cliente", DbType.String);
+                cmdLite.Parameters.Add("@Data", DbType.String);
+                cmdLite.Parameters.Add("@DataVenc", DbType.String);
+                cmdLite.Parameters.Add("@Tipo", DbType.String);
+                cmdLite.Parameters.Add("@Numero", DbType.String);
+                cmdLite.Parameters.Add("@Afecta", DbType.String);
+                cmdLite.Parameters.Add("@TotalDoc", DbType.Currency);
+                cmdLite.Parameters.Add("@SaldoDoc", DbType.Currency);
+                rd_pda = cmdSql.ExecuteReader();
                 while (rd_pda.Read())
                 {
                     string s_Cliente = rd_pda["Cliente"].ToString();
@@ -682,16 +682,16 @@ namespace AldeRel
                         StringBuilder sb = new StringBuilder();
                         sb.Append("Insert into MovCliente (Cliente,Data,DataVenc,Tipo,Numero,Afecta,TotalDoc,SaldoDoc)");
                         sb.Append(" Values (@Cliente,@Data,@DataVenc,@Tipo,@Numero,@Afecta,@TotalDoc,@SaldoDoc)");
-                        qq.CommandText = sb.ToString();
-                        qq.Parameters["@Cliente"].Value = s_Cliente;
-                        qq.Parameters["@Data"].Value = s_Data;
-                        qq.Parameters["@DataVenc"].Value = rd_pda["datavenc"];
-                        qq.Parameters["@Tipo"].Value = rd_pda["tipo"];
-                        qq.Parameters["@Numero"].Value = rd_pda["numero"];
-                        qq.Parameters["@Afecta"].Value = rd_pda["afecta"];
-                        qq.Parameters["@TotalDoc"].Value = rd_pda["totaldoc"];
-                        qq.Parameters["@SaldoDoc"].Value = rd_pda["saldodoc"];
-                        qq.ExecuteNonQuery();
+                        cmdLite.CommandText = sb.ToString();
+                        cmdLite.Parameters["@Cliente"].Value = s_Cliente;
+                        cmdLite.Parameters["@Data"].Value = s_Data;
+                        cmdLite.Parameters["@DataVenc"].Value = rd_pda["datavenc"];
+                        cmdLite.Parameters["@Tipo"].Value = rd_pda["tipo"];
+                        cmdLite.Parameters["@Numero"].Value = rd_pda["numero"];
+                        cmdLite.Parameters["@Afecta"].Value = rd_pda["afecta"];
+                        cmdLite.Parameters["@TotalDoc"].Value = rd_pda["totaldoc"];
+                        cmdLite.Parameters["@SaldoDoc"].Value = rd_pda["saldodoc"];
+                        cmdLite.ExecuteNonQuery();
                         rows++;
                     }
                     catch (Exception ex)
@@ -703,32 +703,32 @@ namespace AldeRel
                 rd_pda.Close();
 
                 rows = 0;
-                qs = new SqlCommand();
+                cmdSql = new SqlCommand();
                 // Product movements come ordered by customer, product and date; both keys are kept
                 // for the error message.
-                qs.CommandText = "Select * from PDA_MovProduto where vendedor=@Vendedor order by cliente,produto,data";
-                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
-                qs.Connection = mysqlConnection;
-                qq = new SQLiteCommand();
-                qq.Connection = liteConnectionSql;
-                qq.CommandText = "Delete from MovProduto";
-                qq.ExecuteNonQuery();
+                cmdSql.CommandText = "Select * from PDA_MovProduto where vendedor=@Vendedor order by cliente,produto,data";
+                cmdSql.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                cmdSql.Connection = mysqlConnection;
+                cmdLite = new SQLiteCommand();
+                cmdLite.Connection = liteConnection;
+                cmdLite.CommandText = "Delete from MovProduto";
+                cmdLite.ExecuteNonQuery();
 
-                qq.Parameters.Clear();
-                qq.Parameters.Add("@Cliente", DbType.String);
-                qq.Parameters.Add("@Produto", DbType.String);
-                qq.Parameters.Add("@Data", DbType.String);
-                qq.Parameters.Add("@Tipo", DbType.String);
-                qq.Parameters.Add("@Numero", DbType.String);
-                qq.Parameters.Add("@AfectaStk", DbType.String);
-                qq.Parameters.Add("@AfectaCli", DbType.String);
-                qq.Parameters.Add("@Quantidade", DbType.Currency);
-                qq.Parameters.Add("@Preco", DbType.Currency);
-                qq.Parameters.Add("@Desconto1", DbType.Currency);
-                qq.Parameters.Add("@Desconto2", DbType.Currency);
-                qq.Parameters.Add("@Desconto3", DbType.Currency);
-                qq.Parameters.Add("@Bonus", DbType.String);
-                rd_pda = qs.ExecuteReader();
+                cmdLite.Parameters.Clear();
+                cmdLite.Parameters.Add("@Cliente", DbType.String);
+                cmdLite.Parameters.Add("@Produto", DbType.String);
+                cmdLite.Parameters.Add("@Data", DbType.String);
+                cmdLite.Parameters.Add("@Tipo", DbType.String);
+                cmdLite.Parameters.Add("@Numero", DbType.String);
+                cmdLite.Parameters.Add("@AfectaStk", DbType.String);
+                cmdLite.Parameters.Add("@AfectaCli", DbType.String);
+                cmdLite.Parameters.Add("@Quantidade", DbType.Currency);
+                cmdLite.Parameters.Add("@Preco", DbType.Currency);
+                cmdLite.Parameters.Add("@Desconto1", DbType.Currency);
+                cmdLite.Parameters.Add("@Desconto2", DbType.Currency);
+                cmdLite.Parameters.Add("@Desconto3", DbType.Currency);
+                cmdLite.Parameters.Add("@Bonus", DbType.String);
+                rd_pda = cmdSql.ExecuteReader();
                 while (rd_pda.Read())
                 {
                     string s_Cliente = rd_pda["Cliente"].ToString();
@@ -738,22 +738,22 @@ namespace AldeRel
                         StringBuilder sb = new StringBuilder();
                         sb.Append("Insert into MovProduto (Cliente,Produto,Data,Tipo,Numero,AfectaStk,AfectaCli,Quantidade,Preco,Desconto1,Desconto2,Desconto3,Bonus)");
                         sb.Append(" Values (@Cliente,@Produto,@Data,@Tipo,@Numero,@AfectaStk,@AfectaCli,@Quantidade,@Preco,@Desconto1,@Desconto2,@Desconto3,@Bonus)");
-                        qq.CommandText = sb.ToString();
-                        qq.Parameters["@Cliente"].Value = s_Cliente;
-                        qq.Parameters["@Produto"].Value = s_Produto;
-                        qq.Parameters["@Data"].Value = rd_pda["data"];
-                        qq.Parameters["@Tipo"].Value = rd_pda["tipo"];
-                        qq.Parameters["@Numero"].Value = rd_pda["numero"];
-                        qq.Parameters["@AfectaStk"].Value = rd_pda["afectastk"];
-                        qq.Parameters["@AfectaCli"].Value = rd_pda["afectacli"];
-                        qq.Parameters["@Quantidade"].Value = rd_pda["quantidade"];
-                        qq.Parameters["@Preco"].Value = rd_pda["preco"];
-                        qq.Parameters["@Desconto1"].Value = rd_pda["desconto1"];
-                        qq.Parameters["@Desconto2"].Value = rd_pda["desconto2"];
-                        qq.Parameters["@Desconto3"].Value = rd_pda["desconto3"];
-                        qq.Parameters["@Bonus"].Value = rd_pda["bonus"];
+                        cmdLite.CommandText = sb.ToString();
+                        cmdLite.Parameters["@Cliente"].Value = s_Cliente;
+                        cmdLite.Parameters["@Produto"].Value = s_Produto;
+                        cmdLite.Parameters["@Data"].Value = rd_pda["data"];
+                        cmdLite.Parameters["@Tipo"].Value = rd_pda["tipo"];
+                        cmdLite.Parameters["@Numero"].Value = rd_pda["numero"];
+                        cmdLite.Parameters["@AfectaStk"].Value = rd_pda["afectastk"];
+                        cmdLite.Parameters["@AfectaCli"].Value = rd_pda["afectacli"];
+                        cmdLite.Parameters["@Quantidade"].Value = rd_pda["quantidade"];
+                        cmdLite.Parameters["@Preco"].Value = rd_pda["preco"];
+                        cmdLite.Parameters["@Desconto1"].Value = rd_pda["desconto1"];
+                        cmdLite.Parameters["@Desconto2"].Value = rd_pda["desconto2"];
+                        cmdLite.Parameters["@Desconto3"].Value = rd_pda["desconto3"];
+                        cmdLite.Parameters["@Bonus"].Value = rd_pda["bonus"];
 
-                        qq.ExecuteNonQuery();
+                        cmdLite.ExecuteNonQuery();
                         rows++;
                     }
                     catch (Exception ex)
@@ -770,26 +770,26 @@ namespace AldeRel
                     rows = 0;
                     // The discounts stage reads the source in pages of at most 1000 rows, keyed on
                     // numregisto, instead of one reader over the whole table.
-                    qq = new SQLiteCommand();
-                    qq.Connection = liteConnectionSql;
-                    qq.CommandText = "Delete from TabDescontos";
-                    qq.ExecuteNonQuery();
+                    cmdLite = new SQLiteCommand();
+                    cmdLite.Connection = liteConnection;
+                    cmdLite.CommandText = "Delete from TabDescontos";
+                    cmdLite.ExecuteNonQuery();
 
                     int last = 0;
                     
                     for (;;)
                     {
                         bool works = false;
-                        qs = new SqlCommand();
+                        cmdSql = new SqlCommand();
                         // Each page asks for rows with numregisto above the last one seen, in
                         // numregisto order. Example: if a page ends at numregisto 1000, the next
                         // query starts above 1000 whatever gaps exist. last is an int taken from
                         // the row, so formatting it straight into the SQL text keeps the query
                         // valid.
-                        qs.CommandText = string.Format("Select top 1000 * from PDA_TabDescontos where vendedor=@Vendedor and numregisto>{0} order by numregisto ", last);
-                        qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
-                        qs.Connection = mysqlConnection;
-                        rd_pda = qs.ExecuteReader();
+                        cmdSql.CommandText = string.Format("Select top 1000 * from PDA_TabDescontos where vendedor=@Vendedor and numregisto>{0} order by numregisto ", last);
+                        cmdSql.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                        cmdSql.Connection = mysqlConnection;
+                        rd_pda = cmdSql.ExecuteReader();
                         while (rd_pda.Read())
                         {
                             works = true;
@@ -805,7 +805,7 @@ namespace AldeRel
                                 // A separate SQLiteCommand is made for every discount row and
                                 // disposed right after its insert.
                                 SQLiteCommand l = new SQLiteCommand();
-                                l.Connection = liteConnectionSql;
+                                l.Connection = liteConnection;
                                 StringBuilder sb = new StringBuilder();
                                 sb.Append("Insert into TabDescontos (Cliente,Produto,Armazem,DataInicial,DataFinal,PrecoDesc,PrecoDigit,Desc1Digit,Desc2Digit,Desc3Digit,DescCli,DescPro,PrecoPro)");
                                 sb.Append(" Values (@Cliente,@Produto,@Armazem,@DataInicial,@DataFinal,@PrecoDesc,@PrecoDigit,@Desc1Digit,@Desc2Digit,@Desc3Digit,@DescCli,@DescPro,@PrecoPro)");
@@ -849,28 +849,28 @@ namespace AldeRel
                 }
 
                 rows = 0;
-                qs = new SqlCommand();
+                cmdSql = new SqlCommand();
                 // Bonus rules come ordered by customer, product and date range, with parameters
                 // declared once and values set per row.
-                qs.CommandText = "Select * from PDA_Bonus where vendedor=@Vendedor order by cliente,produto,DataInicial,DataFinal";
-                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
-                qs.Connection = mysqlConnection;
-                qq = new SQLiteCommand();
-                qq.Connection = liteConnectionSql;
-                qq.CommandText = "Delete from Bonus";
-                qq.ExecuteNonQuery();
-                qq.Parameters.Clear();
+                cmdSql.CommandText = "Select * from PDA_Bonus where vendedor=@Vendedor order by cliente,produto,DataInicial,DataFinal";
+                cmdSql.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                cmdSql.Connection = mysqlConnection;
+                cmdLite = new SQLiteCommand();
+                cmdLite.Connection = liteConnection;
+                cmdLite.CommandText = "Delete from Bonus";
+                cmdLite.ExecuteNonQuery();
+                cmdLite.Parameters.Clear();
                 // Codigo links each bonus to its levels in BonusPatamares, copied in the next
                 // stage.
-                qq.Parameters.Add("@Codigo", DbType.String);
-                qq.Parameters.Add("@Cliente", DbType.String);
-                qq.Parameters.Add("@Produto", DbType.String);
-                qq.Parameters.Add("@Armazem", DbType.String);
-                qq.Parameters.Add("@DataInicial", DbType.String);
-                qq.Parameters.Add("@DataFinal", DbType.String);
-                qq.Parameters.Add("@FormulaAcumulativa", DbType.String);
-                qq.Parameters.Add("@FormulaPatamar", DbType.String);
-                rd_pda = qs.ExecuteReader();
+                cmdLite.Parameters.Add("@Codigo", DbType.String);
+                cmdLite.Parameters.Add("@Cliente", DbType.String);
+                cmdLite.Parameters.Add("@Produto", DbType.String);
+                cmdLite.Parameters.Add("@Armazem", DbType.String);
+                cmdLite.Parameters.Add("@DataInicial", DbType.String);
+                cmdLite.Parameters.Add("@DataFinal", DbType.String);
+                cmdLite.Parameters.Add("@FormulaAcumulativa", DbType.String);
+                cmdLite.Parameters.Add("@FormulaPatamar", DbType.String);
+                rd_pda = cmdSql.ExecuteReader();
                 while (rd_pda.Read())
                 {
                     string s_Cliente = rd_pda["Cliente"].ToString();
@@ -880,16 +880,16 @@ namespace AldeRel
                         StringBuilder sb = new StringBuilder();
                         sb.Append("Insert into Bonus (Codigo,Cliente,Produto,Armazem,DataInicial,DataFinal,FormulaAcumulativa,FormulaPatamar)");
                         sb.Append(" Values (@Codigo,@Cliente,@Produto,@Armazem,@DataInicial,@DataFinal,@FormulaAcumulativa,@FormulaPatamar)");
-                        qq.CommandText = sb.ToString();
-                        qq.Parameters["@Codigo"].Value = rd_pda["codigo"];
-                        qq.Parameters["@Cliente"].Value = s_Cliente;
-                        qq.Parameters["@Produto"].Value = s_Produto;
-                        qq.Parameters["@Armazem"].Value = rd_pda["armazem"];
-                        qq.Parameters["@DataInicial"].Value = rd_pda["datainicial"];
-                        qq.Parameters["@DataFinal"].Value = rd_pda["datafinal"];
-                        qq.Parameters["@FormulaAcumulativa"].Value = rd_pda["FormulaAcumulativa"];
-                        qq.Parameters["@FormulaPatamar"].Value = rd_pda["FormulaPatamar"];
-                        qq.ExecuteNonQuery();
+                        cmdLite.CommandText = sb.ToString();
+                        cmdLite.Parameters["@Codigo"].Value = rd_pda["codigo"];
+                        cmdLite.Parameters["@Cliente"].Value = s_Cliente;
+                        cmdLite.Parameters["@Produto"].Value = s_Produto;
+                        cmdLite.Parameters["@Armazem"].Value = rd_pda["armazem"];
+                        cmdLite.Parameters["@DataInicial"].Value = rd_pda["datainicial"];
+                        cmdLite.Parameters["@DataFinal"].Value = rd_pda["datafinal"];
+                        cmdLite.Parameters["@FormulaAcumulativa"].Value = rd_pda["FormulaAcumulativa"];
+                        cmdLite.Parameters["@FormulaPatamar"].Value = rd_pda["FormulaPatamar"];
+                        cmdLite.ExecuteNonQuery();
                         rows++;
                     }
                     catch (Exception ex)
@@ -902,23 +902,23 @@ namespace AldeRel
 
 
                 rows = 0;
-                qs = new SqlCommand();
+                cmdSql = new SqlCommand();
                 // Bonus levels are copied per Codigo with their lower and upper limits and the
                 // bonus quantity.
-                qs.CommandText = "Select * from PDA_BonusPatamares where vendedor=@Vendedor order by Codigo";
-                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
-                qs.Connection = mysqlConnection;
-                qq = new SQLiteCommand();
-                qq.Connection = liteConnectionSql;
-                qq.CommandText = "Delete from BonusPatamares";
-                qq.ExecuteNonQuery();
+                cmdSql.CommandText = "Select * from PDA_BonusPatamares where vendedor=@Vendedor order by Codigo";
+                cmdSql.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                cmdSql.Connection = mysqlConnection;
+                cmdLite = new SQLiteCommand();
+                cmdLite.Connection = liteConnection;
+                cmdLite.CommandText = "Delete from BonusPatamares";
+                cmdLite.ExecuteNonQuery();
 
-                qq.Parameters.Clear();
-                qq.Parameters.Add("@Codigo", DbType.String);
-                qq.Parameters.Add("@LimiteMinimo", DbType.Currency);
-                qq.Parameters.Add("@LimiteMaximo", DbType.Currency);
-                qq.Parameters.Add("@BonusQuantidade", DbType.Currency);
-                rd_pda = qs.ExecuteReader();
+                cmdLite.Parameters.Clear();
+                cmdLite.Parameters.Add("@Codigo", DbType.String);
+                cmdLite.Parameters.Add("@LimiteMinimo", DbType.Currency);
+                cmdLite.Parameters.Add("@LimiteMaximo", DbType.Currency);
+                cmdLite.Parameters.Add("@BonusQuantidade", DbType.Currency);
+                rd_pda = cmdSql.ExecuteReader();
                 while (rd_pda.Read())
                 {
                     string s_Codigo = rd_pda["Codigo"].ToString();
@@ -928,12 +928,12 @@ namespace AldeRel
                         sb.Append("Insert into BonusPatamares (Codigo,LimiteMinimo,LimiteMaximo,BonusQuantidade)");
                         sb.Append(" Values (@Codigo,@LimiteMinimo,@LimiteMaximo,@BonusQuantidade)");
 
-                        qq.CommandText = sb.ToString();
-                        qq.Parameters["@Codigo"].Value = rd_pda["codigo"];
-                        qq.Parameters["@LimiteMinimo"].Value = rd_pda["limiteminimo"];
-                        qq.Parameters["@LimiteMaximo"].Value = rd_pda["limitemaximo"];
-                        qq.Parameters["@BonusQuantidade"].Value = rd_pda["bonusquantidade"];
-                        qq.ExecuteNonQuery();
+                        cmdLite.CommandText = sb.ToString();
+                        cmdLite.Parameters["@Codigo"].Value = rd_pda["codigo"];
+                        cmdLite.Parameters["@LimiteMinimo"].Value = rd_pda["limiteminimo"];
+                        cmdLite.Parameters["@LimiteMaximo"].Value = rd_pda["limitemaximo"];
+                        cmdLite.Parameters["@BonusQuantidade"].Value = rd_pda["bonusquantidade"];
+                        cmdLite.ExecuteNonQuery();
                         rows++;
                     }
                     catch (Exception ex)
@@ -946,32 +946,32 @@ namespace AldeRel
 
 
                 rows = 0;
-                qs = new SqlCommand();
+                cmdSql = new SqlCommand();
                 // Sales targets come ordered by product; the product code is what the error
                 // message reports.
-                qs.CommandText = "Select * from PDA_TabObjectivos where vendedor=@Vendedor order by produto";
-                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
-                qs.Connection = mysqlConnection;
-                qq = new SQLiteCommand();
-                qq.Connection = liteConnectionSql;
-                qq.CommandText = "Delete from TabObjectivos";
-                qq.ExecuteNonQuery();
-                rd_pda = qs.ExecuteReader();
+                cmdSql.CommandText = "Select * from PDA_TabObjectivos where vendedor=@Vendedor order by produto";
+                cmdSql.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                cmdSql.Connection = mysqlConnection;
+                cmdLite = new SQLiteCommand();
+                cmdLite.Connection = liteConnection;
+                cmdLite.CommandText = "Delete from TabObjectivos";
+                cmdLite.ExecuteNonQuery();
+                rd_pda = cmdSql.ExecuteReader();
                 while (rd_pda.Read())
                 {
                     string s_Codigo = rd_pda["produto"].ToString();
                     try
                     {
-                        qq.Parameters.Clear();
+                        cmdLite.Parameters.Clear();
                         StringBuilder sb = new StringBuilder();
                         sb.Append("Insert into TabObjectivos (DataInicial,DataFinal,Produto,Quantidade)");
                         sb.Append(" Values (@DataInicial,@DataFinal,@Produto,@Quantidade)");
-                        qq.CommandText = sb.ToString();
-                        qq.Parameters.Add("@DataInicial", DbType.String).Value = rd_pda["DataInicial"];
-                        qq.Parameters.Add("@DataFinal", DbType.String).Value = rd_pda["DataFinal"];
-                        qq.Parameters.Add("@Produto", DbType.String).Value = rd_pda["Produto"];
-                        qq.Parameters.Add("@Quantidade", DbType.Currency).Value = rd_pda["Quantidade"];
-                        qq.ExecuteNonQuery();
+                        cmdLite.CommandText = sb.ToString();
+                        cmdLite.Parameters.Add("@DataInicial", DbType.String).Value = rd_pda["DataInicial"];
+                        cmdLite.Parameters.Add("@DataFinal", DbType.String).Value = rd_pda["DataFinal"];
+                        cmdLite.Parameters.Add("@Produto", DbType.String).Value = rd_pda["Produto"];
+                        cmdLite.Parameters.Add("@Quantidade", DbType.Currency).Value = rd_pda["Quantidade"];
+                        cmdLite.ExecuteNonQuery();
                         rows++;
                     }
                     catch (Exception ex)
@@ -984,28 +984,28 @@ namespace AldeRel
 
 
                 rows = 0;
-                qs = new SqlCommand();
+                cmdSql = new SqlCommand();
                 // Payment methods are copied as code and description pairs only.
-                qs.CommandText = "Select * from PDA_PagaComo where vendedor=@Vendedor order by codigo";
-                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
-                qs.Connection = mysqlConnection;
-                qq = new SQLiteCommand();
-                qq.Connection = liteConnectionSql;
-                qq.CommandText = "Delete from PagaComo";
-                qq.ExecuteNonQuery();
-                rd_pda = qs.ExecuteReader();
+                cmdSql.CommandText = "Select * from PDA_PagaComo where vendedor=@Vendedor order by codigo";
+                cmdSql.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                cmdSql.Connection = mysqlConnection;
+                cmdLite = new SQLiteCommand();
+                cmdLite.Connection = liteConnection;
+                cmdLite.CommandText = "Delete from PagaComo";
+                cmdLite.ExecuteNonQuery();
+                rd_pda = cmdSql.ExecuteReader();
                 while (rd_pda.Read())
                 {
                     try
                     {
-                        qq.Parameters.Clear();
+                        cmdLite.Parameters.Clear();
                         StringBuilder sb = new StringBuilder();
                         sb.Append("Insert into PagaComo (Codigo,Descricao)");
                         sb.Append(" Values (@codigo,@descricao)");
-                        qq.CommandText = sb.ToString();
-                        qq.Parameters.Add("@codigo", DbType.String).Value = rd_pda["codigo"];
-                        qq.Parameters.Add("@descricao", DbType.String).Value = rd_pda["descricao"];
-                        qq.ExecuteNonQuery();
+                        cmdLite.CommandText = sb.ToString();
+                        cmdLite.Parameters.Add("@codigo", DbType.String).Value = rd_pda["codigo"];
+                        cmdLite.Parameters.Add("@descricao", DbType.String).Value = rd_pda["descricao"];
+                        cmdLite.ExecuteNonQuery();
                         rows++;
                     }
                     catch (Exception ex)
@@ -1016,31 +1016,31 @@ namespace AldeRel
                 }
                 rd_pda.Close();
                 rows = 0;
-                qs = new SqlCommand();
+                cmdSql = new SqlCommand();
                 // Links between customers and products are copied pair by pair.
-                qs.CommandText = "Select * from PDA_ClienteProdutos where vendedor=@Vendedor order by Cliente";
-                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
-                qs.Connection = mysqlConnection;
-                qq = new SQLiteCommand();
-                qq.Connection = liteConnectionSql;
-                qq.CommandText = "Delete from ClienteProdutos";
+                cmdSql.CommandText = "Select * from PDA_ClienteProdutos where vendedor=@Vendedor order by Cliente";
+                cmdSql.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                cmdSql.Connection = mysqlConnection;
+                cmdLite = new SQLiteCommand();
+                cmdLite.Connection = liteConnection;
+                cmdLite.CommandText = "Delete from ClienteProdutos";
 
-                qq.ExecuteNonQuery();
-                rd_pda = qs.ExecuteReader();
+                cmdLite.ExecuteNonQuery();
+                rd_pda = cmdSql.ExecuteReader();
                 while (rd_pda.Read())
                 {
                     try
                     {
-                        qq.Parameters.Clear();
+                        cmdLite.Parameters.Clear();
                         StringBuilder sb = new StringBuilder();
                         // SQLite matches table names without regard to case, so CLienteProdutos
                         // resolves to the ClienteProdutos table cleared above.
                         sb.Append("Insert into CLienteProdutos (Cliente,Produto)");
                         sb.Append(" Values (@cliente,@produto)");
-                        qq.CommandText = sb.ToString();
-                        qq.Parameters.Add("@cliente", DbType.String).Value = rd_pda["cliente"];
-                        qq.Parameters.Add("@produto", DbType.String).Value = rd_pda["produto"];
-                        qq.ExecuteNonQuery();
+                        cmdLite.CommandText = sb.ToString();
+                        cmdLite.Parameters.Add("@cliente", DbType.String).Value = rd_pda["cliente"];
+                        cmdLite.Parameters.Add("@produto", DbType.String).Value = rd_pda["produto"];
+                        cmdLite.ExecuteNonQuery();
                     }
                     catch (Exception ex)
                     {
@@ -1051,44 +1051,44 @@ namespace AldeRel
                 rd_pda.Close();
 
                 rows = 0;
-                qs = new SqlCommand();
+                cmdSql = new SqlCommand();
                 // Inventory rows are copied column for column, with every field passed as a
                 // string.
-                qs.CommandText = "Select * from PDA_ProdutosInventario where vendedor=@Vendedor order by Produto";
-                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
-                qs.Connection = mysqlConnection;
-                qq = new SQLiteCommand();
-                qq.Connection = liteConnectionSql;
-                qq.CommandText = "Delete from ProdutosInventario";
-                qq.ExecuteNonQuery();
-                rd_pda = qs.ExecuteReader();
+                cmdSql.CommandText = "Select * from PDA_ProdutosInventario where vendedor=@Vendedor order by Produto";
+                cmdSql.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                cmdSql.Connection = mysqlConnection;
+                cmdLite = new SQLiteCommand();
+                cmdLite.Connection = liteConnection;
+                cmdLite.CommandText = "Delete from ProdutosInventario";
+                cmdLite.ExecuteNonQuery();
+                rd_pda = cmdSql.ExecuteReader();
                 while (rd_pda.Read())
                 {
                     try
                     {
-                        qq.Parameters.Clear();
+                        cmdLite.Parameters.Clear();
                         StringBuilder sb = new StringBuilder();
                         sb.Append("Insert into ProdutosInventario (grupo,familia,subfamilia,tipoproduto,produto,produtodescricao,armazem,localizacao,lote,estacao,sexo,referencia,modelo,cor,tamanho,comprimento,fornecedor)");
                         sb.Append(" Values (@grupo,@familia,@subfamilia,@tipoproduto,@produto,@produtodescricao,@armazem,@localizacao,@lote,@estacao,@sexo,@referencia,@modelo,@cor,@tamanho,@comprimento,@fornecedor)");
-                        qq.CommandText = sb.ToString();
-                        qq.Parameters.Add("@grupo", DbType.String).Value = rd_pda["grupo"];
-                        qq.Parameters.Add("@familia", DbType.String).Value = rd_pda["familia"];
-                        qq.Parameters.Add("@subfamilia", DbType.String).Value = rd_pda["subfamilia"];
-                        qq.Parameters.Add("@tipoproduto", DbType.String).Value = rd_pda["tipoproduto"];
-                        qq.Parameters.Add("@produto", DbType.String).Value = rd_pda["produto"];
-                        qq.Parameters.Add("@produtodescricao", DbType.String).Value = rd_pda["produtodescricao"];
-                        qq.Parameters.Add("@armazem", DbType.String).Value = rd_pda["armazem"];
-                        qq.Parameters.Add("@localizacao", DbType.String).Value = rd_pda["localizacao"];
-                        qq.Parameters.Add("@lote", DbType.String).Value = rd_pda["lote"];
-                        qq.Parameters.Add("@estacao", DbType.String).Value = rd_pda["estacao"];
-                        qq.Parameters.Add("@sexo", DbType.String).Value = rd_pda["sexo"];
-                        qq.Parameters.Add("@referencia", DbType.String).Value = rd_pda["referencia"];
-                        qq.Parameters.Add("@modelo", DbType.String).Value = rd_pda["modelo"];
-                        qq.Parameters.Add("@cor", DbType.String).Value = rd_pda["cor"];
-                        qq.Parameters.Add("@tamanho", DbType.String).Value = rd_pda["tamanho"];
-                        qq.Parameters.Add("@comprimento", DbType.String).Value = rd_pda["comprimento"];
-                        qq.Parameters.Add("@fornecedor", DbType.String).Value = rd_pda["fornecedor"];
-                        qq.ExecuteNonQuery();
+                        cmdLite.CommandText = sb.ToString();
+                        cmdLite.Parameters.Add("@grupo", DbType.String).Value = rd_pda["grupo"];
+                        cmdLite.Parameters.Add("@familia", DbType.String).Value = rd_pda["familia"];
+                        cmdLite.Parameters.Add("@subfamilia", DbType.String).Value = rd_pda["subfamilia"];
+                        cmdLite.Parameters.Add("@tipoproduto", DbType.String).Value = rd_pda["tipoproduto"];
+                        cmdLite.Parameters.Add("@produto", DbType.String).Value = rd_pda["produto"];
+                        cmdLite.Parameters.Add("@produtodescricao", DbType.String).Value = rd_pda["produtodescricao"];
+                        cmdLite.Parameters.Add("@armazem", DbType.String).Value = rd_pda["armazem"];
+                        cmdLite.Parameters.Add("@localizacao", DbType.String).Value = rd_pda["localizacao"];
+                        cmdLite.Parameters.Add("@lote", DbType.String).Value = rd_pda["lote"];
+                        cmdLite.Parameters.Add("@estacao", DbType.String).Value = rd_pda["estacao"];
+                        cmdLite.Parameters.Add("@sexo", DbType.String).Value = rd_pda["sexo"];
+                        cmdLite.Parameters.Add("@referencia", DbType.String).Value = rd_pda["referencia"];
+                        cmdLite.Parameters.Add("@modelo", DbType.String).Value = rd_pda["modelo"];
+                        cmdLite.Parameters.Add("@cor", DbType.String).Value = rd_pda["cor"];
+                        cmdLite.Parameters.Add("@tamanho", DbType.String).Value = rd_pda["tamanho"];
+                        cmdLite.Parameters.Add("@comprimento", DbType.String).Value = rd_pda["comprimento"];
+                        cmdLite.Parameters.Add("@fornecedor", DbType.String).Value = rd_pda["fornecedor"];
+                        cmdLite.ExecuteNonQuery();
                     }
                     catch (Exception ex)
                     {
@@ -1099,30 +1099,30 @@ namespace AldeRel
                 rd_pda.Close();
 
                 rows = 0;
-                qs = new SqlCommand();
-                qs.CommandText = "Select * from PDA_ProdutosInventarioTabelas where vendedor=@Vendedor order by Tabela, Codigo";
-                qs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
-                qs.Connection = mysqlConnection;
-                qq = new SQLiteCommand();
-                qq.Connection = liteConnectionSql;
+                cmdSql = new SqlCommand();
+                cmdSql.CommandText = "Select * from PDA_ProdutosInventarioTabelas where vendedor=@Vendedor order by Tabela, Codigo";
+                cmdSql.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
+                cmdSql.Connection = mysqlConnection;
+                cmdLite = new SQLiteCommand();
+                cmdLite.Connection = liteConnection;
                 // ProdutosInventarioTabelas is emptied first, like every other local table, before
                 // its rows are inserted.
-                qq.CommandText = "Delete from ProdutosInventarioTabelas";
-                qq.ExecuteNonQuery();
-                rd_pda = qs.ExecuteReader();
+                cmdLite.CommandText = "Delete from ProdutosInventarioTabelas";
+                cmdLite.ExecuteNonQuery();
+                rd_pda = cmdSql.ExecuteReader();
                 while (rd_pda.Read())
                 {
                     try
                     {
-                        qq.Parameters.Clear();
+                        cmdLite.Parameters.Clear();
                         StringBuilder sb = new StringBuilder();
                         sb.Append("Insert into ProdutosInventarioTabelas (Tabela,Codigo,Descricao)");
                         sb.Append(" Values (@Tabela,@Codigo,@Descricao)");
-                        qq.CommandText = sb.ToString();
-                        qq.Parameters.Add("@Tabela", DbType.String).Value = rd_pda["tabela"];
-                        qq.Parameters.Add("@Codigo", DbType.String).Value = rd_pda["codigo"];
-                        qq.Parameters.Add("@Descricao", DbType.String).Value = rd_pda["Descricao"];
-                        qq.ExecuteNonQuery();
+                        cmdLite.CommandText = sb.ToString();
+                        cmdLite.Parameters.Add("@Tabela", DbType.String).Value = rd_pda["tabela"];
+                        cmdLite.Parameters.Add("@Codigo", DbType.String).Value = rd_pda["codigo"];
+                        cmdLite.Parameters.Add("@Descricao", DbType.String).Value = rd_pda["Descricao"];
+                        cmdLite.ExecuteNonQuery();
                     }
                     catch (Exception ex)
                     {
@@ -1149,9 +1149,9 @@ namespace AldeRel
                 {
                     mysqlConnection.Close();
                 }
-                if (liteConnectionSql.State == ConnectionState.Open)
+                if (liteConnection.State == ConnectionState.Open)
                 {
-                    liteConnectionSql.Close();
+                    liteConnection.Close();
                 }
                 s_Resultado = "exp_Não foi possível importar a informação porque ocorreu um erro.\n" + ex.Message;
             }
@@ -1162,17 +1162,17 @@ namespace AldeRel
             {
                 mysqlConnection.Close();
             }
-            if (liteConnectionSql.State == ConnectionState.Open)
+            if (liteConnection.State == ConnectionState.Open)
             {
                 // synchronous goes back to 1 before closing, which needs the SQLite connection
                 // still open; when the catch has already closed it, this step is skipped.
                 sq_liteCommand.CommandText = "PRAGMA synchronous = 1";
                 sq_liteCommand.ExecuteNonQuery();
-                liteConnectionSql.Close();
+                liteConnection.Close();
             }
 
             mysqlConnection.Dispose();
-            liteConnectionSql.Dispose();
+            liteConnection.Dispose();
             
             // The whole SQLite file is read into one byte array sized from the stream length, and
             // the Int32 cast limits that to files under 2 GB.
@@ -1187,9 +1187,9 @@ namespace AldeRel
 
             // The seller is released through the lock connection only after the file has been
             // read, and that connection is then closed and disposed.
-            LockVendedor(liteConnection, db, Vendedor, true);
-            liteConnection.Close();
-            liteConnection.Dispose();
+            LockVendedor(lockConnection, db, Vendedor, true);
+            lockConnection.Close();
+            lockConnection.Dispose();
             try
             {
                 // Deleting the file is best-effort: a failure is written to the event log under
