@@ -31,9 +31,9 @@ using System.IO;
 
             try
             {
-                FileStream reader = new FileStream(filename, FileMode.Create);
-                try { reader.Write(buffer, 0, buffer.Length); }
-                finally { reader.Close(); }
+                FileStream fsDestino = new FileStream(filename, FileMode.Create);
+                try { fsDestino.Write(buffer, 0, buffer.Length); }
+                finally { fsDestino.Close(); }
             }
             catch (Exception e)
             {

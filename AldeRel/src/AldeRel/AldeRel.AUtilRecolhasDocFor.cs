@@ -209,9 +209,9 @@ namespace AldeRel {
                 byte[] arrDb = db_data;
                 try {
 
-                    using (FileStream InputFile = new FileStream(sTargetFile, FileMode.Create)) {
-                        InputFile.Write(arrDb, 0, arrDb.Length);
-                        InputFile.Close();
+                    using (FileStream fsDestino = new FileStream(sTargetFile, FileMode.Create)) {
+                        fsDestino.Write(arrDb, 0, arrDb.Length);
+                        fsDestino.Close();
                     }
                 } catch (Exception ex) {
                     result = ex.Message;

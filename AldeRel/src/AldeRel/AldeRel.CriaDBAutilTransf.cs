@@ -8,14 +8,14 @@ namespace AldeRel {
         /// </summary>
         private string CriaDBAutilTempTransf(string db, string uid, ref string filecreated) {
             string ServerBasePath = MainMod.GetServerBasePath(),
-                   db_wcf = "{0}\\{1}_{2}_{3}.db3",
+                   formatoFicheiroDB = "{0}\\{1}_{2}_{3}.db3",
                    db_full_path,
                    connString;
             System.Data.SQLite.SQLiteConnection connectdb;
             System.Data.SQLite.SQLiteCommand sql;
             System.Text.StringBuilder strbSQL;
             System.Data.SQLite.SQLiteException e;
-            db_full_path = string.Format(db_wcf, ServerBasePath, db, uid, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"));
+            db_full_path = string.Format(formatoFicheiroDB, ServerBasePath, db, uid, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"));
             if (System.IO.File.Exists(db_full_path) || System.IO.File.Exists(db_full_path + "___")) {
                 MainMod.Espera(1000);
                 return "exp_exists";
@@ -218,14 +218,14 @@ namespace AldeRel {
         
         private string CriaDBAUtilTransf(string db, string uid, ref string filecreated) {
             string ServerBasePath = MainMod.GetServerBasePath(),
-                   db_wcf = "{0}\\{1}_{2}_{3}.db3",
+                   formatoFicheiroDB = "{0}\\{1}_{2}_{3}.db3",
                    db_full_path,
                    connString;
             System.Data.SQLite.SQLiteConnection connectdb;
             System.Data.SQLite.SQLiteCommand sql;
             System.Text.StringBuilder strbSQL;
             System.Data.SQLite.SQLiteException e;
-            db_full_path = string.Format(db_wcf, ServerBasePath, db, uid, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"));
+            db_full_path = string.Format(formatoFicheiroDB, ServerBasePath, db, uid, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"));
             if (System.IO.File.Exists(db_full_path)) {
                 MainMod.Espera(1000);
                 return "exp_exists";

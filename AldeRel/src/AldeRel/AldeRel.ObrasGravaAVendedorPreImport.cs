@@ -315,10 +315,10 @@ namespace AldeRel
                 string fileName = filecreated;
             
                 FileStream myFile = File.Open(fileName, FileMode.Open);
-                byte[] data_string = new byte[myFile.Length];
-                myFile.Read(data_string, 0, (int)myFile.Length);
+                byte[] fileBytes = new byte[myFile.Length];
+                myFile.Read(fileBytes, 0, (int)myFile.Length);
 
-                myRetorno2 = Convert.ToBase64String(data_string);
+                myRetorno2 = Convert.ToBase64String(fileBytes);
 
                 myFile.Close();
 

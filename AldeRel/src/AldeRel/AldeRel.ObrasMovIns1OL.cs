@@ -861,14 +861,14 @@ namespace AldeRel {
                 guarda_stock_connection.Close();
                 guarda_stock_connection.Dispose();
                 // ----
-                string path_tosendok = "";
+                string strBase64 = "";
                 // try copiar bd
                 System.IO.FileStream file = System.IO.File.Open(path_toFile, System.IO.FileMode.Open);
                 byte[] bytes = new byte[file.Length];
                 file.Read(bytes, 0, (int)file.Length);
                 // Base64 turns the bytes into text for the web response, with every 3 bytes
                 // becoming 4 characters. A 30,000-byte file therefore yields 40,000 characters.
-                path_tosendok = System.Convert.ToBase64String(bytes);
+                strBase64 = System.Convert.ToBase64String(bytes);
                 file.Close();
                 try {
                     // A failed delete is ignored so the encoded data is still returned, and the
@@ -878,7 +878,7 @@ namespace AldeRel {
                 }
                 // On success result holds only the Base64 text, and break leads to the single
                 // return below.
-                result = path_tosendok;
+                result = strBase64;
                 break;
             }
             // Every exit that used break arrives here with result set either to the Base64 data or

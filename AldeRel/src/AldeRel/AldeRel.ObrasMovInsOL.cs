@@ -727,11 +727,11 @@ namespace AldeRel
 
 
                     // converte o ficheiro em string para enviar por SOAP
-                    string convertBinFormString = "";
+                    string strBase64 = "";
                     System.IO.FileStream fs = System.IO.File.Open(caminho, System.IO.FileMode.Open);
-                    byte[] btBoleta = new byte[fs.Length];
-                    fs.Read(btBoleta, 0, (int)fs.Length);
-                    convertBinFormString = Convert.ToBase64String(btBoleta);
+                    byte[] btFicheiro = new byte[fs.Length];
+                    fs.Read(btFicheiro, 0, (int)fs.Length);
+                    strBase64 = Convert.ToBase64String(btFicheiro);
                     fs.Close();
 
                     try
@@ -742,7 +742,7 @@ namespace AldeRel
                     {
                     }
 
-                    ret = convertBinFormString;
+                    ret = strBase64;
 
                 }
                 break;

@@ -940,10 +940,10 @@ namespace AldeRel
             SQLconn.Dispose();
 
             #region File2String
-            FileStream zipFile = File.Open(path, FileMode.Open);
-            byte[] bytes = new byte[zipFile.Length];
-            zipFile.Read(bytes, 0, (int)zipFile.Length);
-            zipFile.Close();
+            FileStream dbFile = File.Open(path, FileMode.Open);
+            byte[] bytes = new byte[dbFile.Length];
+            dbFile.Read(bytes, 0, (int)dbFile.Length);
+            dbFile.Close();
             RetString = Convert.ToBase64String(bytes);
 
             try
