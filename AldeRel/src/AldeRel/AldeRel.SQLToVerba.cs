@@ -89,10 +89,10 @@ namespace AldeRel
             #endregion
 
             string path = "";
-            SQLiteConnection SQLconn = new SQLiteConnection(CriaDatabase(VendedorCod, wsconncli.Server, "AlreRo" + wsconncli.CodEmpresa, ref path));
+            SQLiteConnection liteConn = new SQLiteConnection(CriaDatabase(VendedorCod, wsconncli.Server, "AlreRo" + wsconncli.CodEmpresa, ref path));
             try
             {
-                SQLconn.Open();
+                liteConn.Open();
             }
             catch (Exception eee)
             {
@@ -100,12 +100,12 @@ namespace AldeRel
                 sqlconnLocal.Dispose();
                 return "exp_" + eee.Message;
             }
-            SQLiteCommand SQLcmd = new SQLiteCommand(SQLconn);
+            SQLiteCommand liteCmd = new SQLiteCommand(liteConn);
 
-            SQLcmd.CommandText = "PRAGMA journal_mode = OFF";
-            SQLcmd.ExecuteNonQuery();
-            SQLcmd.CommandText = "PRAGMA synchronous = 0";
-            SQLcmd.ExecuteNonQuery();
+            liteCmd.CommandText = "PRAGMA journal_mode = OFF";
+            liteCmd.ExecuteNonQuery();
+            liteCmd.CommandText = "PRAGMA synchronous = 0";
+            liteCmd.ExecuteNonQuery();
 
             #region Popula "Config"
             try
@@ -157,44 +157,44 @@ namespace AldeRel
                     SQLConfig.Append("Insert into Config (NomeEmpresa,Armazem,VendedorNome,TabDescontosMandaDataVazia,TipoPreco,Preco,TipoDesconto,Desconto1,Desconto2,Desconto3,DecimaisPreco,DecimaisQuantidade,DecimaisGeral,Fornecedor_Contribuinte,Fornecedor_CodigoECN,AlteraPrecos,AlteraDescontos,TipoRec,UltNumeroRec,TipoRec1,UltNumeroRec1,MovimentaClientesBloqueados,EmpresaCab1,EmpresaCab2,EmpresaCab3,EmpresaCab4,EmpresaCab5,EmpresaCab6,EmpresaCab7,EliminaRecibos,AlteraNumerosRecibos,UltimaImportacao,UltimaExportacao, Comando)");
                     SQLConfig.Append(" Values (@NomeEmpresa,@Armazem,@VendedorNome,@TabDescontosMandaDataVazia,@TipoPreco,@Preco,@TipoDesconto,@Desconto1,@Desconto2,@Desconto3,@DecimaisPreco,@DecimaisQuantidade,@DecimaisGeral,@Fornecedor_Contribuinte,@Fornecedor_CodigoECN,@AlteraPrecos,@AlteraDescontos,@TipoRec,@UltNumeroRec,@TipoRec1,@UltNumeroRec1,@MovimentaClientesBloqueados,@EmpresaCab1,@EmpresaCab2,@EmpresaCab3,@EmpresaCab4,@EmpresaCab5,@EmpresaCab6,@EmpresaCab7,@EliminaRecibos,@AlteraNumerosRecibos,@UltimaImportacao,@UltimaExportacao, @Comando)");
 
-                    SQLiteCommand SQLliteconfig = new SQLiteCommand();
-                    SQLliteconfig.Connection = SQLconn;
-                    SQLliteconfig.CommandText = SQLConfig.ToString();
-                    SQLliteconfig.Parameters.Add("@NomeEmpresa", DbType.String).Value = SQLserv_dr["NomeEmpresa"].ToString();
-                    SQLliteconfig.Parameters.Add("@Armazem", DbType.String).Value = SQLserv_dr["Armazem"].ToString();
-                    SQLliteconfig.Parameters.Add("@VendedorNome", DbType.String).Value = SQLserv_dr["VendedorDesc"].ToString();
-                    SQLliteconfig.Parameters.Add("@TabDescontosMandaDataVazia", DbType.String, 1).Value = SQLserv_dr["TabDescontosMandaDataVazia"].ToString();
-                    SQLliteconfig.Parameters.Add("@TipoPreco", DbType.String).Value = SQLserv_dr["TipoPreco"].ToString();
-                    SQLliteconfig.Parameters.Add("@Preco", DbType.String).Value = SQLserv_dr["Preco"].ToString();
-                    SQLliteconfig.Parameters.Add("@TipoDesconto", DbType.String).Value = SQLserv_dr["TipoDesconto"].ToString();
-                    SQLliteconfig.Parameters.Add("@Desconto1", DbType.String).Value = SQLserv_dr["Desconto1"].ToString();
-                    SQLliteconfig.Parameters.Add("@Desconto2", DbType.String).Value = SQLserv_dr["Desconto2"].ToString();
-                    SQLliteconfig.Parameters.Add("@Desconto3", DbType.String).Value = SQLserv_dr["Desconto3"].ToString();
-                    SQLliteconfig.Parameters.Add("@DecimaisPreco", DbType.Int16).Value = MainMod.drint(SQLserv_dr["DecimaisPreco"]);
-                    SQLliteconfig.Parameters.Add("@DecimaisQuantidade", DbType.Int16).Value = MainMod.drint(SQLserv_dr["DecimaisQuantidade"]);
-                    SQLliteconfig.Parameters.Add("@DecimaisGeral", DbType.Int16).Value = MainMod.drint(SQLserv_dr["DecimaisGeral"]);
-                    SQLliteconfig.Parameters.Add("@Fornecedor_Contribuinte", DbType.String).Value = SQLserv_dr["ContribuinteEmpresa"].ToString();
-                    SQLliteconfig.Parameters.Add("@Fornecedor_CodigoECN", DbType.String).Value = "";
-                    SQLliteconfig.Parameters.Add("@AlteraPrecos", DbType.String).Value = "N";
-                    SQLliteconfig.Parameters.Add("@AlteraDescontos", DbType.String).Value = "N";
-                    SQLliteconfig.Parameters.Add("@TipoRec", DbType.String).Value = "";
-                    SQLliteconfig.Parameters.Add("@UltNumeroRec", DbType.String).Value = "";
-                    SQLliteconfig.Parameters.Add("@TipoRec1", DbType.String).Value = "";
-                    SQLliteconfig.Parameters.Add("@UltNumeroRec1", DbType.String).Value = "";
-                    SQLliteconfig.Parameters.Add("@MovimentaClientesBloqueados", DbType.String).Value = "N";
-                    SQLliteconfig.Parameters.Add("@EmpresaCab1", DbType.String).Value = SQLserv_dr["Linha1"].ToString();
-                    SQLliteconfig.Parameters.Add("@EmpresaCab2", DbType.String).Value = SQLserv_dr["Linha2"].ToString();
-                    SQLliteconfig.Parameters.Add("@EmpresaCab3", DbType.String).Value = SQLserv_dr["Linha3"].ToString();
-                    SQLliteconfig.Parameters.Add("@EmpresaCab4", DbType.String).Value = SQLserv_dr["Linha4"].ToString();
-                    SQLliteconfig.Parameters.Add("@EmpresaCab5", DbType.String).Value = SQLserv_dr["Linha5"].ToString();
-                    SQLliteconfig.Parameters.Add("@EmpresaCab6", DbType.String).Value = SQLserv_dr["Linha6"].ToString();
-                    SQLliteconfig.Parameters.Add("@EmpresaCab7", DbType.String).Value = SQLserv_dr["Linha7"].ToString();
-                    SQLliteconfig.Parameters.Add("@EliminaRecibos", DbType.String).Value = SQLserv_dr["ZerarProduto"].ToString();
-                    SQLliteconfig.Parameters.Add("@AlteraNumerosRecibos", DbType.String).Value = "N";
-                    SQLliteconfig.Parameters.Add("@UltimaImportacao", DbType.String).Value = "";
-                    SQLliteconfig.Parameters.Add("@UltimaExportacao", DbType.String).Value = "";
-                    SQLliteconfig.Parameters.Add("@Comando", DbType.String).Value = VendedorCod;
-                    SQLliteconfig.ExecuteNonQuery();
+                    SQLiteCommand liteCmdConfig = new SQLiteCommand();
+                    liteCmdConfig.Connection = liteConn;
+                    liteCmdConfig.CommandText = SQLConfig.ToString();
+                    liteCmdConfig.Parameters.Add("@NomeEmpresa", DbType.String).Value = SQLserv_dr["NomeEmpresa"].ToString();
+                    liteCmdConfig.Parameters.Add("@Armazem", DbType.String).Value = SQLserv_dr["Armazem"].ToString();
+                    liteCmdConfig.Parameters.Add("@VendedorNome", DbType.String).Value = SQLserv_dr["VendedorDesc"].ToString();
+                    liteCmdConfig.Parameters.Add("@TabDescontosMandaDataVazia", DbType.String, 1).Value = SQLserv_dr["TabDescontosMandaDataVazia"].ToString();
+                    liteCmdConfig.Parameters.Add("@TipoPreco", DbType.String).Value = SQLserv_dr["TipoPreco"].ToString();
+                    liteCmdConfig.Parameters.Add("@Preco", DbType.String).Value = SQLserv_dr["Preco"].ToString();
+                    liteCmdConfig.Parameters.Add("@TipoDesconto", DbType.String).Value = SQLserv_dr["TipoDesconto"].ToString();
+                    liteCmdConfig.Parameters.Add("@Desconto1", DbType.String).Value = SQLserv_dr["Desconto1"].ToString();
+                    liteCmdConfig.Parameters.Add("@Desconto2", DbType.String).Value = SQLserv_dr["Desconto2"].ToString();
+                    liteCmdConfig.Parameters.Add("@Desconto3", DbType.String).Value = SQLserv_dr["Desconto3"].ToString();
+                    liteCmdConfig.Parameters.Add("@DecimaisPreco", DbType.Int16).Value = MainMod.drint(SQLserv_dr["DecimaisPreco"]);
+                    liteCmdConfig.Parameters.Add("@DecimaisQuantidade", DbType.Int16).Value = MainMod.drint(SQLserv_dr["DecimaisQuantidade"]);
+                    liteCmdConfig.Parameters.Add("@DecimaisGeral", DbType.Int16).Value = MainMod.drint(SQLserv_dr["DecimaisGeral"]);
+                    liteCmdConfig.Parameters.Add("@Fornecedor_Contribuinte", DbType.String).Value = SQLserv_dr["ContribuinteEmpresa"].ToString();
+                    liteCmdConfig.Parameters.Add("@Fornecedor_CodigoECN", DbType.String).Value = "";
+                    liteCmdConfig.Parameters.Add("@AlteraPrecos", DbType.String).Value = "N";
+                    liteCmdConfig.Parameters.Add("@AlteraDescontos", DbType.String).Value = "N";
+                    liteCmdConfig.Parameters.Add("@TipoRec", DbType.String).Value = "";
+                    liteCmdConfig.Parameters.Add("@UltNumeroRec", DbType.String).Value = "";
+                    liteCmdConfig.Parameters.Add("@TipoRec1", DbType.String).Value = "";
+                    liteCmdConfig.Parameters.Add("@UltNumeroRec1", DbType.String).Value = "";
+                    liteCmdConfig.Parameters.Add("@MovimentaClientesBloqueados", DbType.String).Value = "N";
+                    liteCmdConfig.Parameters.Add("@EmpresaCab1", DbType.String).Value = SQLserv_dr["Linha1"].ToString();
+                    liteCmdConfig.Parameters.Add("@EmpresaCab2", DbType.String).Value = SQLserv_dr["Linha2"].ToString();
+                    liteCmdConfig.Parameters.Add("@EmpresaCab3", DbType.String).Value = SQLserv_dr["Linha3"].ToString();
+                    liteCmdConfig.Parameters.Add("@EmpresaCab4", DbType.String).Value = SQLserv_dr["Linha4"].ToString();
+                    liteCmdConfig.Parameters.Add("@EmpresaCab5", DbType.String).Value = SQLserv_dr["Linha5"].ToString();
+                    liteCmdConfig.Parameters.Add("@EmpresaCab6", DbType.String).Value = SQLserv_dr["Linha6"].ToString();
+                    liteCmdConfig.Parameters.Add("@EmpresaCab7", DbType.String).Value = SQLserv_dr["Linha7"].ToString();
+                    liteCmdConfig.Parameters.Add("@EliminaRecibos", DbType.String).Value = SQLserv_dr["ZerarProduto"].ToString();
+                    liteCmdConfig.Parameters.Add("@AlteraNumerosRecibos", DbType.String).Value = "N";
+                    liteCmdConfig.Parameters.Add("@UltimaImportacao", DbType.String).Value = "";
+                    liteCmdConfig.Parameters.Add("@UltimaExportacao", DbType.String).Value = "";
+                    liteCmdConfig.Parameters.Add("@Comando", DbType.String).Value = VendedorCod;
+                    liteCmdConfig.ExecuteNonQuery();
                     MainMod.Config_DecimaisGeral = MainMod.drint(SQLserv_dr["DecimaisGeral"]);
                     MainMod.Config_DecimaisPreco = MainMod.drint(SQLserv_dr["DecimaisPreco"]);
                     MainMod.Config_DecimaisQuantidade = MainMod.drint(SQLserv_dr["DecimaisQuantidade"]);
@@ -207,8 +207,8 @@ namespace AldeRel
                     sqlconnLocal.Close();
                     sqlconnLocal.Dispose();
 
-                    SQLconn.Close();
-                    SQLconn.Dispose();
+                    liteConn.Close();
+                    liteConn.Dispose();
 
                     try
                     {
@@ -224,7 +224,7 @@ namespace AldeRel
             }
             catch (Exception exe)
             {
-                FechaLigacoes(sqlconnLocal, SQLconn, path);
+                FechaLigacoes(sqlconnLocal, liteConn, path);
                 return "exp_" + exe.Message;
             }
             #endregion
@@ -289,7 +289,7 @@ namespace AldeRel
 
             SqlCommand sqlserv_cmd2;
 
-            SQLiteCommand SQLlitecliente;
+            SQLiteCommand liteCmdInsert;
 
             try
             {
@@ -342,122 +342,122 @@ namespace AldeRel
                 }
                 sqlserv_cmd2.CommandText = SQLServerConfig.ToString();
 
-                SQLlitecliente = new SQLiteCommand();
-                SQLlitecliente.Connection = SQLconn;
+                liteCmdInsert = new SQLiteCommand();
+                liteCmdInsert.Connection = liteConn;
 
-                SQLlitecliente.Parameters.Add("@Codigo", DbType.String);
-                SQLlitecliente.Parameters.Add("@Descricao", DbType.String);
-                SQLlitecliente.Parameters.Add("@Deferencia", DbType.String);
-                SQLlitecliente.Parameters.Add("@Morada", DbType.String);
-                SQLlitecliente.Parameters.Add("@Localidade", DbType.String);
-                SQLlitecliente.Parameters.Add("@CodigoPostal", DbType.String);
-                SQLlitecliente.Parameters.Add("@Grupo", DbType.String);
-                SQLlitecliente.Parameters.Add("@Familia", DbType.String);
-                SQLlitecliente.Parameters.Add("@SubFamilia", DbType.String);
-                SQLlitecliente.Parameters.Add("@Contribuinte", DbType.String);
-                SQLlitecliente.Parameters.Add("@Situacao", DbType.String);
-                SQLlitecliente.Parameters.Add("@Telefone", DbType.String);
-                SQLlitecliente.Parameters.Add("@Telemovel", DbType.String);
-                SQLlitecliente.Parameters.Add("@Fax", DbType.String);
-                SQLlitecliente.Parameters.Add("@Email", DbType.String);
-                SQLlitecliente.Parameters.Add("@LimiteCredito", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@Desconto1", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@Desconto2", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@Desconto3", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@Precario", DbType.String);
-                SQLlitecliente.Parameters.Add("@Saldo", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@DecValor", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@DecDesc", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@DecIva", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@DecMerLin", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@DecDescLin", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@DecIvaLin", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@DecMerGeral", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@DecDescGeral", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@DecIvaGeral", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@DecTotalGeral", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@ArreValor", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@ArreDesc", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@ArreIva", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@ArreMerLin", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@ArreDescLin", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@ArreIvaLin", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@ArreMerGeral", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@ArreDescGeral", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@ArreIvaGeral", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@ArreTotalGeral", DbType.Int16);
-                SQLlitecliente.Parameters.Add("@FormulaIVA", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@Codigo", DbType.String);
+                liteCmdInsert.Parameters.Add("@Descricao", DbType.String);
+                liteCmdInsert.Parameters.Add("@Deferencia", DbType.String);
+                liteCmdInsert.Parameters.Add("@Morada", DbType.String);
+                liteCmdInsert.Parameters.Add("@Localidade", DbType.String);
+                liteCmdInsert.Parameters.Add("@CodigoPostal", DbType.String);
+                liteCmdInsert.Parameters.Add("@Grupo", DbType.String);
+                liteCmdInsert.Parameters.Add("@Familia", DbType.String);
+                liteCmdInsert.Parameters.Add("@SubFamilia", DbType.String);
+                liteCmdInsert.Parameters.Add("@Contribuinte", DbType.String);
+                liteCmdInsert.Parameters.Add("@Situacao", DbType.String);
+                liteCmdInsert.Parameters.Add("@Telefone", DbType.String);
+                liteCmdInsert.Parameters.Add("@Telemovel", DbType.String);
+                liteCmdInsert.Parameters.Add("@Fax", DbType.String);
+                liteCmdInsert.Parameters.Add("@Email", DbType.String);
+                liteCmdInsert.Parameters.Add("@LimiteCredito", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@Desconto1", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@Desconto2", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@Desconto3", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@Precario", DbType.String);
+                liteCmdInsert.Parameters.Add("@Saldo", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@DecValor", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@DecDesc", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@DecIva", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@DecMerLin", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@DecDescLin", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@DecIvaLin", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@DecMerGeral", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@DecDescGeral", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@DecIvaGeral", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@DecTotalGeral", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@ArreValor", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@ArreDesc", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@ArreIva", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@ArreMerLin", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@ArreDescLin", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@ArreIvaLin", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@ArreMerGeral", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@ArreDescGeral", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@ArreIvaGeral", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@ArreTotalGeral", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@FormulaIVA", DbType.Int16);
 
-                StringBuilder SQLCommand = new StringBuilder();
-                SQLCommand.Append("Insert into Clientes (Codigo,Descricao,Deferencia,Morada,Localidade,CodigoPostal,Grupo,Familia,SubFamilia,");
-                SQLCommand.Append("Contribuinte,Situacao,Telefone,Telemovel,Fax,Email,");
-                SQLCommand.Append("LimiteCredito,Desconto1,Desconto2,Desconto3,Precario,Saldo, ");
-                SQLCommand.Append("DecValor, DecDesc, DecIva, DecMerLin, DecDescLin, DecIvaLin, DecMerGeral, ");
-                SQLCommand.Append("DecDescGeral, DecIvaGeral, DecTotalGeral, ArreValor, ArreDesc, ArreIva, ");
-                SQLCommand.Append("ArreMerLin, ArreDescLin, ArreIvaLin, ArreMerGeral, ArreDescGeral, ArreIvaGeral, ");
-                SQLCommand.Append("ArreTotalGeral, FormulaIVA)");
-                SQLCommand.Append("Values (@Codigo,@Descricao,@Deferencia,@Morada,@Localidade,@CodigoPostal,@Grupo,@Familia,@SubFamilia,");
-                SQLCommand.Append("@Contribuinte,@Situacao,@Telefone,@Telemovel,@Fax,@Email,");
-                SQLCommand.Append("@LimiteCredito,@Desconto1,@Desconto2,@Desconto3,@Precario,@Saldo, ");
-                SQLCommand.Append("@DecValor, @DecDesc, @DecIva, @DecMerLin, @DecDescLin, @DecIvaLin, @DecMerGeral, ");
-                SQLCommand.Append("@DecDescGeral, @DecIvaGeral, @DecTotalGeral, @ArreValor, @ArreDesc, @ArreIva, ");
-                SQLCommand.Append("@ArreMerLin, @ArreDescLin, @ArreIvaLin, @ArreMerGeral, @ArreDescGeral, @ArreIvaGeral, ");
-                SQLCommand.Append("@ArreTotalGeral, @FormulaIVA)");
-                SQLlitecliente.CommandText = SQLCommand.ToString();
+                StringBuilder sbInsert = new StringBuilder();
+                sbInsert.Append("Insert into Clientes (Codigo,Descricao,Deferencia,Morada,Localidade,CodigoPostal,Grupo,Familia,SubFamilia,");
+                sbInsert.Append("Contribuinte,Situacao,Telefone,Telemovel,Fax,Email,");
+                sbInsert.Append("LimiteCredito,Desconto1,Desconto2,Desconto3,Precario,Saldo, ");
+                sbInsert.Append("DecValor, DecDesc, DecIva, DecMerLin, DecDescLin, DecIvaLin, DecMerGeral, ");
+                sbInsert.Append("DecDescGeral, DecIvaGeral, DecTotalGeral, ArreValor, ArreDesc, ArreIva, ");
+                sbInsert.Append("ArreMerLin, ArreDescLin, ArreIvaLin, ArreMerGeral, ArreDescGeral, ArreIvaGeral, ");
+                sbInsert.Append("ArreTotalGeral, FormulaIVA)");
+                sbInsert.Append("Values (@Codigo,@Descricao,@Deferencia,@Morada,@Localidade,@CodigoPostal,@Grupo,@Familia,@SubFamilia,");
+                sbInsert.Append("@Contribuinte,@Situacao,@Telefone,@Telemovel,@Fax,@Email,");
+                sbInsert.Append("@LimiteCredito,@Desconto1,@Desconto2,@Desconto3,@Precario,@Saldo, ");
+                sbInsert.Append("@DecValor, @DecDesc, @DecIva, @DecMerLin, @DecDescLin, @DecIvaLin, @DecMerGeral, ");
+                sbInsert.Append("@DecDescGeral, @DecIvaGeral, @DecTotalGeral, @ArreValor, @ArreDesc, @ArreIva, ");
+                sbInsert.Append("@ArreMerLin, @ArreDescLin, @ArreIvaLin, @ArreMerGeral, @ArreDescGeral, @ArreIvaGeral, ");
+                sbInsert.Append("@ArreTotalGeral, @FormulaIVA)");
+                liteCmdInsert.CommandText = sbInsert.ToString();
 
                 SqlDataReader sqldr = sqlserv_cmd2.ExecuteReader();
 
                 while (sqldr.Read())
                 {
-                    SQLlitecliente.Parameters["@Codigo"].Value = sqldr["codigo"].ToString();
-                    SQLlitecliente.Parameters["@Descricao"].Value = sqldr["descricao"].ToString();
-                    SQLlitecliente.Parameters["@Deferencia"].Value = sqldr["Deferencia"].ToString();
-                    SQLlitecliente.Parameters["@Morada"].Value = sqldr["Morada"].ToString();
-                    SQLlitecliente.Parameters["@Localidade"].Value = sqldr["Localidade"].ToString();
-                    SQLlitecliente.Parameters["@CodigoPostal"].Value = sqldr["CodigoPostal"].ToString();
+                    liteCmdInsert.Parameters["@Codigo"].Value = sqldr["codigo"].ToString();
+                    liteCmdInsert.Parameters["@Descricao"].Value = sqldr["descricao"].ToString();
+                    liteCmdInsert.Parameters["@Deferencia"].Value = sqldr["Deferencia"].ToString();
+                    liteCmdInsert.Parameters["@Morada"].Value = sqldr["Morada"].ToString();
+                    liteCmdInsert.Parameters["@Localidade"].Value = sqldr["Localidade"].ToString();
+                    liteCmdInsert.Parameters["@CodigoPostal"].Value = sqldr["CodigoPostal"].ToString();
 
-                    SQLlitecliente.Parameters["@Grupo"].Value = sqldr["Grupo"].ToString();
-                    SQLlitecliente.Parameters["@Familia"].Value = sqldr["Familia"].ToString();
-                    SQLlitecliente.Parameters["@SubFamilia"].Value = sqldr["SubFamilia"].ToString();
-                    SQLlitecliente.Parameters["@Contribuinte"].Value = sqldr["Contribuinte"].ToString();
-                    SQLlitecliente.Parameters["@Situacao"].Value = sqldr["Situacao"].ToString();
-                    SQLlitecliente.Parameters["@Telefone"].Value = sqldr["Telefone"].ToString();
-                    SQLlitecliente.Parameters["@Telemovel"].Value = sqldr["Telemovel"].ToString();
-                    SQLlitecliente.Parameters["@Fax"].Value = sqldr["Fax"].ToString();
-                    SQLlitecliente.Parameters["@Email"].Value = sqldr["Email"].ToString();
+                    liteCmdInsert.Parameters["@Grupo"].Value = sqldr["Grupo"].ToString();
+                    liteCmdInsert.Parameters["@Familia"].Value = sqldr["Familia"].ToString();
+                    liteCmdInsert.Parameters["@SubFamilia"].Value = sqldr["SubFamilia"].ToString();
+                    liteCmdInsert.Parameters["@Contribuinte"].Value = sqldr["Contribuinte"].ToString();
+                    liteCmdInsert.Parameters["@Situacao"].Value = sqldr["Situacao"].ToString();
+                    liteCmdInsert.Parameters["@Telefone"].Value = sqldr["Telefone"].ToString();
+                    liteCmdInsert.Parameters["@Telemovel"].Value = sqldr["Telemovel"].ToString();
+                    liteCmdInsert.Parameters["@Fax"].Value = sqldr["Fax"].ToString();
+                    liteCmdInsert.Parameters["@Email"].Value = sqldr["Email"].ToString();
 
 
-                    SQLlitecliente.Parameters["@LimiteCredito"].Value = sqldr["LimiteCredito"].ToString();
-                    SQLlitecliente.Parameters["@Desconto1"].Value = MainMod.drdecimal(sqldr["Desconto1"]);
-                    SQLlitecliente.Parameters["@Desconto2"].Value = MainMod.drdecimal(sqldr["Desconto2"]);
-                    SQLlitecliente.Parameters["@Desconto3"].Value = MainMod.drdecimal(sqldr["Desconto3"]);
+                    liteCmdInsert.Parameters["@LimiteCredito"].Value = sqldr["LimiteCredito"].ToString();
+                    liteCmdInsert.Parameters["@Desconto1"].Value = MainMod.drdecimal(sqldr["Desconto1"]);
+                    liteCmdInsert.Parameters["@Desconto2"].Value = MainMod.drdecimal(sqldr["Desconto2"]);
+                    liteCmdInsert.Parameters["@Desconto3"].Value = MainMod.drdecimal(sqldr["Desconto3"]);
 
-                    SQLlitecliente.Parameters["@Precario"].Value = sqldr["PrecoStock"].ToString();
-                    SQLlitecliente.Parameters["@Saldo"].Value = 0;
+                    liteCmdInsert.Parameters["@Precario"].Value = sqldr["PrecoStock"].ToString();
+                    liteCmdInsert.Parameters["@Saldo"].Value = 0;
 
-                    SQLlitecliente.Parameters["@DecValor"].Value = MainMod.drint(sqldr["DecValor"]);
-                    SQLlitecliente.Parameters["@DecDesc"].Value = MainMod.drint(sqldr["DecDesc"]);
-                    SQLlitecliente.Parameters["@DecIva"].Value = MainMod.drint(sqldr["DecIva"]);
-                    SQLlitecliente.Parameters["@DecMerLin"].Value = MainMod.drint(sqldr["DecMerLin"]);
-                    SQLlitecliente.Parameters["@DecDescLin"].Value = MainMod.drint(sqldr["DecDescLin"]);
-                    SQLlitecliente.Parameters["@DecIvaLin"].Value = MainMod.drint(sqldr["DecIvaLin"]);
-                    SQLlitecliente.Parameters["@DecMerGeral"].Value = MainMod.drint(sqldr["DecMerGeral"]);
-                    SQLlitecliente.Parameters["@DecDescGeral"].Value = MainMod.drint(sqldr["DecDescGeral"]);
-                    SQLlitecliente.Parameters["@DecIvaGeral"].Value = MainMod.drint(sqldr["DecIvaGeral"]);
-                    SQLlitecliente.Parameters["@DecTotalGeral"].Value = MainMod.drint(sqldr["DecTotalGeral"]);
-                    SQLlitecliente.Parameters["@ArreValor"].Value = MainMod.drint(sqldr["ArreValor"]);
-                    SQLlitecliente.Parameters["@ArreDesc"].Value = MainMod.drint(sqldr["ArreDesc"]);
-                    SQLlitecliente.Parameters["@ArreIva"].Value = MainMod.drint(sqldr["ArreIva"]);
-                    SQLlitecliente.Parameters["@ArreMerLin"].Value = MainMod.drint(sqldr["ArreMerLin"]);
-                    SQLlitecliente.Parameters["@ArreDescLin"].Value = MainMod.drint(sqldr["ArreDescLin"]);
-                    SQLlitecliente.Parameters["@ArreIvaLin"].Value = MainMod.drint(sqldr["ArreIvaLin"]);
-                    SQLlitecliente.Parameters["@ArreMerGeral"].Value = MainMod.drint(sqldr["ArreMerGeral"]);
-                    SQLlitecliente.Parameters["@ArreDescGeral"].Value = MainMod.drint(sqldr["ArreDescGeral"]);
-                    SQLlitecliente.Parameters["@ArreIvaGeral"].Value = MainMod.drint(sqldr["ArreIvaGeral"]);
-                    SQLlitecliente.Parameters["@ArreTotalGeral"].Value = MainMod.drint(sqldr["ArreTotalGeral"]);
-                    SQLlitecliente.Parameters["@FormulaIVA"].Value = MainMod.drint(sqldr["FormulaIVA"]);
+                    liteCmdInsert.Parameters["@DecValor"].Value = MainMod.drint(sqldr["DecValor"]);
+                    liteCmdInsert.Parameters["@DecDesc"].Value = MainMod.drint(sqldr["DecDesc"]);
+                    liteCmdInsert.Parameters["@DecIva"].Value = MainMod.drint(sqldr["DecIva"]);
+                    liteCmdInsert.Parameters["@DecMerLin"].Value = MainMod.drint(sqldr["DecMerLin"]);
+                    liteCmdInsert.Parameters["@DecDescLin"].Value = MainMod.drint(sqldr["DecDescLin"]);
+                    liteCmdInsert.Parameters["@DecIvaLin"].Value = MainMod.drint(sqldr["DecIvaLin"]);
+                    liteCmdInsert.Parameters["@DecMerGeral"].Value = MainMod.drint(sqldr["DecMerGeral"]);
+                    liteCmdInsert.Parameters["@DecDescGeral"].Value = MainMod.drint(sqldr["DecDescGeral"]);
+                    liteCmdInsert.Parameters["@DecIvaGeral"].Value = MainMod.drint(sqldr["DecIvaGeral"]);
+                    liteCmdInsert.Parameters["@DecTotalGeral"].Value = MainMod.drint(sqldr["DecTotalGeral"]);
+                    liteCmdInsert.Parameters["@ArreValor"].Value = MainMod.drint(sqldr["ArreValor"]);
+                    liteCmdInsert.Parameters["@ArreDesc"].Value = MainMod.drint(sqldr["ArreDesc"]);
+                    liteCmdInsert.Parameters["@ArreIva"].Value = MainMod.drint(sqldr["ArreIva"]);
+                    liteCmdInsert.Parameters["@ArreMerLin"].Value = MainMod.drint(sqldr["ArreMerLin"]);
+                    liteCmdInsert.Parameters["@ArreDescLin"].Value = MainMod.drint(sqldr["ArreDescLin"]);
+                    liteCmdInsert.Parameters["@ArreIvaLin"].Value = MainMod.drint(sqldr["ArreIvaLin"]);
+                    liteCmdInsert.Parameters["@ArreMerGeral"].Value = MainMod.drint(sqldr["ArreMerGeral"]);
+                    liteCmdInsert.Parameters["@ArreDescGeral"].Value = MainMod.drint(sqldr["ArreDescGeral"]);
+                    liteCmdInsert.Parameters["@ArreIvaGeral"].Value = MainMod.drint(sqldr["ArreIvaGeral"]);
+                    liteCmdInsert.Parameters["@ArreTotalGeral"].Value = MainMod.drint(sqldr["ArreTotalGeral"]);
+                    liteCmdInsert.Parameters["@FormulaIVA"].Value = MainMod.drint(sqldr["FormulaIVA"]);
 
-                    SQLlitecliente.ExecuteNonQuery();
+                    liteCmdInsert.ExecuteNonQuery();
                 }
 
                 sqldr.Close();
@@ -465,7 +465,7 @@ namespace AldeRel
             }
             catch (Exception exe)
             {
-                FechaLigacoes(sqlconnLocal, SQLconn, path);
+                FechaLigacoes(sqlconnLocal, liteConn, path);
                 return "exp_" + exe.Message;
             }
 
@@ -531,47 +531,47 @@ namespace AldeRel
                 }
                 sqlserv_cmd2.CommandText = SQLServerConfig.ToString();
 
-                SQLlitecliente = new SQLiteCommand();
-                SQLlitecliente.Connection = SQLconn;
+                liteCmdInsert = new SQLiteCommand();
+                liteCmdInsert.Connection = liteConn;
 
-                SQLlitecliente.Parameters.Add("@Codigo", DbType.String);
-                SQLlitecliente.Parameters.Add("@Descricao", DbType.String);
-                SQLlitecliente.Parameters.Add("@Situacao", DbType.String);
-                SQLlitecliente.Parameters.Add("@Unidade", DbType.String);
-                SQLlitecliente.Parameters.Add("@IvaIncluido", DbType.String);
-                SQLlitecliente.Parameters.Add("@Grupo", DbType.String);
-                SQLlitecliente.Parameters.Add("@Familia", DbType.String);
-                SQLlitecliente.Parameters.Add("@SubFamilia", DbType.String);
-                SQLlitecliente.Parameters.Add("@TaxaIva", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@PrecoVenda1", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@PrecoVenda2", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@PrecoVenda3", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@PrecoVenda4", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@PrecoVenda5", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@PrecoVenda6", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@PrecoVenda7", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@UltPrecoCusto", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@UltPrecoCompra", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@PrecoMedioCusto", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@Desconto1", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@Desconto2", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@Desconto3", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@Lote", DbType.String);
-                SQLlitecliente.Parameters.Add("@Existencia", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@QtyConverteEtiquetas", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@ValorImposto", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@ParaCriar", DbType.Int16);
+                liteCmdInsert.Parameters.Add("@Codigo", DbType.String);
+                liteCmdInsert.Parameters.Add("@Descricao", DbType.String);
+                liteCmdInsert.Parameters.Add("@Situacao", DbType.String);
+                liteCmdInsert.Parameters.Add("@Unidade", DbType.String);
+                liteCmdInsert.Parameters.Add("@IvaIncluido", DbType.String);
+                liteCmdInsert.Parameters.Add("@Grupo", DbType.String);
+                liteCmdInsert.Parameters.Add("@Familia", DbType.String);
+                liteCmdInsert.Parameters.Add("@SubFamilia", DbType.String);
+                liteCmdInsert.Parameters.Add("@TaxaIva", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@PrecoVenda1", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@PrecoVenda2", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@PrecoVenda3", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@PrecoVenda4", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@PrecoVenda5", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@PrecoVenda6", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@PrecoVenda7", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@UltPrecoCusto", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@UltPrecoCompra", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@PrecoMedioCusto", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@Desconto1", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@Desconto2", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@Desconto3", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@Lote", DbType.String);
+                liteCmdInsert.Parameters.Add("@Existencia", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@QtyConverteEtiquetas", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@ValorImposto", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@ParaCriar", DbType.Int16);
 
-                StringBuilder SQLCommand = new StringBuilder();
-                SQLCommand.Append("Insert into Produtos (Codigo,Descricao,Situacao,Unidade,IvaIncluido,TaxaIva,Grupo,Familia,Subfamilia,");
-                SQLCommand.Append("PrecoVenda1,PrecoVenda2,PrecoVenda3,PrecoVenda4,PrecoVenda5,PrecoVenda6,PrecoVenda7,Desconto1,Desconto2,Desconto3,");
-                SQLCommand.Append("Lote,Existencia,QtyConverteEtiquetas,UltPrecoCusto,UltPrecoCompra,PrecoMedioCusto,ValorImposto, ParaCriar)");
-                SQLCommand.Append(" Values (");
-                SQLCommand.Append("@Codigo,@Descricao,@Situacao,@Unidade,@IvaIncluido,@TaxaIva,@Grupo,@Familia,@SubFamilia,@PrecoVenda1,");
-                SQLCommand.Append("@PrecoVenda2,@PrecoVenda3,@PrecoVenda4,@PrecoVenda5,@PrecoVenda6,@PrecoVenda7,@Desconto1,@Desconto2,@Desconto3,");
-                SQLCommand.Append("@Lote,@Existencia,@QtyConverteEtiquetas,@UltPrecoCusto,@UltPrecoCompra,@PrecoMedioCusto,@ValorImposto, @ParaCriar)");
+                StringBuilder sbInsert = new StringBuilder();
+                sbInsert.Append("Insert into Produtos (Codigo,Descricao,Situacao,Unidade,IvaIncluido,TaxaIva,Grupo,Familia,Subfamilia,");
+                sbInsert.Append("PrecoVenda1,PrecoVenda2,PrecoVenda3,PrecoVenda4,PrecoVenda5,PrecoVenda6,PrecoVenda7,Desconto1,Desconto2,Desconto3,");
+                sbInsert.Append("Lote,Existencia,QtyConverteEtiquetas,UltPrecoCusto,UltPrecoCompra,PrecoMedioCusto,ValorImposto, ParaCriar)");
+                sbInsert.Append(" Values (");
+                sbInsert.Append("@Codigo,@Descricao,@Situacao,@Unidade,@IvaIncluido,@TaxaIva,@Grupo,@Familia,@SubFamilia,@PrecoVenda1,");
+                sbInsert.Append("@PrecoVenda2,@PrecoVenda3,@PrecoVenda4,@PrecoVenda5,@PrecoVenda6,@PrecoVenda7,@Desconto1,@Desconto2,@Desconto3,");
+                sbInsert.Append("@Lote,@Existencia,@QtyConverteEtiquetas,@UltPrecoCusto,@UltPrecoCompra,@PrecoMedioCusto,@ValorImposto, @ParaCriar)");
 
-                SQLlitecliente.CommandText = SQLCommand.ToString();
+                liteCmdInsert.CommandText = sbInsert.ToString();
 
                 SqlDataReader sqldr = sqlserv_cmd2.ExecuteReader();
 
@@ -679,35 +679,35 @@ namespace AldeRel
                         preco7 = 0;
                     }
 
-                    SQLlitecliente.Parameters["@Codigo"].Value = codigopro;
-                    SQLlitecliente.Parameters["@Descricao"].Value = desPro;
-                    SQLlitecliente.Parameters["@Situacao"].Value = sqldr["Situacao"];
-                    SQLlitecliente.Parameters["@Unidade"].Value = sqldr["Unidade"];
-                    SQLlitecliente.Parameters["@IvaIncluido"].Value = sqldr["IvaIncluido"];
-                    SQLlitecliente.Parameters["@Grupo"].Value = sqldr["Grupo"];
-                    SQLlitecliente.Parameters["@Familia"].Value = sqldr["Familia"];
-                    SQLlitecliente.Parameters["@SubFamilia"].Value = sqldr["SubFamilia"];
-                    SQLlitecliente.Parameters["@TaxaIva"].Value = sqldr["TaxaIva"];
+                    liteCmdInsert.Parameters["@Codigo"].Value = codigopro;
+                    liteCmdInsert.Parameters["@Descricao"].Value = desPro;
+                    liteCmdInsert.Parameters["@Situacao"].Value = sqldr["Situacao"];
+                    liteCmdInsert.Parameters["@Unidade"].Value = sqldr["Unidade"];
+                    liteCmdInsert.Parameters["@IvaIncluido"].Value = sqldr["IvaIncluido"];
+                    liteCmdInsert.Parameters["@Grupo"].Value = sqldr["Grupo"];
+                    liteCmdInsert.Parameters["@Familia"].Value = sqldr["Familia"];
+                    liteCmdInsert.Parameters["@SubFamilia"].Value = sqldr["SubFamilia"];
+                    liteCmdInsert.Parameters["@TaxaIva"].Value = sqldr["TaxaIva"];
 
-                    SQLlitecliente.Parameters["@PrecoVenda1"].Value = MainMod.ArredondaVal(preco1, MainMod.Config_DecimaisPreco, 1);
-                    SQLlitecliente.Parameters["@PrecoVenda2"].Value = MainMod.ArredondaVal(preco2, MainMod.Config_DecimaisPreco, 1);
-                    SQLlitecliente.Parameters["@PrecoVenda3"].Value = MainMod.ArredondaVal(preco3, MainMod.Config_DecimaisPreco, 1);
-                    SQLlitecliente.Parameters["@PrecoVenda4"].Value = MainMod.ArredondaVal(preco4, MainMod.Config_DecimaisPreco, 1);
-                    SQLlitecliente.Parameters["@PrecoVenda5"].Value = MainMod.ArredondaVal(preco5, MainMod.Config_DecimaisPreco, 1);
-                    SQLlitecliente.Parameters["@PrecoVenda6"].Value = MainMod.ArredondaVal(preco6, MainMod.Config_DecimaisPreco, 1);
-                    SQLlitecliente.Parameters["@PrecoVenda7"].Value = MainMod.ArredondaVal(preco7, MainMod.Config_DecimaisPreco, 1);
-                    SQLlitecliente.Parameters["@UltPrecoCusto"].Value = MainMod.drdecimal(sqldr["UltPrecoCusto"]);
-                    SQLlitecliente.Parameters["@UltPrecoCompra"].Value = MainMod.drdecimal(sqldr["UltPrecoCompra"]);
-                    SQLlitecliente.Parameters["@PrecoMedioCusto"].Value = MainMod.drdecimal(sqldr["PrecoMedioCusto"]);
-                    SQLlitecliente.Parameters["@Desconto1"].Value = sqldr["DescontoVenda1"];
-                    SQLlitecliente.Parameters["@Desconto2"].Value = sqldr["DescontoVenda2"];
-                    SQLlitecliente.Parameters["@Desconto3"].Value = sqldr["DescontoVenda3"];
-                    SQLlitecliente.Parameters["@Lote"].Value = sqldr["Lote"];
-                    SQLlitecliente.Parameters["@Existencia"].Value = MainMod.drdecimal(sqldr["Existencia"]);
-                    SQLlitecliente.Parameters["@QtyConverteEtiquetas"].Value = sqldr["QtyConverteEtiquetas"];
-                    SQLlitecliente.Parameters["@ValorImposto"].Value = sqldr["ValorImposto"];
-                    SQLlitecliente.Parameters["@ParaCriar"].Value = 0;
-                    SQLlitecliente.ExecuteNonQuery();
+                    liteCmdInsert.Parameters["@PrecoVenda1"].Value = MainMod.ArredondaVal(preco1, MainMod.Config_DecimaisPreco, 1);
+                    liteCmdInsert.Parameters["@PrecoVenda2"].Value = MainMod.ArredondaVal(preco2, MainMod.Config_DecimaisPreco, 1);
+                    liteCmdInsert.Parameters["@PrecoVenda3"].Value = MainMod.ArredondaVal(preco3, MainMod.Config_DecimaisPreco, 1);
+                    liteCmdInsert.Parameters["@PrecoVenda4"].Value = MainMod.ArredondaVal(preco4, MainMod.Config_DecimaisPreco, 1);
+                    liteCmdInsert.Parameters["@PrecoVenda5"].Value = MainMod.ArredondaVal(preco5, MainMod.Config_DecimaisPreco, 1);
+                    liteCmdInsert.Parameters["@PrecoVenda6"].Value = MainMod.ArredondaVal(preco6, MainMod.Config_DecimaisPreco, 1);
+                    liteCmdInsert.Parameters["@PrecoVenda7"].Value = MainMod.ArredondaVal(preco7, MainMod.Config_DecimaisPreco, 1);
+                    liteCmdInsert.Parameters["@UltPrecoCusto"].Value = MainMod.drdecimal(sqldr["UltPrecoCusto"]);
+                    liteCmdInsert.Parameters["@UltPrecoCompra"].Value = MainMod.drdecimal(sqldr["UltPrecoCompra"]);
+                    liteCmdInsert.Parameters["@PrecoMedioCusto"].Value = MainMod.drdecimal(sqldr["PrecoMedioCusto"]);
+                    liteCmdInsert.Parameters["@Desconto1"].Value = sqldr["DescontoVenda1"];
+                    liteCmdInsert.Parameters["@Desconto2"].Value = sqldr["DescontoVenda2"];
+                    liteCmdInsert.Parameters["@Desconto3"].Value = sqldr["DescontoVenda3"];
+                    liteCmdInsert.Parameters["@Lote"].Value = sqldr["Lote"];
+                    liteCmdInsert.Parameters["@Existencia"].Value = MainMod.drdecimal(sqldr["Existencia"]);
+                    liteCmdInsert.Parameters["@QtyConverteEtiquetas"].Value = sqldr["QtyConverteEtiquetas"];
+                    liteCmdInsert.Parameters["@ValorImposto"].Value = sqldr["ValorImposto"];
+                    liteCmdInsert.Parameters["@ParaCriar"].Value = 0;
+                    liteCmdInsert.ExecuteNonQuery();
                 }
 
                 sqldr.Close();
@@ -716,7 +716,7 @@ namespace AldeRel
             }
             catch (Exception exe)
             {
-                FechaLigacoes(sqlconnLocal, SQLconn, path);
+                FechaLigacoes(sqlconnLocal, liteConn, path);
                 return "exp_" + exe.Message;
             }
             #endregion
@@ -749,54 +749,54 @@ namespace AldeRel
 
                 sqlserv_cmd2.CommandText = SQLserver.ToString();
 
-                SQLlitecliente = new SQLiteCommand();
-                SQLlitecliente.Connection = SQLconn;
-                SQLlitecliente.Parameters.Add("@Cliente", DbType.String);
-                SQLlitecliente.Parameters.Add("@Produto", DbType.String);
-                SQLlitecliente.Parameters.Add("@Armazem", DbType.String);
-                SQLlitecliente.Parameters.Add("@DataInicial", DbType.String);
-                SQLlitecliente.Parameters.Add("@DataFinal", DbType.String);
-                SQLlitecliente.Parameters.Add("@PrecoDesc", DbType.String);
-                SQLlitecliente.Parameters.Add("@PrecoDigit", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@Desc1Digit", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@Desc2Digit", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@Desc3Digit", DbType.Currency);
-                SQLlitecliente.Parameters.Add("@DescCli", DbType.String);
-                SQLlitecliente.Parameters.Add("@DescPro", DbType.String);
-                SQLlitecliente.Parameters.Add("@PrecoPro", DbType.String);
+                liteCmdInsert = new SQLiteCommand();
+                liteCmdInsert.Connection = liteConn;
+                liteCmdInsert.Parameters.Add("@Cliente", DbType.String);
+                liteCmdInsert.Parameters.Add("@Produto", DbType.String);
+                liteCmdInsert.Parameters.Add("@Armazem", DbType.String);
+                liteCmdInsert.Parameters.Add("@DataInicial", DbType.String);
+                liteCmdInsert.Parameters.Add("@DataFinal", DbType.String);
+                liteCmdInsert.Parameters.Add("@PrecoDesc", DbType.String);
+                liteCmdInsert.Parameters.Add("@PrecoDigit", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@Desc1Digit", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@Desc2Digit", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@Desc3Digit", DbType.Currency);
+                liteCmdInsert.Parameters.Add("@DescCli", DbType.String);
+                liteCmdInsert.Parameters.Add("@DescPro", DbType.String);
+                liteCmdInsert.Parameters.Add("@PrecoPro", DbType.String);
 
 
-                StringBuilder SQLCommand = new StringBuilder();
-                SQLCommand.Append("Insert into TabDescontos (Cliente,Produto,Armazem,DataInicial,DataFinal,PrecoDesc,PrecoDigit,Desc1Digit,Desc2Digit,Desc3Digit,DescCli,DescPro,PrecoPro)");
-                SQLCommand.Append(" Values (@Cliente,@Produto,@Armazem,@DataInicial,@DataFinal,@PrecoDesc,@PrecoDigit,@Desc1Digit,@Desc2Digit,@Desc3Digit,@DescCli,@DescPro,@PrecoPro)");
+                StringBuilder sbInsert = new StringBuilder();
+                sbInsert.Append("Insert into TabDescontos (Cliente,Produto,Armazem,DataInicial,DataFinal,PrecoDesc,PrecoDigit,Desc1Digit,Desc2Digit,Desc3Digit,DescCli,DescPro,PrecoPro)");
+                sbInsert.Append(" Values (@Cliente,@Produto,@Armazem,@DataInicial,@DataFinal,@PrecoDesc,@PrecoDigit,@Desc1Digit,@Desc2Digit,@Desc3Digit,@DescCli,@DescPro,@PrecoPro)");
 
-                SQLlitecliente.CommandText = SQLCommand.ToString();
+                liteCmdInsert.CommandText = sbInsert.ToString();
 
                 SqlDataReader sqldr = sqlserv_cmd2.ExecuteReader();
                 while (sqldr.Read())
                 {
-                    SQLlitecliente.Parameters["@Cliente"].Value = sqldr["Cliente"].ToString();
-                    SQLlitecliente.Parameters["@Produto"].Value = sqldr["Produto"].ToString();
-                    SQLlitecliente.Parameters["@Armazem"].Value = sqldr["Armazem"].ToString();
-                    SQLlitecliente.Parameters["@DataInicial"].Value = sqldr["DataInicial"].ToString();
-                    SQLlitecliente.Parameters["@DataFinal"].Value = sqldr["DataFinal"].ToString();
-                    SQLlitecliente.Parameters["@PrecoDesc"].Value = sqldr["PrecoDesc"].ToString();
-                    SQLlitecliente.Parameters["@PrecoDigit"].Value = MainMod.drdecimal(sqldr["PrecoDigit"]);
-                    SQLlitecliente.Parameters["@Desc1Digit"].Value = MainMod.drdecimal(sqldr["Desc1Digit"]);
-                    SQLlitecliente.Parameters["@Desc2Digit"].Value = MainMod.drdecimal(sqldr["Desc2Digit"]);
-                    SQLlitecliente.Parameters["@Desc3Digit"].Value = MainMod.drdecimal(sqldr["Desc3Digit"]);
-                    SQLlitecliente.Parameters["@DescCli"].Value = sqldr["DescCli"].ToString();
-                    SQLlitecliente.Parameters["@DescPro"].Value = sqldr["DescPro"].ToString();
-                    SQLlitecliente.Parameters["@PrecoPro"].Value = sqldr["PrecoPro"].ToString();
+                    liteCmdInsert.Parameters["@Cliente"].Value = sqldr["Cliente"].ToString();
+                    liteCmdInsert.Parameters["@Produto"].Value = sqldr["Produto"].ToString();
+                    liteCmdInsert.Parameters["@Armazem"].Value = sqldr["Armazem"].ToString();
+                    liteCmdInsert.Parameters["@DataInicial"].Value = sqldr["DataInicial"].ToString();
+                    liteCmdInsert.Parameters["@DataFinal"].Value = sqldr["DataFinal"].ToString();
+                    liteCmdInsert.Parameters["@PrecoDesc"].Value = sqldr["PrecoDesc"].ToString();
+                    liteCmdInsert.Parameters["@PrecoDigit"].Value = MainMod.drdecimal(sqldr["PrecoDigit"]);
+                    liteCmdInsert.Parameters["@Desc1Digit"].Value = MainMod.drdecimal(sqldr["Desc1Digit"]);
+                    liteCmdInsert.Parameters["@Desc2Digit"].Value = MainMod.drdecimal(sqldr["Desc2Digit"]);
+                    liteCmdInsert.Parameters["@Desc3Digit"].Value = MainMod.drdecimal(sqldr["Desc3Digit"]);
+                    liteCmdInsert.Parameters["@DescCli"].Value = sqldr["DescCli"].ToString();
+                    liteCmdInsert.Parameters["@DescPro"].Value = sqldr["DescPro"].ToString();
+                    liteCmdInsert.Parameters["@PrecoPro"].Value = sqldr["PrecoPro"].ToString();
 
-                    SQLlitecliente.ExecuteNonQuery();
+                    liteCmdInsert.ExecuteNonQuery();
                 }
                 sqldr.Close();
                 sqldr.Dispose();
             }
             catch (Exception exe)
             {
-                FechaLigacoes(sqlconnLocal, SQLconn, path);
+                FechaLigacoes(sqlconnLocal, liteConn, path);
                 return "exp_" + exe.Message;
             }
 
@@ -831,38 +831,38 @@ namespace AldeRel
 
                 sqlserv_cmd2.CommandText = SQLserv.ToString();
 
-                SQLlitecliente = new SQLiteCommand();
-                SQLlitecliente.Connection = SQLconn;
+                liteCmdInsert = new SQLiteCommand();
+                liteCmdInsert.Connection = liteConn;
 
-                SQLlitecliente.Parameters.Add("@Codigo", DbType.String);
-                SQLlitecliente.Parameters.Add("@Cliente", DbType.String);
-                SQLlitecliente.Parameters.Add("@Produto", DbType.String);
-                SQLlitecliente.Parameters.Add("@Armazem", DbType.String);
-                SQLlitecliente.Parameters.Add("@DataInicial", DbType.String);
-                SQLlitecliente.Parameters.Add("@DataFinal", DbType.String);
-                SQLlitecliente.Parameters.Add("@FormulaAcumulativa", DbType.String);
-                SQLlitecliente.Parameters.Add("@FormulaPatamar", DbType.String);
+                liteCmdInsert.Parameters.Add("@Codigo", DbType.String);
+                liteCmdInsert.Parameters.Add("@Cliente", DbType.String);
+                liteCmdInsert.Parameters.Add("@Produto", DbType.String);
+                liteCmdInsert.Parameters.Add("@Armazem", DbType.String);
+                liteCmdInsert.Parameters.Add("@DataInicial", DbType.String);
+                liteCmdInsert.Parameters.Add("@DataFinal", DbType.String);
+                liteCmdInsert.Parameters.Add("@FormulaAcumulativa", DbType.String);
+                liteCmdInsert.Parameters.Add("@FormulaPatamar", DbType.String);
 
-                StringBuilder SQLCommand = new StringBuilder();
-                SQLCommand.Append("Insert into Bonus (Codigo,Cliente,Produto,Armazem,DataInicial,DataFinal,FormulaAcumulativa,FormulaPatamar)");
-                SQLCommand.Append(" Values (@Codigo,@Cliente,@Produto,@Armazem,@DataInicial,@DataFinal,@FormulaAcumulativa,@FormulaPatamar)");
-                SQLlitecliente.CommandText = SQLCommand.ToString();
+                StringBuilder sbInsert = new StringBuilder();
+                sbInsert.Append("Insert into Bonus (Codigo,Cliente,Produto,Armazem,DataInicial,DataFinal,FormulaAcumulativa,FormulaPatamar)");
+                sbInsert.Append(" Values (@Codigo,@Cliente,@Produto,@Armazem,@DataInicial,@DataFinal,@FormulaAcumulativa,@FormulaPatamar)");
+                liteCmdInsert.CommandText = sbInsert.ToString();
 
                 SqlDataReader sqldr = sqlserv_cmd2.ExecuteReader();
 
                 while (sqldr.Read())
                 {
-                    SQLlitecliente.Parameters["@Codigo"].Value = sqldr["codigo"].ToString();
-                    SQLlitecliente.Parameters["@Cliente"].Value = sqldr["Cliente"].ToString();
-                    SQLlitecliente.Parameters["@Produto"].Value = sqldr["produto"].ToString();
-                    SQLlitecliente.Parameters["@Armazem"].Value = sqldr["armazem"].ToString();
-                    SQLlitecliente.Parameters["@DataInicial"].Value = sqldr["datainicial"].ToString();
-                    SQLlitecliente.Parameters["@DataFinal"].Value = sqldr["datafinal"];
-                    SQLlitecliente.Parameters["@FormulaAcumulativa"].Value = sqldr["FormulaAcumulativa"];
-                    SQLlitecliente.Parameters["@FormulaPatamar"].Value = sqldr["FormulaPatamar"];
+                    liteCmdInsert.Parameters["@Codigo"].Value = sqldr["codigo"].ToString();
+                    liteCmdInsert.Parameters["@Cliente"].Value = sqldr["Cliente"].ToString();
+                    liteCmdInsert.Parameters["@Produto"].Value = sqldr["produto"].ToString();
+                    liteCmdInsert.Parameters["@Armazem"].Value = sqldr["armazem"].ToString();
+                    liteCmdInsert.Parameters["@DataInicial"].Value = sqldr["datainicial"].ToString();
+                    liteCmdInsert.Parameters["@DataFinal"].Value = sqldr["datafinal"];
+                    liteCmdInsert.Parameters["@FormulaAcumulativa"].Value = sqldr["FormulaAcumulativa"];
+                    liteCmdInsert.Parameters["@FormulaPatamar"].Value = sqldr["FormulaPatamar"];
 
-                    SQLlitecliente.CommandText = SQLCommand.ToString();
-                    SQLlitecliente.ExecuteNonQuery();
+                    liteCmdInsert.CommandText = sbInsert.ToString();
+                    liteCmdInsert.ExecuteNonQuery();
                     LBoNU.Add(sqldr["codigo"].ToString());
                 }
 
@@ -872,7 +872,7 @@ namespace AldeRel
             }
             catch (Exception exe)
             {
-                FechaLigacoes(sqlconnLocal, SQLconn, path);
+                FechaLigacoes(sqlconnLocal, liteConn, path);
                 return "exp_" + exe.Message;
             }
 
@@ -897,28 +897,28 @@ namespace AldeRel
 
                     sqlserv_cmd2.CommandText = SQLserv.ToString();
 
-                    SQLlitecliente = new SQLiteCommand();
-                    SQLlitecliente.Connection = SQLconn;
-                    SQLlitecliente.Parameters.Add("@Codigo", DbType.String);
-                    SQLlitecliente.Parameters.Add("@LimiteMinimo", DbType.Currency);
-                    SQLlitecliente.Parameters.Add("@LimiteMaximo", DbType.Currency);
-                    SQLlitecliente.Parameters.Add("@BonusQuantidade", DbType.Currency);
+                    liteCmdInsert = new SQLiteCommand();
+                    liteCmdInsert.Connection = liteConn;
+                    liteCmdInsert.Parameters.Add("@Codigo", DbType.String);
+                    liteCmdInsert.Parameters.Add("@LimiteMinimo", DbType.Currency);
+                    liteCmdInsert.Parameters.Add("@LimiteMaximo", DbType.Currency);
+                    liteCmdInsert.Parameters.Add("@BonusQuantidade", DbType.Currency);
 
-                    StringBuilder SQLCommand = new StringBuilder();
-                    SQLCommand.Append("Insert into BonusPatamares (Codigo,LimiteMinimo,LimiteMaximo,BonusQuantidade)");
-                    SQLCommand.Append(" Values (@Codigo,@LimiteMinimo,@LimiteMaximo,@BonusQuantidade)");
+                    StringBuilder sbInsert = new StringBuilder();
+                    sbInsert.Append("Insert into BonusPatamares (Codigo,LimiteMinimo,LimiteMaximo,BonusQuantidade)");
+                    sbInsert.Append(" Values (@Codigo,@LimiteMinimo,@LimiteMaximo,@BonusQuantidade)");
 
-                    SQLlitecliente.CommandText = SQLCommand.ToString();
+                    liteCmdInsert.CommandText = sbInsert.ToString();
 
                     SqlDataReader sqldr = sqlserv_cmd2.ExecuteReader();
 
                     while (sqldr.Read())
                     {
-                        SQLlitecliente.Parameters["@Codigo"].Value = sqldr["codigo"].ToString();
-                        SQLlitecliente.Parameters["@LimiteMinimo"].Value = MainMod.drdecimal(sqldr["limiteminimo"]);
-                        SQLlitecliente.Parameters["@LimiteMaximo"].Value = MainMod.drdecimal(sqldr["limitemaximo"]);
-                        SQLlitecliente.Parameters["@BonusQuantidade"].Value = MainMod.drdecimal(sqldr["bonusquantidade"]);
-                        SQLlitecliente.ExecuteNonQuery();
+                        liteCmdInsert.Parameters["@Codigo"].Value = sqldr["codigo"].ToString();
+                        liteCmdInsert.Parameters["@LimiteMinimo"].Value = MainMod.drdecimal(sqldr["limiteminimo"]);
+                        liteCmdInsert.Parameters["@LimiteMaximo"].Value = MainMod.drdecimal(sqldr["limitemaximo"]);
+                        liteCmdInsert.Parameters["@BonusQuantidade"].Value = MainMod.drdecimal(sqldr["bonusquantidade"]);
+                        liteCmdInsert.ExecuteNonQuery();
                     }
                     sqldr.Close();
                     sqldr.Dispose();
@@ -926,7 +926,7 @@ namespace AldeRel
 
                 catch (Exception exe)
                 {
-                    FechaLigacoes(sqlconnLocal, SQLconn, path);
+                    FechaLigacoes(sqlconnLocal, liteConn, path);
                     return "exp_" + exe.Message;
                 }
             }
@@ -934,10 +934,10 @@ namespace AldeRel
 
             sqlconnLocal.Close();
             sqlconnLocal.Dispose();
-            SQLcmd.CommandText = "PRAGMA synchronous = 1";
-            SQLcmd.ExecuteNonQuery();
-            SQLconn.Close();
-            SQLconn.Dispose();
+            liteCmd.CommandText = "PRAGMA synchronous = 1";
+            liteCmd.ExecuteNonQuery();
+            liteConn.Close();
+            liteConn.Dispose();
 
             #region File2String
             FileStream dbFile = File.Open(path, FileMode.Open);
