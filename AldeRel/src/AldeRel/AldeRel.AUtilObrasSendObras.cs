@@ -48,9 +48,9 @@ using System.IO;
             objws.Init(s, db, u, p, utilizador, "");
             conn = new SQLiteConnection(MainMod.ConnStrDB(filename));
             conn.Open();
-            SQLiteCommand da_comm = new SQLiteCommand(conn);
-            da_comm.CommandText = "Select * from Obras ";
-            SQLiteDataAdapter da_adapter = new SQLiteDataAdapter(da_comm);
+            SQLiteCommand cmdLite = new SQLiteCommand(conn);
+            cmdLite.CommandText = "Select * from Obras ";
+            SQLiteDataAdapter da_adapter = new SQLiteDataAdapter(cmdLite);
             DataTable dt_datapa = new DataTable();
             da_adapter.Fill(dt_datapa);
             DateTime dt = DateTime.Now;
@@ -95,8 +95,8 @@ using System.IO;
                         }
                     }
 
-                    SqlTransaction myreootrans = ecn.BeginTransaction();
-                    ecmd.Transaction = myreootrans;
+                    SqlTransaction transSql = ecn.BeginTransaction();
+                    ecmd.Transaction = transSql;
                     try
                     {
                         if (ret.Trim().Length == 0)
@@ -108,19 +108,19 @@ using System.IO;
 
                             if (numobra.StartsWith("exp_"))
                             {
-                                da_comm.CommandText = "Update Obras Set SyncStatus=@syncstatus where numregisto=@numregisto";
-                                da_comm.Parameters.Clear();
-                                da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
-                                da_comm.Parameters.Add("@syncstatus", DbType.String).Value = numobra.Substring(4);
-                                da_comm.ExecuteNonQuery();
+                                cmdLite.CommandText = "Update Obras Set SyncStatus=@syncstatus where numregisto=@numregisto";
+                                cmdLite.Parameters.Clear();
+                                cmdLite.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                                cmdLite.Parameters.Add("@syncstatus", DbType.String).Value = numobra.Substring(4);
+                                cmdLite.ExecuteNonQuery();
                             }
                             else
                             {
-                                da_comm.CommandText = "Update Obras Set Codigo=@codigo where numregisto=@numregisto";
-                                da_comm.Parameters.Clear();
-                                da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
-                                da_comm.Parameters.Add("@codigo", DbType.String).Value = numobra;
-                                da_comm.ExecuteNonQuery();
+                                cmdLite.CommandText = "Update Obras Set Codigo=@codigo where numregisto=@numregisto";
+                                cmdLite.Parameters.Clear();
+                                cmdLite.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                                cmdLite.Parameters.Add("@codigo", DbType.String).Value = numobra;
+                                cmdLite.ExecuteNonQuery();
 
                                 ecmd.CommandText = "Insert into AndroidImportIDCtrl (id,ret,origem) VALUES (@id,@ret,'OBRAS')";
                                 ecmd.Parameters.Clear();
@@ -134,30 +134,30 @@ using System.IO;
                         }
                         else {
                     
-                                da_comm.CommandText = "Update Obras Set Codigo=@codigo where numregisto=@numregisto";
-                                da_comm.Parameters.Clear();
-                                da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
-                                da_comm.Parameters.Add("@codigo", DbType.String).Value = ret;
-                                da_comm.ExecuteNonQuery();
+                                cmdLite.CommandText = "Update Obras Set Codigo=@codigo where numregisto=@numregisto";
+                                cmdLite.Parameters.Clear();
+                                cmdLite.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                                cmdLite.Parameters.Add("@codigo", DbType.String).Value = ret;
+                                cmdLite.ExecuteNonQuery();
                             retObra = ret;
                         }
 
-                        myreootrans.Commit();
+                        transSql.Commit();
 
 
                     }
                     catch (Exception e)
                     {
-                        myreootrans.Rollback();
+                        transSql.Rollback();
                         throw;
                     }
 
                 }
             }
 
-            da_comm = new SQLiteCommand(conn);
-            da_comm.CommandText = "Select * from MovObras Order By NumRegisto";
-            da_adapter = new SQLiteDataAdapter(da_comm);
+            cmdLite = new SQLiteCommand(conn);
+            cmdLite.CommandText = "Select * from MovObras Order By NumRegisto";
+            da_adapter = new SQLiteDataAdapter(cmdLite);
             DataTable dt_movobras = new DataTable();
             da_adapter.Fill(dt_movobras);
 
@@ -224,11 +224,11 @@ using System.IO;
                             if (mErro.Trim().Length == 0)
                             {
 
-                                da_comm.CommandText = "Update MovObras Set SyncStatus=@syncstatus, Enviado=1  where numregisto=@numregisto";
-                                da_comm.Parameters.Clear();
-                                da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
-                                da_comm.Parameters.Add("@syncstatus", DbType.String).Value = "";
-                                da_comm.ExecuteNonQuery();
+                                cmdLite.CommandText = "Update MovObras Set SyncStatus=@syncstatus, Enviado=1  where numregisto=@numregisto";
+                                cmdLite.Parameters.Clear();
+                                cmdLite.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                                cmdLite.Parameters.Add("@syncstatus", DbType.String).Value = "";
+                                cmdLite.ExecuteNonQuery();
 
 
 
@@ -237,11 +237,11 @@ using System.IO;
                             {
                                 if (mErro.StartsWith("exp_")) mErro = mErro.Substring(4);
 
-                                da_comm.CommandText = "Update MovObras Set SyncStatus=@syncstatus where numregisto=@numregisto";
-                                da_comm.Parameters.Clear();
-                                da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
-                                da_comm.Parameters.Add("@syncstatus", DbType.String).Value = mErro;
-                                da_comm.ExecuteNonQuery();
+                                cmdLite.CommandText = "Update MovObras Set SyncStatus=@syncstatus where numregisto=@numregisto";
+                                cmdLite.Parameters.Clear();
+                                cmdLite.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                                cmdLite.Parameters.Add("@syncstatus", DbType.String).Value = mErro;
+                                cmdLite.ExecuteNonQuery();
 
 
 
@@ -257,11 +257,11 @@ using System.IO;
 
                             if (erro.StartsWith("exp_")) erro = erro.Substring(4);
 
-                            da_comm.CommandText = "Update MovObras Set SyncStatus=@syncstatus where numregisto=@numregisto";
-                            da_comm.Parameters.Clear();
-                            da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
-                            da_comm.Parameters.Add("@syncstatus", DbType.String).Value = erro;
-                            da_comm.ExecuteNonQuery();
+                            cmdLite.CommandText = "Update MovObras Set SyncStatus=@syncstatus where numregisto=@numregisto";
+                            cmdLite.Parameters.Clear();
+                            cmdLite.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                            cmdLite.Parameters.Add("@syncstatus", DbType.String).Value = erro;
+                            cmdLite.ExecuteNonQuery();
 
 
                         }
@@ -270,8 +270,8 @@ using System.IO;
                     else
                     {
                         string recidpai = dr["pbase_recid"].ToString().ToUpper(); ;
-                        string poiTipo = "";
-                        string poiNumero = "";
+                        string paiTipo = "";
+                        string paiNumero = "";
 
                         ecmd.Parameters.Clear(); ;
                         ecmd.CommandType = CommandType.Text;
@@ -280,8 +280,8 @@ using System.IO;
                         SqlDataReader rpais = ecmd.ExecuteReader();
                         if (rpais.Read())
                         {
-                            poiTipo = rpais["Tipo"].ToString();
-                            poiNumero = rpais["Numero"].ToString();
+                            paiTipo = rpais["Tipo"].ToString();
+                            paiNumero = rpais["Numero"].ToString();
                         }
                         rpais.Close();
 
@@ -290,16 +290,16 @@ using System.IO;
 
 
 
-                            mErro = objws.GravaLinhaObras_Composicao(cn, ecn, numobra, data, armazem, loc, tipolancamento, produto, lote, estacao, sexo, referencia, modelo, cor, tamanho, comprimento, fornecedor, quantidade, fase, auto, seccao, observacoes, utilizadorlinha, vendedor, tipoprecoaplicar, preco, poiTipo, poiNumero, pbase_recid);
+                            mErro = objws.GravaLinhaObras_Composicao(cn, ecn, numobra, data, armazem, loc, tipolancamento, produto, lote, estacao, sexo, referencia, modelo, cor, tamanho, comprimento, fornecedor, quantidade, fase, auto, seccao, observacoes, utilizadorlinha, vendedor, tipoprecoaplicar, preco, paiTipo, paiNumero, pbase_recid);
 
                             if (mErro.Trim().Length == 0)
                             {
 
-                                da_comm.CommandText = "Update MovObras Set SyncStatus=@syncstatus, Enviado=1  where numregisto=@numregisto";
-                                da_comm.Parameters.Clear();
-                                da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
-                                da_comm.Parameters.Add("@syncstatus", DbType.String).Value = "";
-                                da_comm.ExecuteNonQuery();
+                                cmdLite.CommandText = "Update MovObras Set SyncStatus=@syncstatus, Enviado=1  where numregisto=@numregisto";
+                                cmdLite.Parameters.Clear();
+                                cmdLite.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                                cmdLite.Parameters.Add("@syncstatus", DbType.String).Value = "";
+                                cmdLite.ExecuteNonQuery();
 
 
 
@@ -308,11 +308,11 @@ using System.IO;
                             {
                                 if (mErro.StartsWith("exp_")) mErro = mErro.Substring(4);
 
-                                da_comm.CommandText = "Update MovObras Set SyncStatus=@syncstatus where numregisto=@numregisto";
-                                da_comm.Parameters.Clear();
-                                da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
-                                da_comm.Parameters.Add("@syncstatus", DbType.String).Value = mErro;
-                                da_comm.ExecuteNonQuery();
+                                cmdLite.CommandText = "Update MovObras Set SyncStatus=@syncstatus where numregisto=@numregisto";
+                                cmdLite.Parameters.Clear();
+                                cmdLite.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                                cmdLite.Parameters.Add("@syncstatus", DbType.String).Value = mErro;
+                                cmdLite.ExecuteNonQuery();
                             }
                         }
 
@@ -323,11 +323,11 @@ using System.IO;
 
                             if (erro.StartsWith("exp_")) erro = erro.Substring(4);
 
-                            da_comm.CommandText = "Update MovObras Set SyncStatus=@syncstatus where numregisto=@numregisto";
-                            da_comm.Parameters.Clear();
-                            da_comm.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
-                            da_comm.Parameters.Add("@syncstatus", DbType.String).Value = erro;
-                            da_comm.ExecuteNonQuery();
+                            cmdLite.CommandText = "Update MovObras Set SyncStatus=@syncstatus where numregisto=@numregisto";
+                            cmdLite.Parameters.Clear();
+                            cmdLite.Parameters.Add("@numregisto", DbType.Int32).Value = numregisto;
+                            cmdLite.Parameters.Add("@syncstatus", DbType.String).Value = erro;
+                            cmdLite.ExecuteNonQuery();
 
 
 
@@ -391,31 +391,31 @@ using System.IO;
 
                 StringBuilder strb = new StringBuilder();
 
-                SQLiteTransaction myoobrtrans = conn.BeginTransaction();
+                SQLiteTransaction transLite = conn.BeginTransaction();
 
                 strb.Append("Insert into Obras ");
                 strb.Append(" (id,Codigo,NumeroDoc,AnoDoc,Descricao,Cliente,DesCliente,DataInicio,DataPrevista, Vendedor,TipoObra,Maquina,MaquinaAno,Observacoes,SyncStatus)");
                 strb.Append(" VALUES ");
                 strb.Append(" (@id,@Codigo,@NumeroDoc,@AnoDoc,@Descricao,@Cliente,@DesCliente,@DataInicio,@DataPrevista, @Vendedor,@TipoObra,@Maquina,@MaquinaAno,@Observacoes,@SyncStatus)");
-                da_comm.Parameters.Clear();
-                da_comm.Transaction = myoobrtrans;
-                da_comm.CommandText = strb.ToString();
-                da_comm.Parameters.Add("@id", DbType.String).Value = id;
-                da_comm.Parameters.Add("@Codigo", DbType.String).Value = codigo;
-                da_comm.Parameters.Add("@NumeroDoc", DbType.String).Value = nrdoc;
-                da_comm.Parameters.Add("@AnoDoc", DbType.String).Value = anodoc;
-                da_comm.Parameters.Add("@Descricao", DbType.String).Value = descricao;
-                da_comm.Parameters.Add("@Cliente", DbType.String).Value = cliente;
-                da_comm.Parameters.Add("@DesCliente", DbType.String).Value = descliente;
-                da_comm.Parameters.Add("@DataInicio", DbType.String).Value = datainicio;
-                da_comm.Parameters.Add("@DataPrevista", DbType.String).Value = dataprevista;
-                da_comm.Parameters.Add("@Vendedor", DbType.String).Value = vendedor;
-                da_comm.Parameters.Add("@TipoObra", DbType.String).Value = tipoobra;
-                da_comm.Parameters.Add("@Maquina", DbType.String).Value = maquina;
-                da_comm.Parameters.Add("@MaquinaAno", DbType.String).Value = maquinaano;
-                da_comm.Parameters.Add("@Observacoes", DbType.String).Value = observacoes;
-                da_comm.Parameters.Add("@SyncStatus", DbType.String).Value = "";
-                da_comm.ExecuteNonQuery();
+                cmdLite.Parameters.Clear();
+                cmdLite.Transaction = transLite;
+                cmdLite.CommandText = strb.ToString();
+                cmdLite.Parameters.Add("@id", DbType.String).Value = id;
+                cmdLite.Parameters.Add("@Codigo", DbType.String).Value = codigo;
+                cmdLite.Parameters.Add("@NumeroDoc", DbType.String).Value = nrdoc;
+                cmdLite.Parameters.Add("@AnoDoc", DbType.String).Value = anodoc;
+                cmdLite.Parameters.Add("@Descricao", DbType.String).Value = descricao;
+                cmdLite.Parameters.Add("@Cliente", DbType.String).Value = cliente;
+                cmdLite.Parameters.Add("@DesCliente", DbType.String).Value = descliente;
+                cmdLite.Parameters.Add("@DataInicio", DbType.String).Value = datainicio;
+                cmdLite.Parameters.Add("@DataPrevista", DbType.String).Value = dataprevista;
+                cmdLite.Parameters.Add("@Vendedor", DbType.String).Value = vendedor;
+                cmdLite.Parameters.Add("@TipoObra", DbType.String).Value = tipoobra;
+                cmdLite.Parameters.Add("@Maquina", DbType.String).Value = maquina;
+                cmdLite.Parameters.Add("@MaquinaAno", DbType.String).Value = maquinaano;
+                cmdLite.Parameters.Add("@Observacoes", DbType.String).Value = observacoes;
+                cmdLite.Parameters.Add("@SyncStatus", DbType.String).Value = "";
+                cmdLite.ExecuteNonQuery();
 
 
 
@@ -437,14 +437,14 @@ using System.IO;
                     strb.Append(" (NumeroDoc,AnoDoc,Produto,Quantidade,CtrlQty)");
                     strb.Append(" VALUES ");
                     strb.Append(" (@NumeroDoc,@AnoDoc,@Produto,@Quantidade,@CtrlQty)");
-                    da_comm.Parameters.Clear();
-                    da_comm.CommandText = strb.ToString();
-                    da_comm.Parameters.Add("@NumeroDoc", DbType.String).Value = mdr["NumeroDoc"];
-                    da_comm.Parameters.Add("@AnoDoc", DbType.String).Value = mdr["AnoDoc"];
-                    da_comm.Parameters.Add("@Produto", DbType.String).Value = mdr["Produto"];
-                    da_comm.Parameters.Add("@Quantidade", DbType.Decimal).Value = mdr["Quantidade"];
-                    da_comm.Parameters.Add("@CtrlQty", DbType.Int32).Value = mdr["CtrlQty"];
-                    da_comm.ExecuteNonQuery();
+                    cmdLite.Parameters.Clear();
+                    cmdLite.CommandText = strb.ToString();
+                    cmdLite.Parameters.Add("@NumeroDoc", DbType.String).Value = mdr["NumeroDoc"];
+                    cmdLite.Parameters.Add("@AnoDoc", DbType.String).Value = mdr["AnoDoc"];
+                    cmdLite.Parameters.Add("@Produto", DbType.String).Value = mdr["Produto"];
+                    cmdLite.Parameters.Add("@Quantidade", DbType.Decimal).Value = mdr["Quantidade"];
+                    cmdLite.Parameters.Add("@CtrlQty", DbType.Int32).Value = mdr["CtrlQty"];
+                    cmdLite.ExecuteNonQuery();
                 }
 
 
@@ -466,8 +466,8 @@ using System.IO;
                     strb.Append(" (id,	Obra, Armazem, Localizacao,TipoLancamento,Data,Produto,Lote,Estacao,Sexo,Referencia,Modelo,Cor,Tamanho,Comprimento,Fornecedor,Quantidade,Fase,Auto,Seccao,Observacoes,AutoFechado,Utilizador,SyncStatus,recid,RComposicao,TipoPrecoAplicar,Preco,OutUniCod,OutUniQuant,UPCompra,UPCusto,PVendaDiv,ActualizaCustosDiversos,PDiversos,PRequisitado,POutUni,Enviado)");
                     strb.Append(" VALUES ");
                     strb.Append(" (@id,@Obra, @Armazem, @Localizacao,@TipoLancamento,@Data,@Produto,@Lote,@Estacao,@Sexo,@Referencia,@Modelo,@Cor,@Tamanho,@Comprimento,@Fornecedor,@Quantidade,@Fase,@Auto,@Seccao,@Observacoes,@AutoFechado,@Utilizador,@SyncStatus,@recid,@RComposicao,@TipoPrecoAplicar,@Preco,@OutUniCod,@OutUniQuant,@UPCompra,@UPCusto,@PVendaDiv,@ActualizaCustosDiversos,@PDiversos,@PRequisitado,@POutUni,@Enviado)");
-                    da_comm.Parameters.Clear();
-                    da_comm.CommandText = strb.ToString();
+                    cmdLite.Parameters.Clear();
+                    cmdLite.CommandText = strb.ToString();
                     string tipolancamento = "";
                     if (MainMod.drint(mdr["Sinal"]) == 1)
                     {
@@ -478,50 +478,50 @@ using System.IO;
                         tipolancamento = "D";
                     }
 
-                    da_comm.Parameters.Add("@id", DbType.String).Value = id;
-                    da_comm.Parameters.Add("@Obra", DbType.String).Value = codigo;
-                    da_comm.Parameters.Add("@Armazem", DbType.String).Value = mdr["Armazem"];
-                    da_comm.Parameters.Add("@Localizacao", DbType.String).Value = mdr["Localizacao"];
-                    da_comm.Parameters.Add("@TipoLancamento", DbType.String).Value = tipolancamento;
-                    da_comm.Parameters.Add("@Data", DbType.String).Value = mdr["Data"];
-                    da_comm.Parameters.Add("@Produto", DbType.String).Value = mdr["Produto"];
-                    da_comm.Parameters.Add("@Lote", DbType.String).Value = mdr["Lote"];
-                    da_comm.Parameters.Add("@Estacao", DbType.String).Value = mdr["Estacao"];
-                    da_comm.Parameters.Add("@Sexo", DbType.String).Value = mdr["Sexo"];
-                    da_comm.Parameters.Add("@Referencia", DbType.String).Value = mdr["Referencia"];
-                    da_comm.Parameters.Add("@Modelo", DbType.String).Value = mdr["Modelo"];
-                    da_comm.Parameters.Add("@Cor", DbType.String).Value = mdr["Cor"];
-                    da_comm.Parameters.Add("@Tamanho", DbType.String).Value = mdr["Tamanho"];
-                    da_comm.Parameters.Add("@Comprimento", DbType.String).Value = mdr["Comprimento"];
-                    da_comm.Parameters.Add("@Fornecedor", DbType.String).Value = mdr["Fornecedor"];
-                    da_comm.Parameters.Add("@Quantidade", DbType.Double).Value = mdr["Quantidade"];
-                    da_comm.Parameters.Add("@Fase", DbType.String).Value = mdr["Fase"];
-                    da_comm.Parameters.Add("@Auto", DbType.String).Value = mdr["Auto"];
-                    da_comm.Parameters.Add("@Seccao", DbType.String).Value = mdr["Seccao"];
-                    da_comm.Parameters.Add("@Observacoes", DbType.String).Value = mdr["Observa"];
-                    da_comm.Parameters.Add("@AutoFechado", DbType.Int32).Value = mdr["AutoFechado"];
-                    da_comm.Parameters.Add("@Utilizador", DbType.String).Value = mdr["Utilizador"];
-                    da_comm.Parameters.Add("@SyncStatus", DbType.String).Value = "";
-                    da_comm.Parameters.Add("@recid", DbType.String).Value = mdr["Identifica"];
-                    da_comm.Parameters.Add("@RComposicao", DbType.Int32).Value = 0;
-                    da_comm.Parameters.Add("@TipoPrecoAplicar", DbType.String).Value = "";
-                    da_comm.Parameters.Add("@Preco", DbType.Double).Value = 0;
-                    da_comm.Parameters.Add("@OutUniCod", DbType.String).Value = "";
-                    da_comm.Parameters.Add("@OutUniQuant", DbType.Double).Value = 0;
-                    da_comm.Parameters.Add("@UPCompra", DbType.Double).Value = 0;
-                    da_comm.Parameters.Add("@UPCusto", DbType.Double).Value = 0;
-                    da_comm.Parameters.Add("@PVendaDiv", DbType.Double).Value = 0;
-                    da_comm.Parameters.Add("@ActualizaCustosDiversos", DbType.Int32).Value = 0;
-                    da_comm.Parameters.Add("@PDiversos", DbType.Int32).Value = 0;
-                    da_comm.Parameters.Add("@PRequisitado", DbType.Int32).Value = 0;
-                    da_comm.Parameters.Add("@POutUni", DbType.Int32).Value = 0;
-                    da_comm.Parameters.Add("@Enviado", DbType.Int32).Value = 1;
-                    da_comm.ExecuteNonQuery();
+                    cmdLite.Parameters.Add("@id", DbType.String).Value = id;
+                    cmdLite.Parameters.Add("@Obra", DbType.String).Value = codigo;
+                    cmdLite.Parameters.Add("@Armazem", DbType.String).Value = mdr["Armazem"];
+                    cmdLite.Parameters.Add("@Localizacao", DbType.String).Value = mdr["Localizacao"];
+                    cmdLite.Parameters.Add("@TipoLancamento", DbType.String).Value = tipolancamento;
+                    cmdLite.Parameters.Add("@Data", DbType.String).Value = mdr["Data"];
+                    cmdLite.Parameters.Add("@Produto", DbType.String).Value = mdr["Produto"];
+                    cmdLite.Parameters.Add("@Lote", DbType.String).Value = mdr["Lote"];
+                    cmdLite.Parameters.Add("@Estacao", DbType.String).Value = mdr["Estacao"];
+                    cmdLite.Parameters.Add("@Sexo", DbType.String).Value = mdr["Sexo"];
+                    cmdLite.Parameters.Add("@Referencia", DbType.String).Value = mdr["Referencia"];
+                    cmdLite.Parameters.Add("@Modelo", DbType.String).Value = mdr["Modelo"];
+                    cmdLite.Parameters.Add("@Cor", DbType.String).Value = mdr["Cor"];
+                    cmdLite.Parameters.Add("@Tamanho", DbType.String).Value = mdr["Tamanho"];
+                    cmdLite.Parameters.Add("@Comprimento", DbType.String).Value = mdr["Comprimento"];
+                    cmdLite.Parameters.Add("@Fornecedor", DbType.String).Value = mdr["Fornecedor"];
+                    cmdLite.Parameters.Add("@Quantidade", DbType.Double).Value = mdr["Quantidade"];
+                    cmdLite.Parameters.Add("@Fase", DbType.String).Value = mdr["Fase"];
+                    cmdLite.Parameters.Add("@Auto", DbType.String).Value = mdr["Auto"];
+                    cmdLite.Parameters.Add("@Seccao", DbType.String).Value = mdr["Seccao"];
+                    cmdLite.Parameters.Add("@Observacoes", DbType.String).Value = mdr["Observa"];
+                    cmdLite.Parameters.Add("@AutoFechado", DbType.Int32).Value = mdr["AutoFechado"];
+                    cmdLite.Parameters.Add("@Utilizador", DbType.String).Value = mdr["Utilizador"];
+                    cmdLite.Parameters.Add("@SyncStatus", DbType.String).Value = "";
+                    cmdLite.Parameters.Add("@recid", DbType.String).Value = mdr["Identifica"];
+                    cmdLite.Parameters.Add("@RComposicao", DbType.Int32).Value = 0;
+                    cmdLite.Parameters.Add("@TipoPrecoAplicar", DbType.String).Value = "";
+                    cmdLite.Parameters.Add("@Preco", DbType.Double).Value = 0;
+                    cmdLite.Parameters.Add("@OutUniCod", DbType.String).Value = "";
+                    cmdLite.Parameters.Add("@OutUniQuant", DbType.Double).Value = 0;
+                    cmdLite.Parameters.Add("@UPCompra", DbType.Double).Value = 0;
+                    cmdLite.Parameters.Add("@UPCusto", DbType.Double).Value = 0;
+                    cmdLite.Parameters.Add("@PVendaDiv", DbType.Double).Value = 0;
+                    cmdLite.Parameters.Add("@ActualizaCustosDiversos", DbType.Int32).Value = 0;
+                    cmdLite.Parameters.Add("@PDiversos", DbType.Int32).Value = 0;
+                    cmdLite.Parameters.Add("@PRequisitado", DbType.Int32).Value = 0;
+                    cmdLite.Parameters.Add("@POutUni", DbType.Int32).Value = 0;
+                    cmdLite.Parameters.Add("@Enviado", DbType.Int32).Value = 1;
+                    cmdLite.ExecuteNonQuery();
 
                 }
 
 
-                myoobrtrans.Commit();
+                transLite.Commit();
 
 
             }

@@ -222,11 +222,11 @@ namespace AldeRel {
                 connecti = new SQLiteConnection(MainMod.ConnStrDB(sTargetFile));
                 connecti.Open();
 
-                SQLiteCommand transforCommandi = new SQLiteCommand(connecti);
-                transforCommandi.CommandText = "Select * from " + "DocFor" + " Order by Tipo,Fornecedor";
-                SQLiteDataAdapter transfor_da = new SQLiteDataAdapter(transforCommandi);
-                DataTable transfor_dt = new DataTable();
-                transfor_da.Fill(transfor_dt);
+                SQLiteCommand cmdDocFor = new SQLiteCommand(connecti);
+                cmdDocFor.CommandText = "Select * from " + "DocFor" + " Order by Tipo,Fornecedor";
+                SQLiteDataAdapter daDocFor = new SQLiteDataAdapter(cmdDocFor);
+                DataTable dtDocFor = new DataTable();
+                daDocFor.Fill(dtDocFor);
 
                 DateTime dataJuncao = DateTime.Now;
                 // abre as ligações à base de dados principal
@@ -300,7 +300,7 @@ namespace AldeRel {
                     cmd1i.CommandText = "Select NumRegisto,Processado from PDA_DocFor with (nolock) Where identifica=@identifica";
                     cmd1i.Parameters.Add("@identifica", SqlDbType.VarChar, 50);
 
-                    foreach (DataRow rowi in transfor_dt.Rows) {
+                    foreach (DataRow rowi in dtDocFor.Rows) {
 
                         string Utilizador = rowi["Utilizador"].ToString();
                         string Vendedor = rowi["Vendedor"].ToString();
