@@ -410,13 +410,13 @@ namespace AldeRelConfig
             {
             srvCont.ServiceName = "EN_EAndroidTransfer";
             srvCont.Refresh();
-            bool btnStart = false;
-            bool btnStop = false;
+            bool podeIniciar = false;
+            bool podeParar = false;
             if (srvCont.Status == ServiceControllerStatus.Stopped)
             {
                 if (optServiceStop.Checked == false)
                     optServiceStop.Checked = true;
-                btnStart = true;
+                podeIniciar = true;
             }
             else
             {
@@ -424,15 +424,15 @@ namespace AldeRelConfig
                 {
                     if (optServiceStart.Checked == false)
                         optServiceStart.Checked = true;
-                    btnStop = true;
+                    podeParar = true;
                 }
             }
 
-            if (optServiceStart.Enabled != btnStart)
-                optServiceStart.Enabled = btnStart;
+            if (optServiceStart.Enabled != podeIniciar)
+                optServiceStart.Enabled = podeIniciar;
 
-            if (optServiceStop.Enabled != btnStop)
-                optServiceStop.Enabled = btnStop;
+            if (optServiceStop.Enabled != podeParar)
+                optServiceStop.Enabled = podeParar;
             }
             catch (InvalidOperationException) { }
             
