@@ -243,19 +243,19 @@ namespace AldeRel {
                 string dataRemotaSQLite = "";
 
                 // data da sqlite
-                SQLiteCommand cmdeseri = new SQLiteCommand();
-                cmdeseri.CommandText = "Select Comando from Configura";
-                cmdeseri.Connection = connecti;
-                SQLiteDataReader drdeseri = cmdeseri.ExecuteReader();
-                if (drdeseri.Read()) {
-                    dataLocalSQLite = drdeseri["Comando"].ToString();
+                SQLiteCommand cmdConfigura = new SQLiteCommand();
+                cmdConfigura.CommandText = "Select Comando from Configura";
+                cmdConfigura.Connection = connecti;
+                SQLiteDataReader drConfigura = cmdConfigura.ExecuteReader();
+                if (drConfigura.Read()) {
+                    dataLocalSQLite = drConfigura["Comando"].ToString();
                     if (dataLocalSQLite.Trim().Length > 0) {
-                        string[] datsa = dataLocalSQLite.Split(';');
-                        dataLocal = datsa[0];
+                        string[] partesComando = dataLocalSQLite.Split(';');
+                        dataLocal = partesComando[0];
                     }
                 }
 
-                drdeseri.Close();
+                drConfigura.Close();
 
                 // data da sqlserver
                 SqlCommand cmd1 = new SqlCommand();

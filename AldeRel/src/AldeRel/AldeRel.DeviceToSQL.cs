@@ -284,8 +284,8 @@ namespace AldeRel
                 }
                 cmdsql.Dispose();
                 //
-                    SQLiteTransaction objsqlt = cnsqlite.BeginTransaction();
-                    SqlTransaction objsqt = cn.BeginTransaction();
+                    SQLiteTransaction transLite = cnsqlite.BeginTransaction();
+                    SqlTransaction transSql = cn.BeginTransaction();
                     try
                     {
                         //
@@ -346,7 +346,7 @@ namespace AldeRel
                                 //
                                 cmdsql=new System.Data.SqlClient.SqlCommand();
                                 cmdsql.Connection=cn;
-                                cmdsql.Transaction=objsqt;
+                                cmdsql.Transaction=transSql;
                                 sb=new System.Text.StringBuilder();
                                 sb.Append("INSERT INTO PDA_Encomendas ");                                
                                 sb.Append("(enviadoecn,vendedor,data,horapedido,cliente,produto,produtodescricao,quantidade,preco,desconto1,desconto2,desconto3,quantidadebonus,obslinha,obsgeral,dataparaentrega,promocao)");
@@ -407,7 +407,7 @@ namespace AldeRel
                             {
                                 cmdsql = new System.Data.SqlClient.SqlCommand();
                                 cmdsql.Connection = cn;
-                                cmdsql.Transaction = objsqt;
+                                cmdsql.Transaction = transSql;
                                 sb = new System.Text.StringBuilder();
                                 sb.Append("INSERT INTO PDA_concorrencia ");
                                 sb.Append("(vendedor,data,produto,concorrente,preco,observa,guid,utilizador,datasys)");
@@ -459,7 +459,7 @@ namespace AldeRel
                             {
                                 cmdsql = new System.Data.SqlClient.SqlCommand();
                                 cmdsql.Connection = cn;
-                                cmdsql.Transaction = objsqt;
+                                cmdsql.Transaction = transSql;
                                 sb = new System.Text.StringBuilder();
                                 sb.Append("INSERT INTO PDA_visitas ");
                                 sb.Append("(vendedor,cliente,data,hora,utilizador,datasys)");
@@ -543,7 +543,7 @@ namespace AldeRel
                             {
                                 cmdsql = new System.Data.SqlClient.SqlCommand();
                                 cmdsql.Connection = cn;
-                                cmdsql.Transaction = objsqt;
+                                cmdsql.Transaction = transSql;
                                 sb = new System.Text.StringBuilder();
                                 sb.Append("INSERT INTO PDA_Recibos ");
                                 sb.Append("(enviadoecn,vendedor,cliente,rectipo,recnumero,recdata,doctipo,docnumero,docdata,docvalor,pagacomo,creditotipo,creditonumero,creditodata)");
@@ -570,7 +570,7 @@ namespace AldeRel
                                 SQLiteCommand cmdup = new SQLiteCommand();
                                 cmdup.Connection = cnsqlite;
                                 cmdup.Parameters.Clear();
-                                cmdup.Transaction = objsqlt;
+                                cmdup.Transaction = transLite;
                                 cmdup.Parameters.Add("@cliente", System.Data.DbType.String).Value = cliente;
                                 cmdup.Parameters.Add("@rectipo", System.Data.DbType.String).Value = recTipo;
                                 cmdup.Parameters.Add("@recnumero", System.Data.DbType.String).Value = recNumero;
@@ -595,7 +595,7 @@ namespace AldeRel
                         {
                             System.Data.SqlClient.SqlCommand cmdprodsql = new System.Data.SqlClient.SqlCommand();
                             cmdprodsql.Connection = cn;
-                            cmdprodsql.Transaction = objsqt;
+                            cmdprodsql.Transaction = transSql;
                             cmdsql = new System.Data.SqlClient.SqlCommand();
                             cmdsql.Connection = cnsql;
                             //
@@ -659,16 +659,16 @@ namespace AldeRel
                         cmdsqlite.CommandText = "Delete from Produtos Where ParaCriar=1";
                         cmdsqlite.ExecuteNonQuery();
                         //
-                        objsqt.Commit();
-                        objsqlt.Commit();
+                        transSql.Commit();
+                        transLite.Commit();
                         da.Dispose();
                         dttemp.Dispose();
                         //
                     }
                     catch (Exception ErrObj)
                     {
-                        objsqlt.Rollback();
-                        objsqt.Rollback();
+                        transLite.Rollback();
+                        transSql.Rollback();
                         retorno = ErrObj.Message;
                     }
                     //

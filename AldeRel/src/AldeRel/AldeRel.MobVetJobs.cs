@@ -114,8 +114,8 @@ namespace AldeRel
                 while (dr.Read())
                 {
                     string cmdstr = dr["Comando"].ToString();
-                    int psst = MainMod.drint(dr["Passo"]);
-                    string descst = dr["Descricao"].ToString();
+                    int passo = MainMod.drint(dr["Passo"]);
+                    string descPasso = dr["Descricao"].ToString();
                     #region Executa
                     try
                     {
@@ -127,8 +127,8 @@ namespace AldeRel
                     }
                     catch (Exception ex)
                     {
-                        WriteEventLog(ex, "ExecuteJobSteps", string.Format("Seller{0}\r\nStep {1}\r\nDescription{2}\r\nCommand{3}", vend, psst, descst, cmdstr), EventLogEntryType.Error);
-                        em = string.Format("exp_{0}\r\nStep{1}\r\nDescription{2}", ex.Message, psst.ToString(), descst);
+                        WriteEventLog(ex, "ExecuteJobSteps", string.Format("Seller{0}\r\nStep {1}\r\nDescription{2}\r\nCommand{3}", vend, passo, descPasso, cmdstr), EventLogEntryType.Error);
+                        em = string.Format("exp_{0}\r\nStep{1}\r\nDescription{2}", ex.Message, passo, descPasso);
                         break;
                     }
                     #endregion

@@ -500,49 +500,49 @@ namespace AldeRel {
                 sqlInsere.Append(")");
                 cmd_s.CommandText = sqlInsere.ToString();
                 try {
-                    var drz = cmd.ExecuteReader();
-                    while (drz.Read()) {
+                    var drProduto = cmd.ExecuteReader();
+                    while (drProduto.Read()) {
                         try { 
-                        cmd_s.Parameters["@Codigo"].Value = drz["Codigo"].ToString();
-                        cmd_s.Parameters["@Descricao"].Value = drz["Descricao"].ToString();
-                        cmd_s.Parameters["@Situacao"].Value = drz["Situacao"].ToString();
-                        cmd_s.Parameters["@Grupo"].Value = drz["Grupo"].ToString();
-                        cmd_s.Parameters["@Familia"].Value = drz["Familia"].ToString();
-                        cmd_s.Parameters["@SubFamilia"].Value = drz["SubFamilia"].ToString();
-                        cmd_s.Parameters["@UnidadeCompra"].Value = drz["UnidadeCompra"].ToString();
-                        cmd_s.Parameters["@UnidadeVenda"].Value = drz["UnidadeVenda"].ToString();
+                        cmd_s.Parameters["@Codigo"].Value = drProduto["Codigo"].ToString();
+                        cmd_s.Parameters["@Descricao"].Value = drProduto["Descricao"].ToString();
+                        cmd_s.Parameters["@Situacao"].Value = drProduto["Situacao"].ToString();
+                        cmd_s.Parameters["@Grupo"].Value = drProduto["Grupo"].ToString();
+                        cmd_s.Parameters["@Familia"].Value = drProduto["Familia"].ToString();
+                        cmd_s.Parameters["@SubFamilia"].Value = drProduto["SubFamilia"].ToString();
+                        cmd_s.Parameters["@UnidadeCompra"].Value = drProduto["UnidadeCompra"].ToString();
+                        cmd_s.Parameters["@UnidadeVenda"].Value = drProduto["UnidadeVenda"].ToString();
                         // Prices, VAT rates, Lote and Referencia pass through MainMod.drdecimal
                         // and drint before binding. FormulaLote, ControlaDataValidade_Fabrico and
                         // Incluido are bound raw, so a database null there is stored as NULL in
                         // SQLite.
-                        cmd_s.Parameters["@PrecoVenda1"].Value = MainMod.drdecimal(drz["PrecoVenda1"]);
-                        cmd_s.Parameters["@PrecoVenda2"].Value = MainMod.drdecimal(drz["PrecoVenda2"]);
-                        cmd_s.Parameters["@PrecoVenda3"].Value = MainMod.drdecimal(drz["PrecoVenda3"]);
-                        cmd_s.Parameters["@PrecoVenda4"].Value = MainMod.drdecimal(drz["PrecoVenda4"]);
-                        cmd_s.Parameters["@PrecoVenda5"].Value = MainMod.drdecimal(drz["PrecoVenda5"]);
-                        cmd_s.Parameters["@PrecoVenda6"].Value = MainMod.drdecimal(drz["PrecoVenda6"]);
-                        cmd_s.Parameters["@PrecoVenda7"].Value = MainMod.drdecimal(drz["PrecoVenda7"]);
-                        cmd_s.Parameters["@IvaTaxaVenda"].Value = MainMod.drdecimal(drz["IvaTaxaVenda"]);
-                        cmd_s.Parameters["@IvaTaxaCompra"].Value = MainMod.drdecimal(drz["IvaTaxaCompra"]);
-                        cmd_s.Parameters["@Lote"].Value = MainMod.drint(drz["Lote"]);
-                        cmd_s.Parameters["@Referencia"].Value = MainMod.drint(drz["Referencia"]);
-                        cmd_s.Parameters["@CodigoProForneceExterno"].Value = drz["CodigoProForneceExterno"].ToString();
-                        cmd_s.Parameters["@CodigoProForneceLocal"].Value = drz["CodigoProForneceLocal"].ToString();
-                        cmd_s.Parameters["@Medic"].Value = drz["Medic"].ToString();
-                        cmd_s.Parameters["@FormulaLote"].Value = drz["FormulaLote"];
-                        cmd_s.Parameters["@ControlaDataValidade_Fabrico"].Value = drz["ControlaDataValidade_Fabrico"];
-                        cmd_s.Parameters["@IvaIncluido"].Value = drz["Incluido"];
+                        cmd_s.Parameters["@PrecoVenda1"].Value = MainMod.drdecimal(drProduto["PrecoVenda1"]);
+                        cmd_s.Parameters["@PrecoVenda2"].Value = MainMod.drdecimal(drProduto["PrecoVenda2"]);
+                        cmd_s.Parameters["@PrecoVenda3"].Value = MainMod.drdecimal(drProduto["PrecoVenda3"]);
+                        cmd_s.Parameters["@PrecoVenda4"].Value = MainMod.drdecimal(drProduto["PrecoVenda4"]);
+                        cmd_s.Parameters["@PrecoVenda5"].Value = MainMod.drdecimal(drProduto["PrecoVenda5"]);
+                        cmd_s.Parameters["@PrecoVenda6"].Value = MainMod.drdecimal(drProduto["PrecoVenda6"]);
+                        cmd_s.Parameters["@PrecoVenda7"].Value = MainMod.drdecimal(drProduto["PrecoVenda7"]);
+                        cmd_s.Parameters["@IvaTaxaVenda"].Value = MainMod.drdecimal(drProduto["IvaTaxaVenda"]);
+                        cmd_s.Parameters["@IvaTaxaCompra"].Value = MainMod.drdecimal(drProduto["IvaTaxaCompra"]);
+                        cmd_s.Parameters["@Lote"].Value = MainMod.drint(drProduto["Lote"]);
+                        cmd_s.Parameters["@Referencia"].Value = MainMod.drint(drProduto["Referencia"]);
+                        cmd_s.Parameters["@CodigoProForneceExterno"].Value = drProduto["CodigoProForneceExterno"].ToString();
+                        cmd_s.Parameters["@CodigoProForneceLocal"].Value = drProduto["CodigoProForneceLocal"].ToString();
+                        cmd_s.Parameters["@Medic"].Value = drProduto["Medic"].ToString();
+                        cmd_s.Parameters["@FormulaLote"].Value = drProduto["FormulaLote"];
+                        cmd_s.Parameters["@ControlaDataValidade_Fabrico"].Value = drProduto["ControlaDataValidade_Fabrico"];
+                        cmd_s.Parameters["@IvaIncluido"].Value = drProduto["Incluido"];
                             
-                            cmd_s.Parameters["@Foto"].Value = drz["Foto"];
-                            cmd_s.Parameters["@Observa"].Value = drz["Observa"];
+                            cmd_s.Parameters["@Foto"].Value = drProduto["Foto"];
+                            cmd_s.Parameters["@Observa"].Value = drProduto["Observa"];
 
                             // Guarda a lista de excepções de controlo de stock
                             Conn_tosave.Open();
-                            cmd_s.Parameters["@ListaCtrlExistencia"].Value = cwalrero.ListaCtrlExistenciaProduto(Conn_tosave, drz["Codigo"].ToString());
+                            cmd_s.Parameters["@ListaCtrlExistencia"].Value = cwalrero.ListaCtrlExistenciaProduto(Conn_tosave, drProduto["Codigo"].ToString());
                             Conn_tosave.Close();
                             cmd_s.ExecuteNonQuery();
                         } catch (System.Exception excepcao) {
-                            drz.Close();
+                            drProduto.Close();
                             if (identifica.Trim().Length > 0) {
                                 if (oTrans != null) {
                                     oTrans.Rollback();
@@ -562,7 +562,7 @@ namespace AldeRel {
                             return result;
                         }
                     }
-                    drz.Close();
+                    drProduto.Close();
                 } catch (System.Exception excepcao) {
                     if (identifica.Trim().Length > 0) {
                         if (oTrans != null) {
@@ -623,44 +623,44 @@ namespace AldeRel {
                 sqlInsere.Append(")");
                 cmd_s.CommandText = sqlInsere.ToString();
                 try {
-                    var drz = cmd.ExecuteReader();
-                    while (drz.Read()) {
+                    var drProduto = cmd.ExecuteReader();
+                    while (drProduto.Read()) {
                         try { 
                             // Values are bound exactly as read, without conversion, so database
                             // nulls become SQLite NULLs.
-                            cmd_s.Parameters["@Produto"].Value = drz["Produto"];
-                            cmd_s.Parameters["@ProdutoComp"].Value = drz["ProdutoComp"];
-                            cmd_s.Parameters["@Armazem"].Value = drz["Armazem"];
-                            cmd_s.Parameters["@Quantidade"].Value = drz["Quantidade"];
-                            cmd_s.Parameters["@Preco"].Value = drz["Preco"];
-                            cmd_s.Parameters["@PrecoValor"].Value = drz["PrecoValor"];
-                            cmd_s.Parameters["@ValorFinal"].Value = drz["ValorFinal"];
-                            cmd_s.Parameters["@Controla"].Value = drz["Controla"];
-                            cmd_s.Parameters["@Observa"].Value = drz["Observa"];
-                            cmd_s.Parameters["@PrecoVigora"].Value = drz["PrecoVigora"];
-                            cmd_s.Parameters["@InibirMensagemAviso"].Value = drz["InibirMensagemAviso"];
-                            cmd_s.Parameters["@PrecoVigora_Comp"].Value = drz["PrecoVigora_Comp"];
-                            cmd_s.Parameters["@ArmazensConsiderar"].Value = drz["ArmazensConsiderar"];
-                            cmd_s.Parameters["@DataInicial"].Value = drz["DataInicial"];
-                            cmd_s.Parameters["@DataFinal"].Value = drz["DataFinal"];
-                            cmd_s.Parameters["@QtyCtrl"].Value = drz["QtyCtrl"];
-                            cmd_s.Parameters["@FormulaLote"].Value = drz["FormulaLote"];
-                            cmd_s.Parameters["@ControlaDataValidade_Fabrico"].Value = drz["ControlaDataValidade_Fabrico"];
+                            cmd_s.Parameters["@Produto"].Value = drProduto["Produto"];
+                            cmd_s.Parameters["@ProdutoComp"].Value = drProduto["ProdutoComp"];
+                            cmd_s.Parameters["@Armazem"].Value = drProduto["Armazem"];
+                            cmd_s.Parameters["@Quantidade"].Value = drProduto["Quantidade"];
+                            cmd_s.Parameters["@Preco"].Value = drProduto["Preco"];
+                            cmd_s.Parameters["@PrecoValor"].Value = drProduto["PrecoValor"];
+                            cmd_s.Parameters["@ValorFinal"].Value = drProduto["ValorFinal"];
+                            cmd_s.Parameters["@Controla"].Value = drProduto["Controla"];
+                            cmd_s.Parameters["@Observa"].Value = drProduto["Observa"];
+                            cmd_s.Parameters["@PrecoVigora"].Value = drProduto["PrecoVigora"];
+                            cmd_s.Parameters["@InibirMensagemAviso"].Value = drProduto["InibirMensagemAviso"];
+                            cmd_s.Parameters["@PrecoVigora_Comp"].Value = drProduto["PrecoVigora_Comp"];
+                            cmd_s.Parameters["@ArmazensConsiderar"].Value = drProduto["ArmazensConsiderar"];
+                            cmd_s.Parameters["@DataInicial"].Value = drProduto["DataInicial"];
+                            cmd_s.Parameters["@DataFinal"].Value = drProduto["DataFinal"];
+                            cmd_s.Parameters["@QtyCtrl"].Value = drProduto["QtyCtrl"];
+                            cmd_s.Parameters["@FormulaLote"].Value = drProduto["FormulaLote"];
+                            cmd_s.Parameters["@ControlaDataValidade_Fabrico"].Value = drProduto["ControlaDataValidade_Fabrico"];
                             cmd_s.ExecuteNonQuery();
                             // The component's own warehouse is used when it is set; otherwise the
                             // request's armazem is used. Example: a blank Armazem with a request
                             // of "A1" passes "A1;", while a component in "C3" passes "C3;". The
                             // trailing ';' matches the form armazem_s has above.
-                            string aCtrlStockArmazem = drz["Armazem"].ToString();
+                            string aCtrlStockArmazem = drProduto["Armazem"].ToString();
                             if (aCtrlStockArmazem.Trim().Length == 0) aCtrlStockArmazem = armazem;
                             // Each component is handed to
                             // AUTIL_Obras_Mov_Ins1_OL_ProdutosInventario together with the open
                             // SQLite connection and cwalrero. An exception from that call lands
                             // in the handler below and ends the whole method.
-                            AUTIL_Obras_Mov_Ins1_OL_ProdutosInventario(cwalrero, s, db, u, p, Conn_s, drz["produtoComp"].ToString(), string.Format("{0};", aCtrlStockArmazem));
+                            AUTIL_Obras_Mov_Ins1_OL_ProdutosInventario(cwalrero, s, db, u, p, Conn_s, drProduto["produtoComp"].ToString(), string.Format("{0};", aCtrlStockArmazem));
                         }
                         catch(System.Exception excepcao) { 
-                            drz.Close();
+                            drProduto.Close();
                             if (identifica.Trim().Length > 0) {
                                 if (oTrans != null) {
                                     oTrans.Rollback();
@@ -678,7 +678,7 @@ namespace AldeRel {
                             return result;
                         }
                     }
-                    drz.Close();
+                    drProduto.Close();
                 }
                 catch (System.Exception excepcao) {
                     if (identifica.Trim().Length > 0) {
@@ -724,21 +724,21 @@ namespace AldeRel {
                 sqlInsere.Append(")");
                 cmd_s.CommandText = sqlInsere.ToString();
                 try {
-                    var drz = cmd.ExecuteReader();
-                    while (drz.Read()) {
+                    var drProduto = cmd.ExecuteReader();
+                    while (drProduto.Read()) {
                         try { 
-                            cmd_s.Parameters["@Codigo"].Value = drz["Codigo"].ToString();
-                            cmd_s.Parameters["@Descricao"].Value = drz["Descricao"].ToString();
+                            cmd_s.Parameters["@Codigo"].Value = drProduto["Codigo"].ToString();
+                            cmd_s.Parameters["@Descricao"].Value = drProduto["Descricao"].ToString();
                             // Dates go across as text from ToString, so their format follows the
                             // service's current culture, and a null date becomes an empty string.
-                            cmd_s.Parameters["@DataValidade"].Value = drz["DataValidade"].ToString();
-                            cmd_s.Parameters["@DataFabrico"].Value = drz["DataFabrico"].ToString();
-                            cmd_s.Parameters["@Observa"].Value = drz["Observa"].ToString();
-                            cmd_s.Parameters["@Produto"].Value = drz["Produto"].ToString();
+                            cmd_s.Parameters["@DataValidade"].Value = drProduto["DataValidade"].ToString();
+                            cmd_s.Parameters["@DataFabrico"].Value = drProduto["DataFabrico"].ToString();
+                            cmd_s.Parameters["@Observa"].Value = drProduto["Observa"].ToString();
+                            cmd_s.Parameters["@Produto"].Value = drProduto["Produto"].ToString();
                             cmd_s.ExecuteNonQuery();
                         }
                         catch(System.Exception excepcao) { 
-                            drz.Close();
+                            drProduto.Close();
                             if (identifica.Trim().Length > 0) {
                                 if (oTrans != null) {
                                     oTrans.Rollback();
@@ -756,7 +756,7 @@ namespace AldeRel {
                             return result;
                         }
                     }
-                    drz.Close();
+                    drProduto.Close();
                 }
                 catch (System.Exception excepcao) {
                     if (identifica.Trim().Length > 0) {
@@ -799,15 +799,15 @@ namespace AldeRel {
                 sqlInsere.Append(")");
                 cmd_s.CommandText = sqlInsere.ToString();
                 try {
-                    var drz = cmd.ExecuteReader();
-                    while (drz.Read()) {
+                    var drProduto = cmd.ExecuteReader();
+                    while (drProduto.Read()) {
                         try { 
-                            cmd_s.Parameters["@Codigo"].Value = drz["Codigo"].ToString();
-                            cmd_s.Parameters["@Descricao"].Value = drz["Descricao"].ToString();
+                            cmd_s.Parameters["@Codigo"].Value = drProduto["Codigo"].ToString();
+                            cmd_s.Parameters["@Descricao"].Value = drProduto["Descricao"].ToString();
                             cmd_s.ExecuteNonQuery();
                         }
                         catch(System.Exception excepcao) { 
-                            drz.Close();
+                            drProduto.Close();
                             if (identifica.Trim().Length > 0) {
                                 if (oTrans != null) {
                                     oTrans.Rollback();
@@ -825,7 +825,7 @@ namespace AldeRel {
                             return result;
                         }
                     }
-                    drz.Close();
+                    drProduto.Close();
                 }
                 catch (System.Exception excepcao) {
                     if (identifica.Trim().Length > 0) {

@@ -380,7 +380,7 @@ namespace AldeRel
             retorno = "0";
             SQLiteConnection cnsqlite = new SQLiteConnection(MainMod.ConnStrDB(ficheiro));
             SqlConnection cn = new SqlConnection(MainMod.ConnStrManual(s, db, u, p));
-            SqlTransaction objsqt = null;
+            SqlTransaction transSql = null;
             try
             {
                 cnsqlite.Open();
@@ -397,10 +397,10 @@ namespace AldeRel
                 cmdsqlite.Dispose();
                 DataTable dttemp = new DataTable();
                 new SQLiteDataAdapter("Select * from ProdutosInventario Where Quantidade is not null", cnsqlite).Fill(dttemp);
-                objsqt = cn.BeginTransaction();
+                transSql = cn.BeginTransaction();
                 SqlCommand cmdsql = new SqlCommand();
                 cmdsql.Connection = cn;
-                cmdsql.Transaction = objsqt;
+                cmdsql.Transaction = transSql;
                 cmdsql.CommandText = "Insert into PDA_ProdutosInventarioContagem (Vendedor,Produto,Armazem,Localizacao,Lote,Estacao,Sexo,Referencia,Modelo,Cor,Tamanho,Comprimento,Fornece,Quantidade,Processado) Values (@Vendedor,@Produto,@Armazem,@Localizacao,@Lote,@Estacao,@Sexo,@Referencia,@Modelo,@Cor,@Tamanho,@Comprimento,@Fornece,@Quantidade,'N')";
                 foreach (DataRow dr in dttemp.Rows)
                 {
@@ -421,13 +421,13 @@ namespace AldeRel
                     cmdsql.Parameters.Add("@Quantidade", SqlDbType.Money).Value = MainMod.drdecimal(dr["quantidade"]);
                     cmdsql.ExecuteNonQuery();
                 }
-                objsqt.Commit();
+                transSql.Commit();
             }
             catch (Exception ErrObj)
             {
-                if (objsqt != null)
+                if (transSql != null)
                 {
-                    objsqt.Rollback();
+                    transSql.Rollback();
                 }
                 retorno = string.Format("exp_{0}", ErrObj.Message);
             }

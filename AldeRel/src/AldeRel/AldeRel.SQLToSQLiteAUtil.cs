@@ -482,18 +482,18 @@ namespace AldeRel
 			SQL1.Append(SQLfiltro.ToString());
 			SQL1.Append(" order by PRDT.Codigo,PRDT.Descricao,PRDT.Grupo,PRDT.Familia,PRDT.SubFamilia, TipoProduto");
 		    DataTable TabelaParam = new DataTable();
-		    SqlCommand Cmdps = new SqlCommand();
-		    Cmdps.Connection = SQLConn ;
-		    Cmdps.CommandText = "Select proddiversos,proddiversos2,ControlaQuant,controlaQuant_Diversos,controlaQuant_Servicos,controlaQuant_Portes from ParamGeral With (NoLock)" ;
-		    SqlDataAdapter daps = new SqlDataAdapter(Cmdps);
+		    SqlCommand cmdParamGeral = new SqlCommand();
+		    cmdParamGeral.Connection = SQLConn ;
+		    cmdParamGeral.CommandText = "Select proddiversos,proddiversos2,ControlaQuant,controlaQuant_Diversos,controlaQuant_Servicos,controlaQuant_Portes from ParamGeral With (NoLock)" ;
+		    SqlDataAdapter daParamGeral = new SqlDataAdapter(cmdParamGeral);
 		    try
 		    {
-		    daps.Fill(TabelaParam);
+		    daParamGeral.Fill(TabelaParam);
 		    }
 		    catch (Exception EE)
 		    {
-		    daps.Dispose();
-		    Cmdps.Dispose();
+		    daParamGeral.Dispose();
+		    cmdParamGeral.Dispose();
 		    SQLiteCmd.Dispose();
 		    SQLiteConn.Close();
 		    SQLiteConn.Dispose();

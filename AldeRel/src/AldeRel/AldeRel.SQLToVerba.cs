@@ -803,7 +803,7 @@ namespace AldeRel
             #endregion
 
             #region Popula "TabBonus"
-            List<string> LBoNU = new List<string>();
+            List<string> codigosBonus = new List<string>();
             try
             {
                 sqlserv_cmd2 = new SqlCommand();
@@ -863,7 +863,7 @@ namespace AldeRel
 
                     liteCmdInsert.CommandText = sbInsert.ToString();
                     liteCmdInsert.ExecuteNonQuery();
-                    LBoNU.Add(sqldr["codigo"].ToString());
+                    codigosBonus.Add(sqldr["codigo"].ToString());
                 }
 
                 sqldr.Close();
@@ -880,15 +880,14 @@ namespace AldeRel
             /*
              * Enviar apenas os bonus que foram inseridos em cima
              */
-            foreach (string RBoNU in LBoNU)
+            foreach (string codigoBonus in codigosBonus)
             {
-                string strCodigo = RBoNU;
                 try
                 {
 
                     sqlserv_cmd2 = new SqlCommand();
                     sqlserv_cmd2.Connection = sqlconnLocal;
-                    sqlserv_cmd2.Parameters.Add("@Codigo", SqlDbType.VarChar, 15).Value = strCodigo;
+                    sqlserv_cmd2.Parameters.Add("@Codigo", SqlDbType.VarChar, 15).Value = codigoBonus;
 
                     StringBuilder SQLserv = new StringBuilder();
                     SQLserv.Append("Select TabBonusPatamares.Codigo,TabBonusPatamares.LimiteMinimo,TabBonusPatamares.LimiteMaximo,TabBonusPatamares.BonusQuantidade  ");

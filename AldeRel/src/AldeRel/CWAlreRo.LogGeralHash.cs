@@ -601,7 +601,7 @@ namespace AldeRel
                     // yyyy-MM-ddTHH:mm:ss, so the signed timestamp has one fixed format whatever
                     // the server string looked like.
                     string DataHoraForm = DateTime.Parse(DataSys).ToString("yyyy-MM-ddTHH:mm:ss");
-                    string anork = Data.Substring(0, 4);
+                    string anoDoc = Data.Substring(0, 4);
                     // TotalDoc is formatted by MainMod.FDNum1 with 2 and then by
                     // MainMod.AlteraSepValorParaPonto. Any change to these helpers changes every
                     // signature produced from now on.
@@ -617,7 +617,7 @@ namespace AldeRel
 
                     cmd.Parameters.Add("@Tipo", SqlDbType.VarChar, 3).Value = Tipo;
                     cmd.Parameters.Add("@Numero", SqlDbType.VarChar, 8).Value = Numero;
-                    cmd.Parameters.Add("@Ano", SqlDbType.VarChar, 4).Value = anork;
+                    cmd.Parameters.Add("@Ano", SqlDbType.VarChar, 4).Value = anoDoc;
                     StringBuilder sb1 = new StringBuilder();
                     // The previous hash is the one on the highest-numbered document of the same
                     // type and year below this number. It is read from MovCliente for "C",
@@ -643,7 +643,7 @@ namespace AldeRel
                     // <year>/00000012;12.25;<previous hash>". Changing this layout breaks
                     // verification of the chain.
                     string Texto = "{0};{1};{2} {3}/{4};{5};{6}";
-                    Texto = string.Format(Texto, Data, DataHoraForm, Tipo, anork, Numero, TotalDocForm, Hashlast);
+                    Texto = string.Format(Texto, Data, DataHoraForm, Tipo, anoDoc, Numero, TotalDocForm, Hashlast);
 
                     // Each RSA component is stored encrypted in a static field and decrypted with
                     // Keyp before use. The same trailing constant is passed to every call.
