@@ -515,8 +515,7 @@ namespace AldeRelConfig
                 {
                     XmlElement svrNode = (XmlElement)childNode.AppendChild(doc.CreateElement("Server"));
                     // encode pwd
-                    byte[] encData_byte = new byte[lvwEmpresas.Items[i].SubItems[3].Text.Length];
-                    encData_byte = System.Text.Encoding.UTF8.GetBytes(lvwEmpresas.Items[i].SubItems[3].Text);
+                    byte[] encData_byte = System.Text.Encoding.UTF8.GetBytes(lvwEmpresas.Items[i].SubItems[3].Text);
                     string encodedData = Convert.ToBase64String(encData_byte);
 
                     XmlNode svrEleNode = svrNode.AppendChild(doc.CreateElement("ID"));

@@ -408,7 +408,7 @@ namespace AldeRel {
                     sqlCmd.Dispose();
                     sqlConn.Close();
                     sqlConn.Dispose();
-                    return string.Format("exp_No settings found for user!");
+                    return "exp_No settings found for user!";
                 }
 
                 StringBuilder sqlBuilder = new StringBuilder();

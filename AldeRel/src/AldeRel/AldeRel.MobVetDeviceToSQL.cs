@@ -16,16 +16,12 @@ namespace AldeRel
         {
 
             string fullpath = ServerFilePath(db_filename);
-            string res = "";
             FileStream fs = File.Open(fullpath, FileMode.Open);
             byte[] db_data = new byte[fs.Length];
             fs.Read(db_data, 0, (int)fs.Length);
             fs.Close();
             File.Delete(fullpath);
-            res = MobVetDeviceToSQL(pp, Vendedor, s, db, u, p, db_filename, db_data);
-
-
-            return res;
+            return MobVetDeviceToSQL(pp, Vendedor, s, db, u, p, db_filename, db_data);
         }
 
         public string MobVetDeviceToSQL(int pp, string Vendedor, string s, string db, string u, string p, string db_filename, byte[] db_data)

@@ -54,7 +54,7 @@ namespace AldeRel {
                 try {
                     record_Count = MainMod.drint(tmpCmd.ExecuteScalar());
                     if (record_Count != 0) {
-                        tmpCmd.CommandText = string.Format("Select Count(NumRegisto) from TabJobs Where Vendedor=@Vendedor");
+                        tmpCmd.CommandText = "Select Count(NumRegisto) from TabJobs Where Vendedor=@Vendedor";
                         tmpCmd.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
                         record_Count = MainMod.drint(tmpCmd.ExecuteScalar());
                     }

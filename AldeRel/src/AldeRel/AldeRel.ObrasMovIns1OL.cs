@@ -243,7 +243,7 @@ namespace AldeRel {
                     cmd.Dispose();
                     Conn.Close();
                     Conn.Dispose();
-                    result = string.Format("exp_Produto Inexistente");
+                    result = "exp_Produto Inexistente";
                     break;
                 }
                 cmd = new System.Data.SqlClient.SqlCommand();

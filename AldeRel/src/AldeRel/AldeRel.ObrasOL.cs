@@ -595,8 +595,7 @@ namespace AldeRel
             }
             catch (Exception exception)
             {
-                string str2 = string.Format("exp_{0}", exception.Message);
-                return str2;
+                return string.Format("exp_{0}", exception.Message);
             }
             if (cliente.Trim().Length == 0)
             {

@@ -112,7 +112,7 @@ namespace AldeRel
                     myResult = MainMod.drint(cmdSQLJobs.ExecuteScalar());
                     if (myResult != 0)
                     {
-                        cmdSQLJobs.CommandText = string.Format("Select Count(NumRegisto) from TabJobs Where Vendedor=@Vendedor");
+                        cmdSQLJobs.CommandText = "Select Count(NumRegisto) from TabJobs Where Vendedor=@Vendedor";
                         cmdSQLJobs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
                         myResult = MainMod.drint(cmdSQLJobs.ExecuteScalar());
                     }
@@ -402,7 +402,7 @@ namespace AldeRel
                     myResult = MainMod.drint(cmdSQLJobs.ExecuteScalar());
                     if (myResult != 0)
                     {
-                        cmdSQLJobs.CommandText = string.Format("Select Count(NumRegisto) from TabJobs Where Vendedor=@Vendedor");
+                        cmdSQLJobs.CommandText = "Select Count(NumRegisto) from TabJobs Where Vendedor=@Vendedor";
                         cmdSQLJobs.Parameters.Add("@Vendedor", SqlDbType.VarChar, 2).Value = Vendedor;
                         myResult = MainMod.drint(cmdSQLJobs.ExecuteScalar());
                     }

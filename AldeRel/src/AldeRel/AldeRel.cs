@@ -118,7 +118,7 @@ namespace AldeRel
                         {
                             // q still carries @v from the delete; SqlClient sends both parameters
                             // and this text only refers to @Vendedor.
-                            q.CommandText = string.Format("Select Count(NumRegisto) from TabJobs Where Vendedor=@Vendedor");
+                            q.CommandText = "Select Count(NumRegisto) from TabJobs Where Vendedor=@Vendedor";
                             q.Parameters.Add("@Vendedor",SqlDbType.VarChar,2).Value=Vendedor;
                             iAux = MainMod.drint(q.ExecuteScalar());
                         }
