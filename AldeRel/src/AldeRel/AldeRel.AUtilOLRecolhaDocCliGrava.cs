@@ -412,18 +412,9 @@ namespace AldeRel
                 {
                     return string.Format("exp_{0}", "Invalid file name!");
                 }
-                try
+                using (FileStream fileStream = new FileStream(path, FileMode.Create))
                 {
-                    using (FileStream fileStream = new FileStream(path, FileMode.Create))
-                    {
                     fileStream.Write(buffer, 0, buffer.Length);
-                    fileStream.Close();
-                    }
-                }
-                catch (Exception ex)
-                {
-                    message = ex.Message;
-                    throw;
                 }
                 CWAlreRo alrero = new CWAlreRo();
                 alrero.Init(s, db, u, p, utilizador, "");

@@ -29,16 +29,9 @@ using System.IO;
             // Write file to disk
 
 
-            try
+            using (FileStream fsDestino = new FileStream(filename, FileMode.Create))
             {
-                FileStream fsDestino = new FileStream(filename, FileMode.Create);
-                try { fsDestino.Write(buffer, 0, buffer.Length); }
-                finally { fsDestino.Close(); }
-            }
-            catch (Exception e)
-            {
-                mErro = e.Message;
-                throw;
+                fsDestino.Write(buffer, 0, buffer.Length);
             }
 
 

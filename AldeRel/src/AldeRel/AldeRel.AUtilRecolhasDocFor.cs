@@ -207,15 +207,8 @@ namespace AldeRel {
 
                 // le-se a base de dados do campo da apk e guarda-se num ficheiro na pasta de trabalho
                 byte[] arrDb = db_data;
-                try {
-
-                    using (FileStream fsDestino = new FileStream(sTargetFile, FileMode.Create)) {
-                        fsDestino.Write(arrDb, 0, arrDb.Length);
-                        fsDestino.Close();
-                    }
-                } catch (Exception ex) {
-                    result = ex.Message;
-                    throw;
+                using (FileStream fsDestino = new FileStream(sTargetFile, FileMode.Create)) {
+                    fsDestino.Write(arrDb, 0, arrDb.Length);
                 }
 
                 // abre-se a ligação sqlite ao ficheiro da base de dados do dispositivo

@@ -36,20 +36,10 @@ namespace AldeRel
                     throw new UnauthorizedAccessException("Invalid file name: " + db_filename);
                 }
 
-                try
+                // gravar ficheiro; um erro ao guardar vai para o catch de fora
+                using (FileStream newFile = new FileStream(fileName, FileMode.Create))
                 {
-                    // gravar ficheiro
-                    using (FileStream newFile = new FileStream(fileName, FileMode.Create))
-                    {
                     newFile.Write(data, 0, data.Length);
-                    newFile.Close();
-                    }
-                }
-                catch (Exception ex)
-                {
-                    // erro ao guardar ficheiro
-                    myRetorno = "exp_" + ex.Message;
-                    return myRetorno;
                 }
 
                 CWAlreRo MyAlreRo = new CWAlreRo();
