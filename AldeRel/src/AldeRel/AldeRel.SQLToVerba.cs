@@ -204,21 +204,7 @@ namespace AldeRel
                 SQLserv_dr.Dispose();
                 if (!foundUserConfig)
                 {
-                    sqlconnLocal.Close();
-                    sqlconnLocal.Dispose();
-
-                    liteConn.Close();
-                    liteConn.Dispose();
-
-                    try
-                    {
-                        File.Delete(path);
-                    }
-                    catch
-                    {
-
-                    }
-
+                    FechaLigacoes(sqlconnLocal, liteConn, path);
                     return "exp_" + "Associated user settings not found";
                 }
             }
