@@ -42,7 +42,7 @@ namespace AldeRel
 
         private string CriaDatabaseInventario(string v, string s, string db, ref string filecreated)
         {
-            string path = string.Format("{0}\\{1}-{4}_{2}_{3}.db3", MainMod.GetServerBasePath(), DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"), db, v, Guid.NewGuid().ToString("N"));
+            string path = CaminhoDatabase(db, v);
             filecreated = path;
             string connectionString = string.Format("Data Source={0};", path);
 

@@ -10,9 +10,14 @@
     {
         public partial class AldeRel : EN_IAndroidImport
         {
+            // The file's name holds the time, a unique part, db and v, so two requests in the same second get two files.
+            private static string CaminhoDatabase(string db, string v)
+            {
+                return string.Format("{0}\\{1}-{4}_{2}_{3}.db3", MainMod.GetServerBasePath(), DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"), db, v, Guid.NewGuid().ToString("N"));
+            }
+
             private string CriaDatabase(string v, string s, string db, ref string filecreated)
             {
-                string basepath;
                 string path;
                 string connectionString;
 
@@ -20,9 +25,7 @@
                 SQLiteCommand myCommand ;
                 StringBuilder myBuilder;
 
-                basepath = MainMod.GetServerBasePath();
-
-                path = string.Format("{0}\\{1}-{4}_{2}_{3}.db3", basepath, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"), db, v, Guid.NewGuid().ToString("N"));
+                path = CaminhoDatabase(db, v);
                 filecreated = path;
 
                 connectionString = string.Format("Data Source={0};", path);
@@ -627,7 +630,6 @@
             
             private string CriaDatabase_img(string v, string s, string db, ref string filecreated)
             {
-                string basepath;
                 string path;
                 string connectionString;
 
@@ -635,8 +637,7 @@
                 SQLiteCommand myCommand;
                 StringBuilder myBuilder;
 
-                basepath = MainMod.GetServerBasePath();
-                path = string.Format("{0}\\{1}-{4}_{2}_{3}.db3", basepath, DateTime.Now.ToString("yyyy_MM_dd_HH_mm_ss"), db, v, Guid.NewGuid().ToString("N"));
+                path = CaminhoDatabase(db, v);
                 filecreated = path;
 
                 connectionString = string.Format("Data Source={0};", path);
