@@ -82,6 +82,25 @@ namespace Tests
         }
 
         [Fact]
+        public void Exports_give_up_on_a_job_that_writes_no_pda_config_row_and_release_the_seller()
+        {
+            AldeRel.AldeRel svc = f.Service(2);
+            string r = ServiceFixture.Within(() => svc.MobVetSQLToDevice("", "V5", "", f.SqlServer, ServiceFixture.Db, ServiceFixture.Login, ServiceFixture.Password));
+            Assert.StartsWith("exp_", r);
+            Assert.Contains("no pda_config row for seller V5 in 2 seconds", r);
+            string fn = svc.MobVetSQLToDevice_new("", "V5", "", f.SqlServer, ServiceFixture.Db, ServiceFixture.Login, ServiceFixture.Password);
+            r = ServiceFixture.Within(() =>
+            {
+                string c;
+                while ((c = svc.CheckFile(0, fn)).Length == 0) Thread.Sleep(100);
+                return c;
+            });
+            Assert.StartsWith("exp_", r);
+            Assert.Contains("no pda_config row for seller V5 in 2 seconds", r);
+            Assert.Equal(0, f.Query("Select count(*) from tempdb..sysobjects where name like '%erpvendedorV5%'").Rows[0][0]);
+        }
+
+        [Fact]
         public void MobVetDeviceToSQL_and_new_end_in_the_licence_refusal()
         {
             byte[] data = Convert.FromBase64String(Export("V1"));

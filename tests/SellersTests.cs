@@ -76,6 +76,23 @@ namespace Tests
         }
 
         [Fact]
+        public void Exports_give_up_on_a_job_that_writes_no_pda_config_row_and_release_the_seller()
+        {
+            AldeRel.AldeRel svc = f.Service(2);
+            var exports = new Func<string>[] {
+                () => svc.SQLToDevice("", "S7", "", f.SqlServer, "erp", "sa", "secret"),
+                () => svc.SQLToDeviceImg("", "S7", "", f.SqlServer, "erp", "sa", "secret"),
+                () => svc.SQLToDeviceInv("", "S7", "", f.SqlServer, "erp", "sa", "secret") };
+            foreach (Func<string> export in exports)
+            {
+                string r = ServiceFixture.Within(export);
+                Assert.StartsWith("exp_", r);
+                Assert.Contains("no pda_config row for seller S7 in 2 seconds", r);
+            }
+            Assert.Equal(0, f.Query("Select count(*) from tempdb..sysobjects where name like '%erpvendedorS7%'").Rows[0][0]);
+        }
+
+        [Fact]
         public void SQLToDeviceImg_copies_the_sellers_product_images()
         {
             string r = f.Client.SQLToDeviceImg("", "S3", "", f.SqlServer, "erp", "sa", "secret");

@@ -59,6 +59,23 @@ namespace Tests
             Client = new ChannelFactory<EN_IAndroidImport>(binding, new EndpointAddress(string.Format("http://127.0.0.1:{0}/", ServicePort))).CreateChannel();
         }
 
+        // The service object itself, as the host creates it, waiting at most cmdTimeout seconds for an export job.
+        public AldeRel.AldeRel Service(int cmdTimeout)
+        {
+            typeof(MainMod).GetField("m_FilePath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, FilePath);
+            var svc = new AldeRel.AldeRel();
+            typeof(AldeRel.AldeRel).GetField("cmdTimeout", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(svc, cmdTimeout);
+            return svc;
+        }
+
+        // The call's result, failing the test when it has not come back in a minute.
+        public static string Within(Func<string> call)
+        {
+            var t = System.Threading.Tasks.Task.Run(call);
+            Assert.True(t.Wait(TimeSpan.FromMinutes(1)), "no answer in a minute");
+            return t.Result;
+        }
+
         // Runs a query on the stand-in (as the service's code would) and returns its rows.
         public System.Data.DataTable Query(string sql, string db = Db)
         {

@@ -1,9 +1,10 @@
 -- Sellers family (sellers S1-S5, customers SC*, products SP*): the PDA_* staging the sellers' jobs read, and the seller job steps.
--- S1: TabJobs path (step 1 drops a stale customer, step 2 refills pda_config); S2: SQL Agent job (msdb.sellers.sql); S3: images; S4: a failing step.
+-- S1: TabJobs path (step 1 drops a stale customer, step 2 refills pda_config); S2: SQL Agent job (msdb.sellers.sql); S3: images; S4: a failing step; S7: a step that writes no pda_config row.
 INSERT INTO TabJobs (Vendedor, Passo, Descricao, Comando) VALUES ('S1', 2, 'Config', 'Insert into PDA_Config (Vendedor, NomeEmpresa, Armazem, VendedorDescricao, DecimaisPreco, DecimaisQuantidade, DecimaisGeral) Values (''S1'', ''Sellers Lda'', ''A1'', ''Vendedor S1'', 2, 3, 2)')
 INSERT INTO TabJobs (Vendedor, Passo, Descricao, Comando) VALUES ('S1', 1, 'Clientes', 'Delete from PDA_Clientes where Vendedor=''S1'' and Codigo=''SC9''')
 INSERT INTO TabJobs (Vendedor, Passo, Descricao, Comando) VALUES ('S3', 1, 'Config', 'Insert into PDA_Config (Vendedor, NomeEmpresa) Values (''S3'', ''Sellers Lda'')')
 INSERT INTO TabJobs (Vendedor, Passo, Descricao, Comando) VALUES ('S4', 1, 'Broken', 'Insert into PDA_NoSuchTable (Vendedor) Values (''S4'')')
+INSERT INTO TabJobs (Vendedor, Passo, Descricao, Comando) VALUES ('S7', 1, 'Nothing', 'Delete from PDA_Config where Vendedor=''S7''')
 INSERT INTO PDA_Config (Vendedor, NomeEmpresa) VALUES ('S1', 'stale row the export deletes')
 INSERT INTO PDA_Clientes (Vendedor, Codigo, Descricao, Localidade, Saldo) VALUES ('S1', 'SC1', 'Cliente Um', 'Braga', 10.5)
 INSERT INTO PDA_Clientes (Vendedor, Codigo, Descricao, Localidade, Saldo) VALUES ('S1', 'SC2', 'Cliente Dois', 'Porto', 0)

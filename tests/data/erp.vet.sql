@@ -1,8 +1,9 @@
--- MobilVet (seller V1), inventory (V2) and Vendedores (V3) jobs; V9's step fails.
+-- MobilVet (seller V1), inventory (V2) and Vendedores (V3) jobs; V9's step fails; V5's step writes no pda_config row.
 INSERT INTO TabJobs (Vendedor, Passo, Descricao, Comando) VALUES ('V1', 1, 'Config', 'Insert into PDA_Config (Vendedor, NomeEmpresa, Armazem, DecimaisPreco, DecimaisQuantidade, DecimaisGeral) Values (''V1'', ''Vet Lda'', ''V01'', 2, 2, 2)')
 INSERT INTO TabJobs (Vendedor, Passo, Descricao, Comando) VALUES ('V2', 1, 'Config', 'Insert into PDA_Config (Vendedor, NomeEmpresa, Armazem) Values (''V2'', ''Inv Lda'', ''V02'')')
 INSERT INTO TabJobs (Vendedor, Passo, Descricao, Comando) VALUES ('V3', 1, 'Config', 'Insert into PDA_Config (Vendedor, NomeEmpresa, Armazem) Values (''V3'', ''Vend Lda'', ''V03'')')
 INSERT INTO TabJobs (Vendedor, Passo, Descricao, Comando) VALUES ('V9', 1, 'Broken step', 'Insert into PDA_NoSuchTable (Vendedor) Values (''V9'')')
+INSERT INTO TabJobs (Vendedor, Passo, Descricao, Comando) VALUES ('V5', 1, 'Nothing', 'Delete from PDA_Config where Vendedor=''V5''')
 GO
 INSERT INTO PDA_Clientes (Vendedor, Codigo, Descricao, Localidade, Grupo, Saldo) VALUES ('V1', 'VC1', 'Quinta do Vale', 'Beja', 'VG1', 10)
 INSERT INTO PDA_Clientes (Vendedor, Codigo, Descricao, Localidade, Saldo) VALUES ('V1', 'VC2', 'Herdade Nova', 'Evora', 0)

@@ -93,6 +93,7 @@ namespace AldeRel {
                 return b;
             }
             SqlCommand cmdConfigSql;
+            DateTime limite = DateTime.Now.AddSeconds(cmdTimeout);
             while (true) {
                 cmdConfigSql = new SqlCommand();
                 cmdConfigSql.Connection = cnnSql;
@@ -101,6 +102,7 @@ namespace AldeRel {
                 int nRecordsConfig = (int)cmdConfigSql.ExecuteScalar();
                 cmdConfigSql.Dispose();
                 if (nRecordsConfig != 0) break;
+                if (DateTime.Now > limite) throw new TimeoutException(string.Format("The export job wrote no pda_config row for seller {0} in {1} seconds.", Vendedor, cmdTimeout));
                 MainMod.Espera(2000);
             }
             cmdConfigSql.Parameters.Clear();

@@ -152,6 +152,7 @@ namespace AldeRel
 
 
                 bool error = true;
+                DateTime limite = DateTime.Now.AddSeconds(cmdTimeout);
                 do
                 {
                     myCmd = new SqlCommand();
@@ -162,6 +163,7 @@ namespace AldeRel
                     myCmd.Dispose();
 
                     if (count != 0) error = false;
+                    else if (DateTime.Now > limite) throw new TimeoutException(string.Format("The export job wrote no pda_config row for seller {0} in {1} seconds.", myArg.vendedor, cmdTimeout));
                     else MainMod.Espera(2000);
                 }
                 while (error);

@@ -174,8 +174,9 @@ namespace AldeRel
 
             SqlCommand cmdTmp;
             // Rechecks pda_config every MainMod.Espera(2000) until a row for the Vendedor appears.
-            // There is no iteration limit, so the call leaves the loop only when a row appears or
-            // the query throws.
+            // After cmdTimeout seconds without one the job is taken as failed: the exception goes to
+            // the outer catch, which returns the error and frees the Vendedor.
+            DateTime limite = DateTime.Now.AddSeconds(cmdTimeout);
             while (true)
             {
                 cmdTmp = new SqlCommand();
@@ -186,6 +187,8 @@ namespace AldeRel
                 cmdTmp.Dispose();
                 if (Tmp != 0)
                     break;
+                if (DateTime.Now > limite)
+                    throw new TimeoutException(string.Format("The export job wrote no pda_config row for seller {0} in {1} seconds.", Vendedor, cmdTimeout));
                 MainMod.Espera(2000);
             }
 
@@ -457,8 +460,9 @@ namespace AldeRel
             }
 
             // Waits for the export to write a pda_config row for this Vendedor, checking every
-            // MainMod.Espera(2000), with no iteration limit.
+            // MainMod.Espera(2000), for at most cmdTimeout seconds as in SQLToDeviceImg.
             SqlCommand cmdTmp;
+            DateTime limite = DateTime.Now.AddSeconds(cmdTimeout);
             while (true)
             {
                 cmdTmp = new SqlCommand();
@@ -469,6 +473,8 @@ namespace AldeRel
                 cmdTmp.Dispose();
                 if (Tmp != 0)
                     break;
+                if (DateTime.Now > limite)
+                    throw new TimeoutException(string.Format("The export job wrote no pda_config row for seller {0} in {1} seconds.", Vendedor, cmdTimeout));
                 MainMod.Espera(2000);
             }
 

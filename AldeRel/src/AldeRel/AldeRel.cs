@@ -189,9 +189,11 @@ namespace AldeRel
                 }
 
                 // Polls until this seller has at least one pda_config row, calling
-                // MainMod.Espera(2000) between attempts; a non-zero count is the loop's only exit.
+                // MainMod.Espera(2000) between attempts; after cmdTimeout seconds without one the
+                // job is taken as failed and the outer catch returns the error and frees the seller.
                 // With nolock the count can see rows the job has not yet committed, so the copy
                 // may start while the job is still writing.
+                DateTime limite = DateTime.Now.AddSeconds(cmdTimeout);
                 for (; ; )
                 {
                     q = new SqlCommand();
@@ -206,6 +208,8 @@ namespace AldeRel
                     q.Dispose();
                     if (i != 0)
                         break;
+                    if (DateTime.Now > limite)
+                        throw new TimeoutException(string.Format("The export job wrote no pda_config row for seller {0} in {1} seconds.", Vendedor, cmdTimeout));
                     MainMod.Espera(2000);
                 }
 
