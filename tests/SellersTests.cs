@@ -93,6 +93,33 @@ namespace Tests
         }
 
         [Fact]
+        public void Exports_drop_the_PDA_table_another_session_left_for_the_seller()
+        {
+            AldeRel.AldeRel svc = f.Service(600);
+            var exports = new[] {
+                Tuple.Create("S1", new Func<string>(() => svc.SQLToDevice("", "S1", "", f.SqlServer, "erp", "sa", "secret"))),
+                Tuple.Create("S3", new Func<string>(() => svc.SQLToDeviceImg("", "S3", "", f.SqlServer, "erp", "sa", "secret"))),
+                Tuple.Create("V2", new Func<string>(() => svc.SQLToDeviceInv("", "V2", "", f.SqlServer, "erp", "sa", "secret"))),
+                Tuple.Create("V1", new Func<string>(() => svc.MobVetSQLToDevice("", "V1", "", f.SqlServer, "erp", "sa", "secret"))),
+                Tuple.Create("V1", new Func<string>(() =>
+                {
+                    string fn = svc.MobVetSQLToDevice_new("", "V1", "", f.SqlServer, "erp", "sa", "secret"), c;
+                    while ((c = svc.CheckFile(0, fn)).Length == 0) System.Threading.Thread.Sleep(100);
+                    return c;
+                })) };
+            foreach (var export in exports)
+                using (var c = new System.Data.SqlClient.SqlConnection(string.Format("Data Source={0};Initial Catalog=erp;User ID=sa;password=secret", f.SqlServer)))
+                {
+                    // The export's table held by another session, as an idle pooled connection keeps it after an earlier export.
+                    c.Open();
+                    string t = "##PDA" + export.Item1 + "ERP";
+                    new System.Data.SqlClient.SqlCommand("if not exists (select * from tempdb..sysobjects where name='" + t + "') Create Table [" + t + "] (NumRegisto int)", c).ExecuteNonQuery();
+                    string r = ServiceFixture.Within(export.Item2);
+                    Assert.False(r.StartsWith("exp_"), r);
+                }
+        }
+
+        [Fact]
         public void SQLToDeviceImg_copies_the_sellers_product_images()
         {
             string r = f.Client.SQLToDeviceImg("", "S3", "", f.SqlServer, "erp", "sa", "secret");

@@ -15,6 +15,7 @@ namespace SqlServerStub
 
         private static int lastSpid = 50;
         private static long lastTran;
+        private static readonly Dictionary<string, int> globalOwners = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);   // ## table -> spid of the session that created it
 
         private readonly TcpClient client;
         private readonly NetworkStream net;       // null for a session inside the server
@@ -178,7 +179,9 @@ namespace SqlServerStub
                 try { Catalog.Exec(conn, "ROLLBACK"); } catch (SQLiteException) { }
                 tran = null;
             }
-            List<string> drop = new List<string>(globals);
+            List<string> drop;
+            int owner;   // a ## table another session dropped and created again is that session's now
+            lock (globalOwners) drop = globals.FindAll(g => globalOwners.TryGetValue(g, out owner) && owner == spid && globalOwners.Remove(g));
             globals.Clear();
             using (SQLiteCommand cmd = new SQLiteCommand("SELECT name FROM " + tschema + ".sqlite_master WHERE type='table' AND substr(name, -@n) = @s", conn))
             {
@@ -305,9 +308,11 @@ namespace SqlServerStub
             catch (TdsError) { throw; }
             catch (Exception e) { throw new TdsError(102, e.Message); }
             int done = inProc ? 0xFF : 0xFD;
+            bool skip = false;
             foreach (TSqlStatement s in list)
             {
                 CheckAttention();
+                if (skip) { skip = false; continue; }
                 try
                 {
                     switch (s.Kind)
@@ -338,6 +343,7 @@ namespace SqlServerStub
                         case "commit": Commit(); w.Done(done, 1, 0, 0); break;
                         case "rollback": Rollback(); w.Done(done, 1, 0, 0); break;
                         case "use": Use(s.Sql); w.Done(done, 1, 0, 0); break;
+                        case "if": skip = Convert.ToInt64(Eval("CASE WHEN " + s.Sql + " THEN 1 ELSE 0 END", vars)[0]) == 0; break;
                         case "return":
                             if (s.Sql == null) return 0;
                             object rv = Tds.Convert(Eval(s.Sql, vars)[0], "int");
@@ -539,6 +545,7 @@ namespace SqlServerStub
             {
                 int a = t.IndexOf(tschema + ".\"##", StringComparison.OrdinalIgnoreCase) + tschema.Length + 2;
                 globals.Add(t.Substring(a, t.IndexOf('"', a) - a));
+                lock (globalOwners) globalOwners[globals[globals.Count - 1]] = spid;
             }
             w.Done(done, curCmd != 0 ? 0x11 : 1, curCmd, curCmd != 0 ? n : 0);
         }

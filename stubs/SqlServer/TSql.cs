@@ -11,8 +11,9 @@ namespace SqlServerStub
 {
     internal sealed class TSqlStatement
     {
-        public string Kind;   // "sql" | "exec" | "createproc" | "begintran" | "commit" | "rollback" | "return" | "use" | "noop"
-        public string Sql;    // sql: SQLite text (params stay as @name); return: SQLite expression for the status, or null; use: the db name
+        public string Kind;   // "sql" | "exec" | "createproc" | "begintran" | "commit" | "rollback" | "return" | "use" | "if" | "noop"
+        public string Sql;    // sql: SQLite text (params stay as @name); return: SQLite expression for the status, or null; use: the db name;
+                              // if: the SQLite condition that decides whether the next statement runs
         public bool IsQuery;  // sql: true when it yields rows (a SELECT, incl. WITH/UNION)
         public string Name;   // exec / createproc: procedure name without schema/db prefix
         public List<KeyValuePair<string, string>> Args;       // exec: (parameter name with @, or null when positional; SQLite expression text of the value)
@@ -208,6 +209,7 @@ namespace SqlServerStub
             else if (a == "set" || a == "print" || a == "end" || a == "dbcc" || a == "grant") st.Kind = "noop";
             else if (a == "use") st.Sql = ts.Count > 1 ? ts[1].T : "";
             else if (a == "return") st.Sql = ts.Count > 1 ? Emit(Rw(Tree(ts.Skip(1)), map)) : null;
+            else if (a == "if") { st.Kind = "if"; st.Sql = Emit(Rw(Tree(ts.Skip(1)), map)); }
             else if (st.Kind == "sql")
             {
                 var xs = Tree(ts);

@@ -106,8 +106,9 @@ namespace AldeRel {
                 MainMod.Espera(2000);
             }
             cmdConfigSql.Parameters.Clear();
-            cmdConfigSql.CommandText = String.Format(" create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null" +
-                ",Datasys DateTime null CONSTRAINT [DF_{0}_datasys]  DEFAULT (getdate()) )", Vendedor.ToUpper().Replace("]", "]]"), db.ToUpper().Replace("]", "]]"));//grava a tabela global
+            cmdConfigSql.Parameters.AddWithValue("@Tabela", "##PDA" + Vendedor.ToUpper() + db.ToUpper());
+            cmdConfigSql.CommandText = String.Format(" if exists (select * from tempdb..sysobjects where name=@Tabela) drop table [##PDA{0}{1}] create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null" +
+                ",Datasys DateTime null CONSTRAINT [DF_{0}{1}_datasys]  DEFAULT (getdate()) )", Vendedor.ToUpper().Replace("]", "]]"), db.ToUpper().Replace("]", "]]"));//grava a tabela global
             cmdConfigSql.ExecuteNonQuery();
 
             //Executa Codigo dos Servicos da Machine

@@ -169,7 +169,8 @@ namespace AldeRel
                 while (error);
 
 
-                myCmd.CommandText = string.Format(" create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null,Datasys DateTime null CONSTRAINT [DF_{0}_datasys]  DEFAULT (getdate()) )",myArg.vendedor.ToUpper().Replace("]", "]]"),myArg.db.ToUpper().Replace("]", "]]"));
+                myCmd.Parameters.AddWithValue("@Tabela", "##PDA" + myArg.vendedor.ToUpper() + myArg.db.ToUpper());
+                myCmd.CommandText = string.Format(" if exists (select * from tempdb..sysobjects where name=@Tabela) drop table [##PDA{0}{1}] create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null,Datasys DateTime null CONSTRAINT [DF_{0}{1}_datasys]  DEFAULT (getdate()) )",myArg.vendedor.ToUpper().Replace("]", "]]"),myArg.db.ToUpper().Replace("]", "]]"));
                 myCmd.ExecuteNonQuery();
 
                 SqlCommand cmd1 = new SqlCommand();

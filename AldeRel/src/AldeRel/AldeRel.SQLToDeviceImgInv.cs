@@ -193,9 +193,11 @@ namespace AldeRel
             }
 
             // Creates a global temporary table named from the upper-cased Vendedor and db.
-            // Vendedor "a1" and db "Loja" give [##PDAA1LOJA] with constraint DF_A1_datasys, and
-            // any "]" in either part is doubled so it stays inside the brackets.
-            cmdTmp.CommandText = string.Format(" create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null,Datasys DateTime null CONSTRAINT [DF_{0}_datasys]  DEFAULT (getdate()) )", EscapeBracketedName(Vendedor.ToUpper()), EscapeBracketedName(db.ToUpper()));
+            // Vendedor "a1" and db "Loja" give [##PDAA1LOJA] with constraint DF_A1LOJA_datasys, and
+            // any "]" in either part is doubled so it stays inside the brackets. A table of that
+            // name left by an earlier export in an idle pooled session is dropped first.
+            cmdTmp.Parameters.AddWithValue("@Tabela", "##PDA" + Vendedor.ToUpper() + db.ToUpper());
+            cmdTmp.CommandText = string.Format(" if exists (select * from tempdb..sysobjects where name=@Tabela) drop table [##PDA{0}{1}] create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null,Datasys DateTime null CONSTRAINT [DF_{0}{1}_datasys]  DEFAULT (getdate()) )", EscapeBracketedName(Vendedor.ToUpper()), EscapeBracketedName(db.ToUpper()));
             cmdTmp.ExecuteNonQuery();
 
             SqlCommand cmd;
@@ -480,7 +482,8 @@ namespace AldeRel
 
             // Creates the ##PDA global temporary table from the upper-cased Vendedor and db names
             // with "]" doubled, the same as in SQLToDeviceImg.
-            cmdTmp.CommandText = string.Format(" create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null,Datasys DateTime null CONSTRAINT [DF_{0}_datasys]  DEFAULT (getdate()) )", EscapeBracketedName(Vendedor.ToUpper()), EscapeBracketedName(db.ToUpper()));
+            cmdTmp.Parameters.AddWithValue("@Tabela", "##PDA" + Vendedor.ToUpper() + db.ToUpper());
+            cmdTmp.CommandText = string.Format(" if exists (select * from tempdb..sysobjects where name=@Tabela) drop table [##PDA{0}{1}] create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null,Datasys DateTime null CONSTRAINT [DF_{0}{1}_datasys]  DEFAULT (getdate()) )", EscapeBracketedName(Vendedor.ToUpper()), EscapeBracketedName(db.ToUpper()));
             cmdTmp.ExecuteNonQuery();
 
             SqlCommand cmd;

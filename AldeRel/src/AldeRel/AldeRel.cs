@@ -215,12 +215,14 @@ namespace AldeRel
 
                 // Creates a global temporary table (the ## prefix) whose name joins the
                 // upper-cased seller and database: seller ab in database Sales gives
-                // [##PDAABSALES] with default constraint DF_AB_datasys. Both parts pass through
-                // EscapeBracketIdentifierPart so a ] in them stays inside the bracketed name. If a
-                // table of that name already exists the CREATE fails and the outer catch takes
-                // over.
+                // [##PDAABSALES] with default constraint DF_ABSALES_datasys. Both parts pass through
+                // EscapeBracketIdentifierPart so a ] in them stays inside the bracketed name. A table
+                // of that name left by an earlier export (an idle pooled session keeps it) is dropped
+                // first, and the constraint name holds the database, so the same seller in another
+                // database does not collide.
+                q.Parameters.AddWithValue("@Tabela", "##PDA" + Vendedor.ToUpper() + db.ToUpper());
                 q.CommandText = string.Format(
-                   " create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null,Datasys DateTime null CONSTRAINT [DF_{0}_datasys]  DEFAULT (getdate()) )", EscapeBracketIdentifierPart(Vendedor.ToUpper()), EscapeBracketIdentifierPart(db.ToUpper()));
+                   " if exists (select * from tempdb..sysobjects where name=@Tabela) drop table [##PDA{0}{1}] create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null,Datasys DateTime null CONSTRAINT [DF_{0}{1}_datasys]  DEFAULT (getdate()) )", EscapeBracketIdentifierPart(Vendedor.ToUpper()), EscapeBracketIdentifierPart(db.ToUpper()));
 
                 q.ExecuteNonQuery();
                 SqlCommand cmdSql = new SqlCommand();
