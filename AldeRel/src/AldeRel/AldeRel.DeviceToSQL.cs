@@ -645,7 +645,7 @@ namespace AldeRel
                                 cmdprodsql.Parameters.Add("@Desconto1", System.Data.SqlDbType.Money).Value = MainMod.drdecimal(dr["Desconto1"]);
                                 cmdprodsql.Parameters.Add("@Desconto2", System.Data.SqlDbType.Money).Value = MainMod.drdecimal(dr["Desconto2"]);
                                 cmdprodsql.Parameters.Add("@Desconto3", System.Data.SqlDbType.Money).Value = MainMod.drdecimal(dr["Desconto3"]);
-                                cmdprodsql.Parameters.Add("@Lote", System.Data.SqlDbType.VarChar, 1).Value = MainMod.drdecimal(dr["Lote"]);
+                                cmdprodsql.Parameters.Add("@Lote", System.Data.SqlDbType.VarChar, 1).Value = dr["Lote"].ToString().Trim();
                                 cmdprodsql.Parameters.Add("@QtyConverteEtiquetas", System.Data.SqlDbType.Money).Value = MainMod.drdecimal(dr["QtyConverteEtiquetas"]);
                                 cmdprodsql.Parameters.Add("@Existencia", System.Data.SqlDbType.Money).Value = MainMod.drdecimal(dr["Existencia"]);
                                 cmdprodsql.Parameters.Add("@ValorImposto", System.Data.SqlDbType.Money).Value = MainMod.drdecimal(dr["ValorImposto"]);
