@@ -237,8 +237,13 @@ namespace AldeRel
                             cmdIns.ExecuteNonQuery();
                         }
                         catch (SqlException es)
-                        { 
-                            
+                        {
+                            // A refused document fails the whole import: nothing is committed and its message goes back.
+                            t2.Rollback();
+                            t.Rollback();
+                            cn_sqlite.Close();
+                            cn_sql.Close();
+                            return es.Message;
                         }
 
                     }
