@@ -102,13 +102,11 @@ namespace AldeRel {
                 int nRecordsConfig = (int)cmdConfigSql.ExecuteScalar();
                 cmdConfigSql.Dispose();
                 if (nRecordsConfig != 0) break;
-                if (DateTime.Now > limite) throw new TimeoutException(string.Format("The export job wrote no pda_config row for seller {0} in {1} seconds.", Vendedor, cmdTimeout));
+                if (DateTime.Now > limite) throw SemPdaConfig(Vendedor);
                 MainMod.Espera(2000);
             }
             cmdConfigSql.Parameters.Clear();
-            cmdConfigSql.Parameters.AddWithValue("@Tabela", "##PDA" + Vendedor.ToUpper() + db.ToUpper());
-            cmdConfigSql.CommandText = String.Format(" if exists (select * from tempdb..sysobjects where name=@Tabela) drop table [##PDA{0}{1}] create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null" +
-                ",Datasys DateTime null CONSTRAINT [DF_{0}{1}_datasys]  DEFAULT (getdate()) )", Vendedor.ToUpper().Replace("]", "]]"), db.ToUpper().Replace("]", "]]"));//grava a tabela global
+            TabelaPda(cmdConfigSql, Vendedor, db);//grava a tabela global
             cmdConfigSql.ExecuteNonQuery();
 
             //Executa Codigo dos Servicos da Machine

@@ -163,14 +163,13 @@ namespace AldeRel
                     myCmd.Dispose();
 
                     if (count != 0) error = false;
-                    else if (DateTime.Now > limite) throw new TimeoutException(string.Format("The export job wrote no pda_config row for seller {0} in {1} seconds.", myArg.vendedor, cmdTimeout));
+                    else if (DateTime.Now > limite) throw SemPdaConfig(myArg.vendedor);
                     else MainMod.Espera(2000);
                 }
                 while (error);
 
 
-                myCmd.Parameters.AddWithValue("@Tabela", "##PDA" + myArg.vendedor.ToUpper() + myArg.db.ToUpper());
-                myCmd.CommandText = string.Format(" if exists (select * from tempdb..sysobjects where name=@Tabela) drop table [##PDA{0}{1}] create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null,Datasys DateTime null CONSTRAINT [DF_{0}{1}_datasys]  DEFAULT (getdate()) )",myArg.vendedor.ToUpper().Replace("]", "]]"),myArg.db.ToUpper().Replace("]", "]]"));
+                TabelaPda(myCmd, myArg.vendedor, myArg.db);
                 myCmd.ExecuteNonQuery();
 
                 SqlCommand cmd1 = new SqlCommand();

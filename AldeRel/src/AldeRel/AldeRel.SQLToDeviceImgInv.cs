@@ -188,16 +188,14 @@ namespace AldeRel
                 if (Tmp != 0)
                     break;
                 if (DateTime.Now > limite)
-                    throw new TimeoutException(string.Format("The export job wrote no pda_config row for seller {0} in {1} seconds.", Vendedor, cmdTimeout));
+                    throw SemPdaConfig(Vendedor);
                 MainMod.Espera(2000);
             }
 
             // Creates a global temporary table named from the upper-cased Vendedor and db.
             // Vendedor "a1" and db "Loja" give [##PDAA1LOJA] with constraint DF_A1LOJA_datasys, and
-            // any "]" in either part is doubled so it stays inside the brackets. A table of that
-            // name left by an earlier export in an idle pooled session is dropped first.
-            cmdTmp.Parameters.AddWithValue("@Tabela", "##PDA" + Vendedor.ToUpper() + db.ToUpper());
-            cmdTmp.CommandText = string.Format(" if exists (select * from tempdb..sysobjects where name=@Tabela) drop table [##PDA{0}{1}] create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null,Datasys DateTime null CONSTRAINT [DF_{0}{1}_datasys]  DEFAULT (getdate()) )", EscapeBracketedName(Vendedor.ToUpper()), EscapeBracketedName(db.ToUpper()));
+            // any "]" in either part is doubled so it stays inside the brackets (see TabelaPda).
+            TabelaPda(cmdTmp, Vendedor, db);
             cmdTmp.ExecuteNonQuery();
 
             SqlCommand cmd;
@@ -476,14 +474,13 @@ namespace AldeRel
                 if (Tmp != 0)
                     break;
                 if (DateTime.Now > limite)
-                    throw new TimeoutException(string.Format("The export job wrote no pda_config row for seller {0} in {1} seconds.", Vendedor, cmdTimeout));
+                    throw SemPdaConfig(Vendedor);
                 MainMod.Espera(2000);
             }
 
             // Creates the ##PDA global temporary table from the upper-cased Vendedor and db names
             // with "]" doubled, the same as in SQLToDeviceImg.
-            cmdTmp.Parameters.AddWithValue("@Tabela", "##PDA" + Vendedor.ToUpper() + db.ToUpper());
-            cmdTmp.CommandText = string.Format(" if exists (select * from tempdb..sysobjects where name=@Tabela) drop table [##PDA{0}{1}] create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null,Datasys DateTime null CONSTRAINT [DF_{0}{1}_datasys]  DEFAULT (getdate()) )", EscapeBracketedName(Vendedor.ToUpper()), EscapeBracketedName(db.ToUpper()));
+            TabelaPda(cmdTmp, Vendedor, db);
             cmdTmp.ExecuteNonQuery();
 
             SqlCommand cmd;
@@ -652,15 +649,6 @@ namespace AldeRel
             TimeSpan Diferenca = Fim - Inicio;
 
             return Ret;
-        }
-
-        /// <summary>
-        /// Doubles every "]" so the text stays inside a bracketed SQL Server identifier, and turns
-        /// null into an empty string. "a]b" becomes "a]]b".
-        /// </summary>
-        private static string EscapeBracketedName(string value)
-        {
-            return (value ?? string.Empty).Replace("]", "]]");
         }
     }
 }

@@ -209,20 +209,16 @@ namespace AldeRel
                     if (i != 0)
                         break;
                     if (DateTime.Now > limite)
-                        throw new TimeoutException(string.Format("The export job wrote no pda_config row for seller {0} in {1} seconds.", Vendedor, cmdTimeout));
+                        throw SemPdaConfig(Vendedor);
                     MainMod.Espera(2000);
                 }
 
                 // Creates a global temporary table (the ## prefix) whose name joins the
                 // upper-cased seller and database: seller ab in database Sales gives
                 // [##PDAABSALES] with default constraint DF_ABSALES_datasys. Both parts pass through
-                // EscapeBracketIdentifierPart so a ] in them stays inside the bracketed name. A table
-                // of that name left by an earlier export (an idle pooled session keeps it) is dropped
-                // first, and the constraint name holds the database, so the same seller in another
-                // database does not collide.
-                q.Parameters.AddWithValue("@Tabela", "##PDA" + Vendedor.ToUpper() + db.ToUpper());
-                q.CommandText = string.Format(
-                   " if exists (select * from tempdb..sysobjects where name=@Tabela) drop table [##PDA{0}{1}] create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null,Datasys DateTime null CONSTRAINT [DF_{0}{1}_datasys]  DEFAULT (getdate()) )", EscapeBracketIdentifierPart(Vendedor.ToUpper()), EscapeBracketIdentifierPart(db.ToUpper()));
+                // EscapeBracketIdentifierPart so a ] in them stays inside the bracketed name; see
+                // TabelaPda for a table of that name that an earlier export left.
+                TabelaPda(q, Vendedor, db);
 
                 q.ExecuteNonQuery();
                 SqlCommand cmdSql = new SqlCommand();
@@ -1220,6 +1216,21 @@ namespace AldeRel
         private static string EscapeBracketIdentifierPart(string value)
         {
             return value.Replace("]", "]]");
+        }
+
+        // Sets cmd to create the export's global table [##PDA<seller><db>] (upper case). One of that name that another
+        // session still holds (an idle pooled connection keeps it after an earlier export) is dropped first, and the
+        // default constraint's name holds the database too, so the same seller in another database does not collide.
+        private static void TabelaPda(SqlCommand cmd, string vendedor, string db)
+        {
+            cmd.Parameters.AddWithValue("@Tabela", "##PDA" + vendedor.ToUpper() + db.ToUpper());
+            cmd.CommandText = string.Format(" if exists (select * from tempdb..sysobjects where name=@Tabela) drop table [##PDA{0}{1}] create table [##PDA{0}{1}] ( NumRegisto numeric(18,0) identity (1,1) not null,Datasys DateTime null CONSTRAINT [DF_{0}{1}_datasys]  DEFAULT (getdate()) )", EscapeBracketIdentifierPart(vendedor.ToUpper()), EscapeBracketIdentifierPart(db.ToUpper()));
+        }
+
+        // The error that ends an export whose job wrote no pda_config row for the seller within cmdTimeout seconds.
+        private TimeoutException SemPdaConfig(string vendedor)
+        {
+            return new TimeoutException(string.Format("The export job wrote no pda_config row for seller {0} in {1} seconds.", vendedor, cmdTimeout));
         }
     }
 }
