@@ -179,9 +179,17 @@ namespace SqlServerStub
                 try { Catalog.Exec(conn, "ROLLBACK"); } catch (SQLiteException) { }
                 tran = null;
             }
-            List<string> drop;
-            int owner;   // a ## table another session dropped and created again is that session's now
-            lock (globalOwners) drop = globals.FindAll(g => globalOwners.TryGetValue(g, out owner) && owner == spid && globalOwners.Remove(g));
+            List<string> drop = new List<string>();
+            lock (globalOwners)
+                foreach (string g in globals)
+                {
+                    int owner;   // a ## table another session dropped and created again is that session's now
+                    if (globalOwners.TryGetValue(g, out owner) && owner == spid)
+                    {
+                        globalOwners.Remove(g);
+                        drop.Add(g);
+                    }
+                }
             globals.Clear();
             using (SQLiteCommand cmd = new SQLiteCommand("SELECT name FROM " + tschema + ".sqlite_master WHERE type='table' AND substr(name, -@n) = @s", conn))
             {
